@@ -1,0 +1,89 @@
+namespace Ahkm
+{
+	using System;
+	using Devart;
+	using Devart.SytaTor.SqlServer.Trace.Template;
+
+	/// <summary>
+	/// Grid row for one action: a display name from the formatter, its description and a tick
+	/// state.
+	/// </summary>
+	internal class ActionItem
+	{
+		private TRgO action;
+
+		private bool isChecked;
+
+		private string name;
+
+		private string description;
+
+		public bool Checked
+		{
+			get
+			{
+				return isChecked;
+			}
+			set
+			{
+				isChecked = value;
+			}
+		}
+
+		public string Name
+		{
+			get
+			{
+				return name;
+			}
+			set
+			{
+				name = value;
+			}
+		}
+
+		public string Description
+		{
+			get
+			{
+				return description;
+			}
+			private set
+			{
+				description = value;
+			}
+		}
+
+		/// <summary>
+		/// Gives the underlying action, which IsAction and the load's tick restore compare against.
+		/// </summary>
+		public static explicit operator TRgO(ActionItem au)
+		{
+			return au.action;
+		}
+
+		public ActionItem(TRgO action, uhNn formatter)
+		{
+			Guard.ArgumentNotNull(action, "action");
+			this.action = action;
+			// Name is the formatted form shown in the grid, not the raw action name.
+			Name = formatter.ohN2(this.action.Name);
+			Description = this.action.Description;
+		}
+
+		public override string ToString()
+		{
+			return Name;
+		}
+
+		public bool MatchesXmlAction(XmlAction a)
+		{
+			return action.iRgK(a);
+		}
+
+		public bool IsAction(TRgO a)
+		{
+			return action.Equals(a);
+		}
+	}
+}

@@ -1,0 +1,164 @@
+namespace Ahkm
+{
+	using System;
+	using Devart;
+
+	/// <summary>
+	/// Grid row for one column, either of an event (first constructor) or a global field taken from
+	/// an action (second).
+	/// </summary>
+	internal class ColumnItem
+	{
+		private object source;
+
+		private string description;
+
+		private string columnName;
+
+		private FRyO dataType;
+
+		private string eventName;
+
+		private string column;
+
+		public string Event
+		{
+			get
+			{
+				return eventName;
+			}
+			private set
+			{
+				eventName = value;
+			}
+		}
+
+		public string Column
+		{
+			get
+			{
+				return column;
+			}
+			set
+			{
+				column = value;
+			}
+		}
+
+		/// <summary>
+		/// The ColumnInfo keeps the raw column name for matching and the formatted Column as its
+		/// display name.
+		/// </summary>
+		public static explicit operator ColumnInfo(ColumnItem t)
+		{
+			Guard.ArgumentNotNull(t, "model");
+			return new ColumnInfo(t.columnName, t.Column, t.dataType);
+		}
+
+		public ColumnItem(ORfT e, XRf3 column, uhNn formatter)
+		{
+			Guard.ArgumentNotNull(e, "e");
+			Guard.ArgumentNotNull(column, "column");
+			Guard.ArgumentNotNull(formatter, "formatter");
+			source = e;
+			dataType = column.aRfj();
+			columnName = column.Name;
+			Event = formatter.ohN2(e.Name);
+			Column = formatter.ohN2(column.Name);
+			description = column.Description;
+		}
+
+		public ColumnItem(TRgO act, uhNn formatter)
+		{
+			Guard.ArgumentNotNull(act, "act");
+			Guard.ArgumentNotNull(formatter, "formatter");
+			source = act;
+			dataType = act.oRft();
+			columnName = act.Name;
+			// Global fields are grouped under this fixed event caption.
+			Event = "Global Fields";
+			Column = formatter.ohN2(act.Name);
+			description = act.Description;
+		}
+
+		/// <summary>
+		/// True only for items built from an action.
+		/// </summary>
+		public bool IsGlobalField()
+		{
+			return source is TRgO;
+		}
+
+		public string GetColumnName()
+		{
+			return columnName;
+		}
+
+		public string GetDescription()
+		{
+			return description;
+		}
+
+		public FRyO GetDataType()
+		{
+			return dataType;
+		}
+
+		public string GetEventDescription()
+		{
+			// Global fields have no event, so they give an empty description.
+			ORfT traceEvent = source as ORfT;
+			if (traceEvent == null)
+			{
+				return string.Empty;
+			}
+			return traceEvent.Description;
+		}
+
+		public bool HasSameEvent(ColumnItem d)
+		{
+			if (d == null)
+			{
+				return false;
+			}
+			return BelongsToEvent(d.source as ORfT);
+		}
+
+		public bool BelongsToEvent(ORfT e)
+		{
+			if (e == null)
+			{
+				return false;
+			}
+			// Same reference matches before falling back to Equals on the source event.
+			if (source == (object)e)
+			{
+				return true;
+			}
+			ORfT traceEvent = source as ORfT;
+			if (traceEvent == null)
+			{
+				return false;
+			}
+			return traceEvent.Equals(e);
+		}
+
+		public bool BelongsToAction(TRgO a)
+		{
+			if (a == null)
+			{
+				return false;
+			}
+			if (source == (object)a)
+			{
+				return true;
+			}
+			TRgO action = source as TRgO;
+			if (action == null)
+			{
+				return false;
+			}
+			return action.Equals(a);
+		}
+	}
+}

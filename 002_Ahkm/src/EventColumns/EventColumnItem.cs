@@ -1,0 +1,139 @@
+using Devart;
+
+namespace EventColumns
+{
+	/// <summary>
+	/// One selectable column row, built either from an event's column or from an action shown under
+	/// the fixed "Global Fields" group.
+	/// </summary>
+	internal class EventColumnItem
+	{
+		private object source;
+		private string description;
+		private string name;
+		private ColumnKind columnKind;
+		private string eventName;
+		private string column;
+
+		public EventColumnItem(EventDefinition e, ColumnDefinition column, ITextLocalizer formatter)
+		{
+			Guard.ArgumentNotNull(e, "e");
+			Guard.ArgumentNotNull(column, "column");
+			Guard.ArgumentNotNull(formatter, "formatter");
+			this.source = e;
+			this.columnKind = column.yGwZvDUuXh();
+			this.name = column.Name;
+			this.Event = formatter.GQkhe1UuUM(e.Name);
+			this.Column = formatter.GQkhe1UuUM(column.Name);
+			this.description = column.Description;
+		}
+
+		public EventColumnItem(ActionDescriptor act, ITextLocalizer formatter)
+		{
+			Guard.ArgumentNotNull(act, "act");
+			Guard.ArgumentNotNull(formatter, "formatter");
+			this.source = act;
+			this.columnKind = act.fCmZnZMa9N();
+			this.name = act.Name;
+			this.Event = "Global Fields";
+			this.Column = formatter.GQkhe1UuUM(act.Name);
+			this.description = act.Description;
+		}
+
+		/// <summary>
+		/// Converts using the raw name, not the localized Column text.
+		/// </summary>
+		public static explicit operator ColumnItem(EventColumnItem a)
+		{
+			Guard.ArgumentNotNull(a, "model");
+			return new ColumnItem(a.name, a.Column, a.columnKind);
+		}
+
+		public string Event
+		{
+			get
+			{
+				return eventName;
+			}
+			private set
+			{
+				eventName = value;
+			}
+		}
+		public string Column
+		{
+			get
+			{
+				return column;
+			}
+			set
+			{
+				column = value;
+			}
+		}
+
+		public bool IsActionSource()
+		{
+			return this.source is ActionDescriptor;
+		}
+
+		public string GetName()
+		{
+			return name;
+		}
+
+		public string GetDescription()
+		{
+			return description;
+		}
+
+		public ColumnKind GetColumnKind()
+		{
+			return columnKind;
+		}
+
+		/// <summary>
+		/// Action sources have no event, so an empty string is returned for them.
+		/// </summary>
+		public string GetEventDescription()
+		{
+			var es = this.source as EventDefinition;
+			if (es == null)
+				return string.Empty;
+			return es.Description;
+		}
+
+		public bool IsSameSource(EventColumnItem a)
+		{
+			if (a == null)
+				return false;
+			// Action-sourced items never match, because their source is not an event.
+			return this.IsSameEvent(a.source as EventDefinition);
+		}
+
+		public bool IsSameEvent(EventDefinition a)
+		{
+			if (a == null)
+				return false;
+			// Reference equality is checked first, then Equals on the event definition.
+			if (this.source == a)
+				return true;
+			var es = this.source as EventDefinition;
+			if (es == null)
+				return false;
+			return es.Equals(a);
+		}
+
+		public bool IsSameAction(ActionDescriptor a)
+		{
+			if (a == null)
+				return false;
+			if (this.source == a)
+				return true;
+			var act = this.source as ActionDescriptor;
+			if (act == null)
+				return false;
+			return act.Equals(a);
+		}
+	}
+}

@@ -1,0 +1,669 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Devart;
+using Devart.SytaTor;
+using Devart.Shell;
+using Devart.Shell.Wizards;
+using Devart.SytaTor.SqlServer.Trace.Filter;
+using Devart.SytaTor.SqlServer.Trace.Template;
+using Devart.SytaTor.Common.SqlServer;
+using FileLogging;
+using ProfilerTrace;
+using TraceActions;
+using TraceFilterEditor;
+using TraceProfiler.Wizard;
+using TraceTemplate;
+
+namespace ProfilerPresentation
+{
+	internal class TraceWizardController
+	{
+		private TraceMonitor monitor;
+
+		private bool applyPending;
+
+		private TraceProfilerWizard wizard;
+
+		private bool tracingStarted;
+
+		private ITextLocalizer itemFactory;
+
+		private TraceLaunchArgs model;
+
+		private TraceSession traceSettings;
+
+		private EventSelection eventSelection;
+
+		private TraceActionsPresenter actionSelection;
+
+		private FilterEditorModel filterSelection;
+
+		private ColumnSelection columnSelection;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceWizardController(TraceProfilerWizard wizard, TraceLaunchArgs model)
+		{
+			SetWizard(wizard);
+			SetModel(model);
+			SetItemFactory(new ITextLocalizer());
+			SetTraceSettings(new TraceSession(this));
+			SetEventSelection(new EventSelection(this));
+			SetActionSelection(new TraceActionsPresenter(this));
+			SetFilterSelection(new FilterEditorModel(this));
+			SetColumnSelection(new ColumnSelection(this));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsMonitorActive()
+		{
+			return this.monitor != null && this.monitor.IsActive();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsConnectionBusy()
+		{
+			return this.GetDataConnection() != null && this.GetDataConnection().ConnectionSupport.IsBusy;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal bool IsApplyPending()
+		{
+			return this.applyPending;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetApplyPending(bool value)
+		{
+			this.applyPending = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceProfilerWizard GetWizard()
+		{
+			return this.wizard;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetWizard(TraceProfilerWizard value)
+		{
+			this.wizard = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsTracingStarted()
+		{
+			return this.tracingStarted;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetTracingStarted(bool value)
+		{
+			this.tracingStarted = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ITextLocalizer GetItemFactory()
+		{
+			return this.itemFactory;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetItemFactory(ITextLocalizer value)
+		{
+			this.itemFactory = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public IDataConnection GetDataConnection()
+		{
+			return this.GetTraceSettings().GetConnection();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsTemplateInUse()
+		{
+			return this.GetTraceSettings().UseTemplate && this.GetTraceSettings().GetSelectedTemplate() != null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsTraceFileEnabled()
+		{
+			return this.GetTraceSettings().UseTraceFile && !string.IsNullOrEmpty(this.GetTraceSettings().TraceFileName);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceLaunchArgs GetModel()
+		{
+			return this.model;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetModel(TraceLaunchArgs value)
+		{
+			this.model = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceSession GetTraceSettings()
+		{
+			return this.traceSettings;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetTraceSettings(TraceSession value)
+		{
+			this.traceSettings = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public EventSelection GetEventSelection()
+		{
+			return this.eventSelection;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetEventSelection(EventSelection value)
+		{
+			this.eventSelection = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceActionsPresenter GetActionSelection()
+		{
+			return this.actionSelection;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetActionSelection(TraceActionsPresenter value)
+		{
+			this.actionSelection = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public FilterEditorModel GetFilterSelection()
+		{
+			return this.filterSelection;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetFilterSelection(FilterEditorModel value)
+		{
+			this.filterSelection = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ColumnSelection GetColumnSelection()
+		{
+			return this.columnSelection;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void SetColumnSelection(ColumnSelection value)
+		{
+			this.columnSelection = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public FilterView GetCurrentPageView()
+		{
+			// Returns the first control of the current page if it is a FilterView, and null for an
+			// empty or non-wizard page.
+			WizardPage wizardPage = this.GetWizard().CurrentPage as WizardPage;
+			if (wizardPage != null && wizardPage.Controls.Count != 0)
+			{
+				return wizardPage.Controls[0] as FilterView;
+			}
+			return null;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ResetSelections()
+		{
+			this.GetEventSelection().UncheckAll();
+			this.GetActionSelection().UncheckAll();
+			this.GetFilterSelection().GetFilterRows().Clear();
+			this.GetColumnSelection().UncheckAll();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void LoadFromTemplate(ProfilerTemplate template)
+		{
+			Guard.ArgumentNotNull(template, "tempalte");
+			this.ResetSelections();
+			IList<EventItem> list = this.GetEventSelection().Events;
+			bool inCompleteMode = this.GetEventSelection().IsLoaded();
+			foreach (XmlEvent xmlEvent in template.Session.Events)
+			{
+				EventItem eventItem = null;
+				if (inCompleteMode)
+				{
+					eventItem = this.GetEventSelection().FindEventItem(xmlEvent);
+					if (eventItem == null)
+					{
+						if (template.ServerVersion != ServerVersion.Azure)
+						{
+							throw new InvalidOperationException(string.Format("The event [{0}].{1}.{2} not found.", xmlEvent.Package.ModuleId, xmlEvent.Package.Name, xmlEvent.Name));
+						}
+					}
+					else
+					{
+						eventItem.Checked = true;
+					}
+				}
+				else
+				{
+					eventItem = new EventItem(new EventDefinition(xmlEvent), this.GetItemFactory());
+					eventItem.Checked = true;
+					list.Add(eventItem);
+				}
+				// Predicate rows are added even when an Azure event was not found, in which case
+				// eventItem is null.
+				if (xmlEvent.Predicates != null && xmlEvent.Predicates.Count > 0)
+				{
+					this.GetFilterSelection().AddPredicateRows(xmlEvent.Predicates, eventItem);
+				}
+			}
+			// Validates each filter row, including rows kept from the reset, for its side effects;
+			// the messages are ignored.
+			foreach (EventFilter eventFilter in this.GetFilterSelection().GetFilterRows())
+			{
+				string text;
+				string text2;
+				this.GetFilterSelection().TryValidateFilter(eventFilter, out text, out text2);
+			}
+			IList<TraceActionItem> list2 = this.GetActionSelection().Actions;
+			bool inCompleteMode2 = this.GetActionSelection().CanRefreshActions();
+			foreach (XmlAction xmlAction in template.Session.Actions)
+			{
+				if (inCompleteMode2)
+				{
+					TraceActionItem actionItem = this.GetActionSelection().FindActionItem(xmlAction);
+					if (actionItem == null)
+					{
+						if (template.ServerVersion != ServerVersion.Azure)
+						{
+							throw new InvalidOperationException(string.Format("The action [{0}].{1}.{2} not found.", xmlAction.ModuleId, xmlAction.PackageName, xmlAction.Name));
+						}
+					}
+					else
+					{
+						actionItem.Checked = true;
+					}
+				}
+				else
+				{
+					TraceActionItem actionItem2 = new TraceActionItem(new ActionDescriptor(xmlAction), this.GetItemFactory());
+					actionItem2.Checked = true;
+					list2.Add(actionItem2);
+				}
+			}
+			this.GetColumnSelection().LoadColumns(template.Columns);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void LoadFromModel(TraceLaunchArgs model)
+		{
+			Guard.ArgumentNotNull(model, "model");
+			Guard.ArgumentNotNull(model.GetSession(), "model.Session");
+			this.LoadSession(model.GetSession());
+			this.GetTraceSettings().UseTraceFile = model.GetUseTraceFile();
+			if (!string.IsNullOrEmpty(model.GetTraceFileName()))
+			{
+				this.GetTraceSettings().TraceFileName = model.GetTraceFileName();
+			}
+			this.GetTraceSettings().StopTraceEnabled = model.StopTraceEnabled;
+			if (model.StopTraceEnabled)
+			{
+				this.GetTraceSettings().StopTraceAt = model.StopTraceAt;
+			}
+			if (model.SessionSettings != null)
+			{
+				this.GetTraceSettings().MaxFileSize = model.SessionSettings.MaxFileSize;
+				this.GetTraceSettings().RolloverFileEnabled = model.SessionSettings.RolloverFileEnabled;
+				this.GetTraceSettings().MaxRolloverFiles = model.SessionSettings.MaxRolloverFiles;
+			}
+			// Limits the event list to checked events only when the session holds at least one
+			// event.
+			this.GetEventSelection().ShowOnlyCheckedEvents = (model.GetSession().Events.Count<EventDefinition>() > 0);
+			foreach (KeyValuePair<string, Type> keyValuePair in model.GetColumns())
+			{
+				this.GetColumnSelection().GetColumns().Add(new ColumnItem(keyValuePair.Key, this.GetItemFactory()));
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public FileTargetOptions CreateFileSettings()
+		{
+			return new FileTargetOptions
+			{
+				MaxFileSize = this.GetTraceSettings().MaxFileSize,
+				RolloverFileEnabled = this.GetTraceSettings().RolloverFileEnabled,
+				MaxRolloverFiles = this.GetTraceSettings().MaxRolloverFiles
+			};
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public TraceLoadResult BuildModel()
+		{
+			EventItem[] checkedEvents = this.GetEventSelection().Events.Where(e => e.Checked).ToArray();
+			// Clears any filter left on each checked event by an earlier call, so calling this
+			// again never stacks old groups onto new ones.
+			foreach (EventItem eventItem in checkedEvents)
+			{
+				((EventDefinition)eventItem).SetFilter(null);
+			}
+			IGrouping<EventItem, EventFilter>[] groups = this.GetFilterSelection().GetFilterRows().GroupBy(f => f.Event).ToArray();
+			if (groups.Length != 0)
+			{
+				IGrouping<EventItem, EventFilter> commonGroup = groups.FirstOrDefault(g => EventItem.AllEvents == g.Key);
+				// With no AllEvents group, each event gets only its own rows. Rows whose event is
+				// unchecked still set a filter on that event, but it is left out of the result.
+				if (commonGroup == null)
+				{
+					foreach (IGrouping<EventItem, EventFilter> group in groups)
+					{
+						FilterGroup filterGroup = new FilterGroup();
+						AddFilters(filterGroup, group);
+						((EventDefinition)group.Key).SetFilter(filterGroup);
+					}
+				}
+				else if (groups.Length == 1)
+				{
+					// The only group is AllEvents, so every checked event receives its own copy of
+					// the common rows. Example: 3 checked events and 2 common rows give 3 groups
+					// of 2 rows each.
+					foreach (EventDefinition eventDefinition in checkedEvents.Select(e => (EventDefinition)e))
+					{
+						FilterGroup filterGroup2 = new FilterGroup();
+						AddFilters(filterGroup2, commonGroup);
+						eventDefinition.SetFilter(filterGroup2);
+					}
+				}
+				else
+				{
+					// True when the first common row carries a joining operator. The event's own
+					// rows then go first, so that operator joins them to the common rows;
+					// otherwise the common rows go first.
+					bool hasOperator = commonGroup != null && commonGroup.Count<EventFilter>() > 0 && commonGroup.First<EventFilter>().Operator != null;
+					foreach (IGrouping<EventItem, EventFilter> group2 in groups)
+					{
+						if (EventItem.AllEvents != group2.Key)
+						{
+							FilterGroup filterGroup3 = new FilterGroup();
+							if (hasOperator)
+							{
+								AddFilters(filterGroup3, group2);
+								AddFilters(filterGroup3, commonGroup);
+							}
+							else
+							{
+								AddFilters(filterGroup3, commonGroup);
+								AddFilters(filterGroup3, group2);
+							}
+							((EventDefinition)group2.Key).SetFilter(filterGroup3);
+						}
+					}
+					if (hasOperator)
+					{
+						// Clears the operator on the shared first row after the groups are built.
+						// This changes the filter row in the editor, so a second call sees
+						// hasOperator as false and puts the common rows first.
+						commonGroup.First<EventFilter>().Operator = null;
+					}
+					foreach (EventItem eventItem2 in checkedEvents)
+					{
+						// Checked events with no rows of their own still receive the common rows.
+						if (groups.FirstOrDefault(g => g.Key == eventItem2) == null)
+						{
+							FilterGroup filterGroup4 = new FilterGroup();
+							AddFilters(filterGroup4, commonGroup);
+							((EventDefinition)eventItem2).SetFilter(filterGroup4);
+						}
+					}
+				}
+			}
+			EventDefinition[] events = checkedEvents.Select(e => (EventDefinition)e).ToArray<EventDefinition>();
+			IEnumerable<ActionDescriptor> actions = this.GetActionSelection().Actions.Where(a => a.Checked).Select(a => (ActionDescriptor)a);
+			return new TraceLoadResult(events, actions);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void AddFilters(FilterGroup filterGroup, IGrouping<EventItem, EventFilter> filters)
+		{
+			foreach (EventFilter filter in filters)
+			{
+				if (FilterOperator.IsSet(filter.Operator))
+				{
+					filterGroup.AddOperator((PredicateOperatorName)filter.Operator);
+				}
+				// A row without a comparator stops the whole build, leaving filters already set on
+				// earlier events in place.
+				if (filter.Comparator == null)
+				{
+					throw new InvalidOperationException("The filter must have a comparator.");
+				}
+				PredicateSource predicateSource = (PredicateSource)filter.Source;
+				if (predicateSource == null)
+				{
+					ColumnDefinition columnDefinition = (ColumnDefinition)filter.Source;
+					if (columnDefinition == null)
+					{
+						throw new InvalidCastException("The source of filter can only be XPredicateSource or XEventColumn.");
+					}
+					filterGroup.AddColumnComparison(columnDefinition, (Comparator)filter.Comparator, filter.Pattern);
+				}
+				else
+				{
+					filterGroup.AddSourceComparison(predicateSource, (Comparator)filter.Comparator, filter.Pattern);
+				}
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void LoadSession(TraceLoadResult session)
+		{
+			// Opens a connection of its own from the session's connection string, with connection
+			// events suppressed.
+			this.GetTraceSettings().SetConnection(SytaTorUtils.CreateConnection(this.GetWizard().Provider, Guid.Empty, "ServerTraceWizard", null, session.GetConnection().ConnectionString, null, ConnectionCreationOptions.SuppressConnectionEvents, false));
+			IList<EventItem> list = this.GetEventSelection().Events;
+			if (list.Count != 0)
+			{
+				throw new InvalidOperationException();
+			}
+			foreach (EventDefinition eventDefinition in session.Events)
+			{
+				EventItem eventItem = new EventItem(eventDefinition, this.GetItemFactory());
+				eventItem.Checked = true;
+				list.Add(eventItem);
+				if (eventDefinition.GetPredicates() != null)
+				{
+					EventFilter eventFilter = new EventFilter();
+					eventFilter.Event = eventItem;
+					// Walks the predicates in order. An operator is held on the pending row until
+					// the next comparison, which completes that row, adds it, and starts a fresh
+					// one. An operator with no comparison after it is dropped.
+					foreach (IPredicateDeclaration predicateDeclaration in eventDefinition.GetPredicates())
+					{
+						OperatorPredicate operatorPredicate = predicateDeclaration as OperatorPredicate;
+						if (operatorPredicate == null)
+						{
+							ComparePredicate comparePredicate = predicateDeclaration as ComparePredicate;
+							// A comparison source is treated as a column first, and as a predicate
+							// source if it is not one.
+							ColumnDefinition columnDefinition = comparePredicate.Source as ColumnDefinition;
+							if (columnDefinition == null)
+							{
+								PredicateSource predicateSource = comparePredicate.Source as PredicateSource;
+								eventFilter.Source = new FilterSourceItem(predicateSource, this.GetItemFactory());
+							}
+							else
+							{
+								eventFilter.Source = new FilterSourceItem(columnDefinition, this.GetItemFactory());
+							}
+							eventFilter.Comparator = new ComparatorItem(comparePredicate.Comparator, this.GetItemFactory());
+							eventFilter.Pattern = comparePredicate.Value.Value;
+							this.GetFilterSelection().GetFilterRows().Add(eventFilter);
+							eventFilter = new EventFilter();
+							eventFilter.Event = eventItem;
+						}
+						else
+						{
+							eventFilter.Operator = new FilterOperator((PredicateOperatorName)operatorPredicate);
+						}
+					}
+				}
+			}
+			// Runs validation on every row for its side effects; the error texts it returns are
+			// discarded.
+			foreach (EventFilter eventFilter2 in this.GetFilterSelection().GetFilterRows())
+			{
+				string text;
+				string text2;
+				this.GetFilterSelection().TryValidateFilter(eventFilter2, out text, out text2);
+			}
+			IList<TraceActionItem> list2 = this.GetActionSelection().Actions;
+			if (list2.Count != 0)
+			{
+				throw new InvalidOperationException();
+			}
+			foreach (ActionDescriptor actionDescriptor in session.Actions)
+			{
+				TraceActionItem item = new TraceActionItem(actionDescriptor, this.GetItemFactory());
+				item.Checked = true;
+				list2.Add(item);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ShowPageError(FilterView view, Exception error)
+		{
+			ContainerControl containerControl = view as ContainerControl;
+			ServiceManager.Messages.ShowError((IWin32Window)((containerControl != null) ? containerControl.ParentForm : null), error);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ShowPageMessage(FilterView view, string message)
+		{
+			ContainerControl containerControl = view as ContainerControl;
+			ServiceManager.Messages.ShowError((IWin32Window)((containerControl != null) ? containerControl.ParentForm : null), message);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetButtonsEnabled(bool enabled)
+		{
+			// While a monitor is running, these button and navigation methods change nothing, so
+			// the wizard state stays fixed during tracing.
+			if (!this.IsMonitorActive())
+			{
+				this.GetWizard().SetButtonsState(WizardButtons.Next, enabled);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetButtonsEnabledAndUpdate(bool enabled)
+		{
+			if (this.IsMonitorActive())
+			{
+				return;
+			}
+			this.GetWizard().SetButtonsState(WizardButtons.Back, enabled);
+			this.GetWizard().UpdatePages();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetNavigationEnabled(bool enabled)
+		{
+			if (this.IsMonitorActive())
+			{
+				return;
+			}
+			this.GetWizard().NavigationPanelEnabled = enabled;
+			this.GetWizard().SetButtonsState(WizardButtons.Finish, enabled);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal bool ShouldStartTrace()
+		{
+			// Starts only with an idle connection and no running monitor. Events must be checked,
+			// unless a template is in use and the event catalogue is not yet loaded, and all
+			// filters must be valid.
+			return this.GetDataConnection() != null && !this.IsConnectionBusy() && !this.IsMonitorActive() && (((this.GetTraceSettings().UseTemplate && !this.GetEventSelection().IsLoaded()) || this.GetEventSelection().HasCheckedEvents()) && this.GetFilterSelection().AreFiltersValid());
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void StartMonitor()
+		{
+			// The monitor is made once with the settings current at that moment, and later starts
+			// reuse it.
+			if (this.monitor == null)
+			{
+				this.monitor = new TraceMonitor(this.GetTraceSettings().GetMonitorSettings(), this);
+			}
+			this.monitor.Start();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void CommitTemplateChanges()
+		{
+			if (this.IsTemplateInUse())
+			{
+				this.GetTraceSettings().ApplyTemplate();
+			}
+			// Deferred changes are applied only when the connection is idle. Otherwise the pending
+			// flag stays set for a later call.
+			if (!this.IsConnectionBusy() && this.IsApplyPending())
+			{
+				this.ApplyPendingChanges();
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ApplyPendingChanges()
+		{
+			// Clears the flag before the check, so a refused start is not retried by itself.
+			this.SetApplyPending(false);
+			if (!this.ShouldStartTrace())
+			{
+				return;
+			}
+			this.GetWizard().StartLoading();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void StartTrace()
+		{
+			// Marks tracing as started, then cancels every background load so none of them changes
+			// the selections during tracing.
+			this.SetTracingStarted(true);
+			this.GetTraceSettings().CancelPendingOperations();
+			this.GetEventSelection().CancelLoading();
+			this.GetActionSelection().CancelLoading();
+			this.GetFilterSelection().CancelLoading();
+			this.GetColumnSelection().CancelLoading();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void ResetSelectionState()
+		{
+			this.GetEventSelection().Events.Clear();
+			// Once a launch model exists, the wizard switches to template mode and drops the
+			// model, so it is loaded only once.
+			if (this.GetModel() == null)
+			{
+				return;
+			}
+			this.GetTraceSettings().UseTemplate = true;
+			this.SetModel(null);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal bool HasUnsavedChanges()
+		{
+			// Reports true while any background operation or page load is still running.
+			return this.GetTraceSettings().IsBusy() || this.GetEventSelection().IsLoading() || this.GetActionSelection().IsLoading() || this.GetFilterSelection().IsLoading() || this.GetColumnSelection().IsLoading();
+		}
+	}
+}
