@@ -939,6 +939,8 @@ namespace Devart.SytaTor
             {
                 commandTarget.RegisterCommandHandlers("FindData", "Standard", FindData_Invoke, ToolCommand_Update);
             }
+            if (ServiceManager.Features.IsAvailable("DataGenerator"))
+                commandTarget.RegisterCommandHandlers("DataGeneratorTool", "Standard", DataGeneratorTool_Invoke, ToolCommand_Update);
 		}
 
 		/// <summary>

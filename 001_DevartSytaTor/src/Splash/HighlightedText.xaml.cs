@@ -69,7 +69,7 @@ namespace Devart.SytaTor.Splash
 
         public System.Windows.Visibility BetaVisibility { get; set; }
 
-        public object ProductLogo { get; private set; }
+        public FrameworkElement ProductLogo { get; private set; }
 
         public ResourceDictionary SkinResources
         {

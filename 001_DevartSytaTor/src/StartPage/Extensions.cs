@@ -3,7 +3,7 @@ namespace Devart.SytaTor.StartPage
 	using System.Windows;
 	using System.Windows.Interop;
 	using System.Windows.Media;
-	using Common;
+	using Devart.Common;
 
 	internal static class Extensions
 	{

@@ -26,12 +26,12 @@ namespace Ahkm
 			}
 		}
 
-		public ColumnInfo(string name, uhNn formatter)
+		public ColumnInfo(string name, ITextLocalizer formatter)
 		{
 			Guard.ArgumentNotNullOrEmpty(name, "name");
 			Guard.ArgumentNotNull(formatter, "formatter");
 			this.name = name;
-			Name = formatter.ohN2(this.name);
+			Name = formatter.FormatName(this.name);
 		}
 
 		public ColumnInfo(string name, string displayName, FRyO datatype)
@@ -62,7 +62,7 @@ namespace Ahkm
 			{
 				return typeof(string);
 			}
-			Type netType = dataType.fRyI();
+			Type netType = dataType.GetClrType();
 			if (netType == null)
 			{
 				return typeof(string);

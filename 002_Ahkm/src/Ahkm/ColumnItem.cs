@@ -55,29 +55,29 @@ namespace Ahkm
 			return new ColumnInfo(t.columnName, t.Column, t.dataType);
 		}
 
-		public ColumnItem(ORfT e, XRf3 column, uhNn formatter)
+		public ColumnItem(EventDefinition e, ColumnDefinition column, ITextLocalizer formatter)
 		{
 			Guard.ArgumentNotNull(e, "e");
 			Guard.ArgumentNotNull(column, "column");
 			Guard.ArgumentNotNull(formatter, "formatter");
 			source = e;
-			dataType = column.aRfj();
+			dataType = column.GetDataType();
 			columnName = column.Name;
-			Event = formatter.ohN2(e.Name);
-			Column = formatter.ohN2(column.Name);
+			Event = formatter.FormatName(e.Name);
+			Column = formatter.FormatName(column.Name);
 			description = column.Description;
 		}
 
-		public ColumnItem(TRgO act, uhNn formatter)
+		public ColumnItem(ActionDescriptor act, ITextLocalizer formatter)
 		{
 			Guard.ArgumentNotNull(act, "act");
 			Guard.ArgumentNotNull(formatter, "formatter");
 			source = act;
-			dataType = act.oRft();
+			dataType = act.GetDataType();
 			columnName = act.Name;
 			// Global fields are grouped under this fixed event caption.
 			Event = "Global Fields";
-			Column = formatter.ohN2(act.Name);
+			Column = formatter.FormatName(act.Name);
 			description = act.Description;
 		}
 
@@ -86,7 +86,7 @@ namespace Ahkm
 		/// </summary>
 		public bool IsGlobalField()
 		{
-			return source is TRgO;
+			return source is ActionDescriptor;
 		}
 
 		public string GetColumnName()
@@ -107,7 +107,7 @@ namespace Ahkm
 		public string GetEventDescription()
 		{
 			// Global fields have no event, so they give an empty description.
-			ORfT traceEvent = source as ORfT;
+			EventDefinition traceEvent = source as EventDefinition;
 			if (traceEvent == null)
 			{
 				return string.Empty;
@@ -121,10 +121,10 @@ namespace Ahkm
 			{
 				return false;
 			}
-			return BelongsToEvent(d.source as ORfT);
+			return BelongsToEvent(d.source as EventDefinition);
 		}
 
-		public bool BelongsToEvent(ORfT e)
+		public bool BelongsToEvent(EventDefinition e)
 		{
 			if (e == null)
 			{
@@ -135,7 +135,7 @@ namespace Ahkm
 			{
 				return true;
 			}
-			ORfT traceEvent = source as ORfT;
+			EventDefinition traceEvent = source as EventDefinition;
 			if (traceEvent == null)
 			{
 				return false;
@@ -143,7 +143,7 @@ namespace Ahkm
 			return traceEvent.Equals(e);
 		}
 
-		public bool BelongsToAction(TRgO a)
+		public bool BelongsToAction(ActionDescriptor a)
 		{
 			if (a == null)
 			{
@@ -153,7 +153,7 @@ namespace Ahkm
 			{
 				return true;
 			}
-			TRgO action = source as TRgO;
+			ActionDescriptor action = source as ActionDescriptor;
 			if (action == null)
 			{
 				return false;

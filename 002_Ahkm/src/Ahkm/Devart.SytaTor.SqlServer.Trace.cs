@@ -10,10 +10,13 @@ using Devart.SytaTor.SqlServer;
 using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.SytaTor.SqlServer.Trace.Views;
 using Devart.SytaTor.Wizards;
+using Devart.SytaTor.Resources;
 using Devart.Shell;
 using Devart.Shell.Common.Document;
 using Devart.Shell.Common.Utils;
 using Devart.Shell.Wizards;
+using ProfilerPresentation;
+using TraceProfiler.Wizard;
 
 namespace Ahkm
 {
@@ -121,7 +124,7 @@ namespace Ahkm
 	}
 
 	[DebuggerDisplay("{PackageName}.{Name}")]
-	internal class EventObjectInfo
+	internal class XTarget
 	{
 		private string moduleId;
 
@@ -179,7 +182,7 @@ namespace Ahkm
 			}
 		}
 
-		internal EventObjectInfo(SqlDataReader reader)
+		internal XTarget(SqlDataReader reader)
 		{
 			Guard.ArgumentNotNull(reader, "reader");
 			ModuleId = reader.GetString("module_guid");
@@ -189,7 +192,7 @@ namespace Ahkm
 	}
 
 	[DebuggerDisplay("{PackageName}.{Name}")]
-	internal class EventTypeInfo
+	internal class FRyO
 	{
 		private string packageName;
 
@@ -209,7 +212,7 @@ namespace Ahkm
 			}
 		}
 
-		public static bool operator ==(EventTypeInfo left, EventTypeInfo right)
+		public static bool operator ==(FRyO left, FRyO right)
 		{
 			// Reference check first: it makes two nulls equal and skips the field comparison when
 			// both sides are the same instance.
@@ -226,7 +229,7 @@ namespace Ahkm
 			return string.Equals(left.PackageName, right.PackageName, StringComparison.Ordinal) && string.Equals(left.Name, right.Name, StringComparison.Ordinal);
 		}
 
-		public static bool AreCompatible(EventTypeInfo a, EventTypeInfo b)
+		public static bool AreCompatible(FRyO a, FRyO b)
 		{
 			Guard.ArgumentNotNull(a, "a");
 			Guard.ArgumentNotNull(b, "b");
@@ -252,7 +255,7 @@ namespace Ahkm
 			return false;
 		}
 
-		public static bool operator !=(EventTypeInfo left, EventTypeInfo right)
+		public static bool operator !=(FRyO left, FRyO right)
 		{
 			return !(left == right);
 		}
@@ -261,7 +264,7 @@ namespace Ahkm
 		/// Constructs EventTypeInfo from SqlDataReader
 		/// </summary>
 		/// <param name="reader">SqlReader to read from</param>
-		internal EventTypeInfo(SqlDataReader reader)
+		internal FRyO(SqlDataReader reader)
 		{
 			PackageName = reader.GetString("type_package");
 			Name = reader.GetString("type_name");
@@ -272,7 +275,7 @@ namespace Ahkm
 		/// Constructs EventTypeInfo from XmlType
 		/// </summary>
 		/// <param name="data">Xml type</param>
-		internal EventTypeInfo(XmlType data)
+		internal FRyO(XmlType data)
 		{
 			Guard.ArgumentNotNull(data, "data");
 			PackageName = data.PackageName;
@@ -305,7 +308,7 @@ namespace Ahkm
 
 		public override bool Equals(object obj)
 		{
-			return this == obj as EventTypeInfo;
+			return this == obj as FRyO;
 		}
 
 		public override int GetHashCode()
@@ -392,7 +395,7 @@ namespace Ahkm
 		}
 	}
 
-	internal class TraceWizard : SytaTorWizard
+	internal class TraceWizard : TraceProfilerWizard
 	{
 		private BackgroundWorker worker;
 
@@ -400,13 +403,13 @@ namespace Ahkm
 
 		private string traceFileName;
 
-		private kRil presenter;
+		private TraceWizardController presenter;
 
-		private SRgb session;
+		private TraceLoadResult session;
 
-		private WhzT document;
+		private TraceDocument document;
 
-		public kRil Presenter
+		public TraceWizardController Presenter
 		{
 			get
 			{
@@ -418,7 +421,7 @@ namespace Ahkm
 			}
 		}
 
-		public SRgb Session
+		public TraceLoadResult Session
 		{
 			get
 			{
@@ -430,7 +433,7 @@ namespace Ahkm
 			}
 		}
 
-		public WhzT Document
+		public TraceDocument Document
 		{
 			get
 			{
@@ -442,17 +445,17 @@ namespace Ahkm
 			}
 		}
 
-		public TraceWizard(IIocContainer container, IDataConnectionSupport connectionSupport, oRSL options)
-			: base(container)
+		public TraceWizard(IIocContainer container, IDataConnection connectionSupport, TraceLaunchArgs options)
+			: base(container, connectionSupport, options)
 		{
 			base.Caption = SqlTraceSR.ProfilerWizardCaption;
 			actionText = WizardSR.WizardExecuteBtnText;
 			base.HeaderImageId = new int?(10300);
-			Presenter = new kRil(this, options);
-			Presenter.SRDF().JRUG(connectionSupport);
+			Presenter = new TraceWizardController(this, options);
+			Presenter.GetTraceSettings().SetConnection(connectionSupport);
 			if (options != null && options.sRSC())
 			{
-				traceFileName = options.JRSo();
+				traceFileName = options.GetTraceFileName();
 			}
 			if (WinUtils.SystemHasLargeFonts)
 			{
@@ -477,7 +480,7 @@ namespace Ahkm
 		{
 			get
 			{
-				return Presenter.kRD3() != null;
+				return Presenter.GetDataConnection() != null;
 			}
 		}
 
@@ -497,7 +500,7 @@ namespace Ahkm
 			}
 		}
 
-		internal YhNa GetPageView(string pageId)
+		internal FilterView GetPageView(string pageId)
 		{
 			WizardPage page = GetPage(pageId);
 			if (page == null || page.Controls.Count == 0)
@@ -506,7 +509,7 @@ namespace Ahkm
 			}
 			// A page counts as having a view only when its first child control is one.
 			// TraceWizardPage adds the view as the only control.
-			return page.Controls[0] as YhNa;
+			return page.Controls[0] as FilterView;
 		}
 
 		internal bool HasPageView(string pageId)
@@ -516,7 +519,7 @@ namespace Ahkm
 			{
 				return false;
 			}
-			return page.Controls[0] is YhNa;
+			return page.Controls[0] is FilterView;
 		}
 
 		/// <summary>
@@ -541,29 +544,29 @@ namespace Ahkm
 				// a session prepared late is never used.
 				worker.CancelAsync();
 			}
-			Presenter.uRiz();
+			Presenter.StartTrace();
 			base.Abort(notifyAbortToClient);
 		}
 
 		protected override bool CanExecuteNow()
 		{
-			if (string.Equals("General", base.CurrentPageId, StringComparison.Ordinal) && Presenter.rRDX() == null && !Presenter.PRD5())
+			if (string.Equals("General", base.CurrentPageId, StringComparison.Ordinal) && Presenter.GetModel() == null && !Presenter.IsTemplateInUse())
 			{
 				return false;
 			}
-			return Presenter.FRiI();
+			return Presenter.ShouldStartTrace();
 		}
 
 		protected override bool IsWizardValid()
 		{
 			// In either presenter state the wizard is not executed. The ERDh(true) call runs
 			// first, then validation fails.
-			if (Presenter.ERDW() || Presenter.dRDy())
+			if (Presenter.IsConnectionBusy() || Presenter.IsMonitorActive())
 			{
-				Presenter.ERDh(true);
+				Presenter.SetApplyPending(true);
 				return false;
 			}
-			if (Presenter.FRiI())
+			if (Presenter.ShouldStartTrace())
 			{
 				// The first valid pass starts background preparation and reports invalid.
 				// WorkCompleted later sets Session and calls DoExecute, so execution always waits
@@ -580,18 +583,18 @@ namespace Ahkm
 
 		protected override bool PreExecute()
 		{
-			kRil wizardPresenter = Presenter;
-			if (wizardPresenter.ERDW() || wizardPresenter.dRDy())
+			TraceWizardController wizardPresenter = Presenter;
+			if (wizardPresenter.IsConnectionBusy() || wizardPresenter.IsMonitorActive())
 			{
 				return false;
 			}
 			// Filters are recalculated before they are checked, so the check sees the current
 			// filter settings.
-			if (wizardPresenter.cRDq().lRdT())
+			if (wizardPresenter.GetEventSelection().HasSelectedEvents())
 			{
-				wizardPresenter.BRDG().yRxv();
-				wizardPresenter.uRDJ().ERdx();
-				if (Presenter.BRDG().SRxr())
+				wizardPresenter.GetFilterSelection().RemoveStaleFilterRows();
+				wizardPresenter.GetColumnSelection().ExecutePreCollectColumns();
+				if (Presenter.GetFilterSelection().AreFiltersValid())
 				{
 					return true;
 				}
@@ -609,17 +612,17 @@ namespace Ahkm
 			// trace starts.
 			if (Document == null)
 			{
-				Document = (WhzT)ServiceManager.Documents.CreateDocument(WhzT.ahzl(Presenter), new DocumentData
+				Document = (TraceDocument)ServiceManager.Documents.CreateDocument(TraceDocument.New(Presenter), new DocumentData
 				{
 					View = "Design"
 				}, new Guid("BC8D980D-7B02-493A-B551-F9D4EBD5FFC0"));
 			}
 			else if (Document.IsNew)
 			{
-				Document.lhzH(Presenter);
+				Document.WriteHistory(Presenter);
 			}
-			Document.Dhzv(Session, Presenter);
-			Document.StartTrace();
+			Document.OpenSession(Session, Presenter);
+			Document.ListenEvents();
 		}
 
 		/// <summary>
@@ -639,11 +642,11 @@ namespace Ahkm
 
 		protected override void RegisterPages()
 		{
-			RegisterPage(typeof(TraceWizardPage<GeneralView>), "General", SqlTraceSR.ProfilerGeneralPageCaption, SqlTraceSR.ProfilerGeneralPageDescription, zhk5.fhk7);
-			RegisterPage(typeof(TraceWizardPage<EventsView>), "Events", SqlTraceSR.ProfilerEventsPageCaption, SqlTraceSR.ProfilerEventsPageDescription, zhk5.hhkQ);
-			RegisterPage(typeof(TraceWizardPage<ActionsView>), "Actions", SqlTraceSR.ProfilerActionsPageCaption, SqlTraceSR.ProfilerActionsPageDescription, zhk5.ohkX);
-			RegisterPage(typeof(TraceWizardPage<FiltersView>), "Filters", SqlTraceSR.ProfilerFiltersPageCaption, SqlTraceSR.ProfilerFiltersPageDescription, zhk5.phku);
-			RegisterPage(typeof(TraceWizardPage<ColumnsView>), "Columns", SqlTraceSR.ProfilerColumnsPageCaption, SqlTraceSR.ProfilerColumnsPageDescription, zhk5.Mhkb);
+			RegisterPage(typeof(TraceWizardPage<GeneralView>), "General", SqlTraceSR.ProfilerGeneralPageCaption, SqlTraceSR.ProfilerGeneralPageDescription, TracePageIcons.GeneralPageIcon);
+			RegisterPage(typeof(TraceWizardPage<EventsView>), "Events", SqlTraceSR.ProfilerEventsPageCaption, SqlTraceSR.ProfilerEventsPageDescription, TracePageIcons.EventsPageIcon);
+			RegisterPage(typeof(TraceWizardPage<ActionsView>), "Actions", SqlTraceSR.ProfilerActionsPageCaption, SqlTraceSR.ProfilerActionsPageDescription, TracePageIcons.ActionsPageIcon);
+			RegisterPage(typeof(TraceWizardPage<FiltersView>), "Filters", SqlTraceSR.ProfilerFiltersPageCaption, SqlTraceSR.ProfilerFiltersPageDescription, TracePageIcons.FiltersPageIcon);
+			RegisterPage(typeof(TraceWizardPage<ColumnsView>), "Columns", SqlTraceSR.ProfilerColumnsPageCaption, SqlTraceSR.ProfilerColumnsPageDescription, TracePageIcons.ColumnsPageIcon);
 		}
 
 		protected override bool CanShowPage(bool isNext, string pageId, string nextPageId)
@@ -683,13 +686,13 @@ namespace Ahkm
 			{
 				return false;
 			}
-			if (Presenter.dRDy())
+			if (Presenter.IsMonitorActive())
 			{
 				return true;
 			}
 			// In this state only the general page can pass, so the user must go back and correct
 			// the connection settings.
-			if (Presenter.ERDW())
+			if (Presenter.IsConnectionBusy())
 			{
 				if (string.Equals(pageId, "General", StringComparison.Ordinal))
 				{
@@ -697,7 +700,7 @@ namespace Ahkm
 				}
 				return false;
 			}
-			if (Presenter.kRD3() == null || !Presenter.SRDF().YRUt(Presenter.kRD3()))
+			if (Presenter.GetDataConnection() == null || !Presenter.GetTraceSettings().IsConnectionSupported(Presenter.GetDataConnection()))
 			{
 				return false;
 			}
@@ -711,17 +714,17 @@ namespace Ahkm
 				// successful validation. The first pass always creates it.
 				if (traceFileName != null)
 				{
-					createSession = string.CompareOrdinal(traceFileName, Presenter.SRDF().TraceFileName) != 0;
+					createSession = string.CompareOrdinal(traceFileName, Presenter.GetTraceSettings().TraceFileName) != 0;
 				}
 				else
 				{
 					createSession = true;
 				}
-				if (Presenter.SRDF().RRUW(createSession))
+				if (Presenter.GetTraceSettings().ConfirmTraceFileOverwrite(createSession))
 				{
 					// The accepted name is remembered, so validating again without a change does
 					// not recreate the session.
-					traceFileName = Presenter.SRDF().TraceFileName;
+					traceFileName = Presenter.GetTraceSettings().TraceFileName;
 					return true;
 				}
 				return false;
@@ -729,13 +732,13 @@ namespace Ahkm
 			case "Events":
 				// The selected-events check runs only when the presenter asks for it. Otherwise
 				// the events page passes as it is.
-				if (Presenter.cRDq().LRdl())
+				if (Presenter.GetEventSelection().IsLoaded())
 				{
-					return Presenter.cRDq().lRdT();
+					return Presenter.GetEventSelection().HasSelectedEvents();
 				}
 				return true;
 			case "Filters":
-				return Presenter.BRDG().SRxr();
+				return Presenter.GetFilterSelection().AreFiltersValid();
 			default:
 				return true;
 			}
@@ -745,8 +748,8 @@ namespace Ahkm
 		{
 			// Runs on the worker thread and takes the presenter from the argument passed by
 			// StartSessionPreparation. An exception here reaches WorkCompleted as e.Error.
-			SRgb sRgb = ((kRil)e.Argument).SRiA();
-			sRgb.VRgF(hhNV.ahNH(Presenter.kRD3()), Presenter.IRiC());
+			TraceLoadResult sRgb = ((TraceWizardController)e.Argument).BuildModel();
+			sRgb.LoadEventFilters(Presenter.GetDataConnection().ConnectionSupport.ConnectionString, Presenter.CreateFileSettings());
 			e.Result = sRgb;
 			// Cancellation is read only after the work is done, so the work itself is never
 			// stopped part way. The flag only makes WorkCompleted discard the result.
@@ -757,13 +760,13 @@ namespace Ahkm
 		{
 			// A cancelled run, or one the presenter now rejects, leaves the wait state and UI lock
 			// as they are. Abort is left to release them.
-			if (!e.Cancelled && !Presenter.bRDU())
+			if (!e.Cancelled && !Presenter.IsTracingStarted())
 			{
-				Presenter.LRiZ().EndWait();
-				Presenter.URiK(true);
+				Presenter.GetCurrentPageView().EndWaiting();
+				Presenter.SetNavigationEnabled(true);
 				if (e.Error == null)
 				{
-					Session = (SRgb)e.Result;
+					Session = (TraceLoadResult)e.Result;
 					// Execution continues from the completion callback on the UI thread, not from
 					// the original Execute click.
 					DoExecute();
@@ -771,7 +774,7 @@ namespace Ahkm
 				}
 				else
 				{
-					Presenter.BRi4(Presenter.LRiZ(), e.Error);
+					Presenter.ShowPageError(Presenter.GetCurrentPageView(), e.Error);
 				}
 			}
 		}
@@ -782,15 +785,15 @@ namespace Ahkm
 			{
 				return true;
 			}
-			return Presenter.YRDf();
+			return Presenter.HasUnsavedChanges();
 		}
 
 		internal void StartSessionPreparation()
 		{
 			// Locks the UI and shows the wait state before the worker starts. WorkCompleted undoes
 			// both on a normal finish.
-			Presenter.URiK(false);
-			Presenter.LRiZ().BeginWait();
+			Presenter.SetNavigationEnabled(false);
+			Presenter.GetCurrentPageView().BeginWaiting();
 			worker.RunWorkerAsync(Presenter);
 		}
 	}
@@ -799,7 +802,7 @@ namespace Ahkm
 	/// Represents Wizard page.
 	/// </summary>
 	/// <typeparam name="TView">The type of control hosted by Wizard page.</typeparam>
-	internal class TraceWizardPage<TView> : WizardPage where TView : UserControl, YhNa, new()
+	internal class TraceWizardPage<TView> : WizardPage where TView : UserControl, FilterView, new()
 	{
 		private TView view;
 
@@ -838,7 +841,7 @@ namespace Ahkm
 		protected override void LoadStateInternal(bool isNext)
 		{
 			// In this presenter state the view does not refresh on entry.
-			if (!((TraceWizard)base.Wizard).Presenter.dRDy())
+			if (!((TraceWizard)base.Wizard).Presenter.IsMonitorActive())
 			{
 				view.OnEnter();
 			}

@@ -38,38 +38,38 @@ namespace Ahkm
             // Items must alternate between operators and operands. A nested expression is accepted
             // only at the start or right after an operator, so two operands can never sit side by
             // side.
-            if (items.Count > 0 && items.Last().GetType() != typeof(KRDa))
+            if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate expression must follow the operator.");
             items.Add(expression);
             return this;
         }
 
-        public PredicateExpression AddPredicate(XRf3 eventColumn, PredicateComparator comparator, object value)
+        public PredicateExpression AddPredicate(ColumnDefinition eventColumn, Comparator comparator, object value)
         {
-            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.aRfj()));
+            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.GetDataType()));
         }
 
-        public PredicateExpression AddPredicate(XRf3 eventColumn, PredicateComparator comparator, string value)
+        public PredicateExpression AddPredicate(ColumnDefinition eventColumn, Comparator comparator, string value)
         {
-            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.aRfj()));
+            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.GetDataType()));
         }
 
-        public PredicateExpression AddPredicate(XRf3 eventColumn, PredicateComparator comparator, int value)
+        public PredicateExpression AddPredicate(ColumnDefinition eventColumn, Comparator comparator, int value)
         {
-            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.aRfj()));
+            return AddEventColumnPredicate(eventColumn, comparator, new PredicateValue(value, eventColumn.GetDataType()));
         }
 
-        public PredicateExpression AddPredicate(PredicateSource source, PredicateComparator comparator, object value)
-        {
-            return AddSourcePredicate(source, comparator, new PredicateValue(value, source.Type));
-        }
-
-        public PredicateExpression AddPredicate(PredicateSource source, PredicateComparator comparator, string value)
+        public PredicateExpression AddPredicate(PredicateSource source, Comparator comparator, object value)
         {
             return AddSourcePredicate(source, comparator, new PredicateValue(value, source.Type));
         }
 
-        public PredicateExpression AddPredicate(PredicateSource source, PredicateComparator comparator, int value)
+        public PredicateExpression AddPredicate(PredicateSource source, Comparator comparator, string value)
+        {
+            return AddSourcePredicate(source, comparator, new PredicateValue(value, source.Type));
+        }
+
+        public PredicateExpression AddPredicate(PredicateSource source, Comparator comparator, int value)
         {
             return AddSourcePredicate(source, comparator, new PredicateValue(value, source.Type));
         }
@@ -80,7 +80,7 @@ namespace Ahkm
             {
                 // Two operators in a row are rejected. An empty list accepts only Not, because
                 // And/Or need a left operand.
-                if (items.Last().GetType() == typeof(KRDa))
+                if (items.Last().GetType() == typeof(OperatorPredicate))
                     throw new ArgumentException(
                     $"The '{operatorName}' operator can't follow the '{items.Last()}' operator. The '{operatorName}' operator must follow the predicate of expression.");
             }
@@ -88,7 +88,7 @@ namespace Ahkm
             {
                 throw new ArgumentException($"The '{operatorName}' operator can not be first.");
             }
-            items.Add(new KRDa(operatorName));
+            items.Add(new OperatorPredicate(operatorName));
             return this;
         }
 
@@ -129,7 +129,7 @@ namespace Ahkm
         /// </summary>
         internal void RemoveTrailingOperator()
         {
-            if (items.Count > 0 && items.Last().GetType() == typeof(KRDa))
+            if (items.Count > 0 && items.Last().GetType() == typeof(OperatorPredicate))
             {
                 items.RemoveAt(items.Count - 1);
             }
@@ -143,13 +143,13 @@ namespace Ahkm
         internal void AddDeclaration(IPredicateDeclaration predicate)
         {
             Devart.Guard.ArgumentNotNull(predicate, "predicate");
-            var operatorDeclaration = predicate as KRDa;
+            var operatorDeclaration = predicate as OperatorPredicate;
             if (operatorDeclaration == null)
             {
-                var predicateDeclaration = predicate as LRDO;
+                var predicateDeclaration = predicate as ComparePredicate;
                 if (predicateDeclaration == null)
                     throw new InvalidCastException("The argument can only be operator or predicate.");
-                if (predicateDeclaration.Source is XRf3 eventColumn)
+                if (predicateDeclaration.Source is ColumnDefinition eventColumn)
                 {
                     AddEventColumnPredicate(eventColumn, predicateDeclaration.Comparator, predicateDeclaration.Value);
                     return;
@@ -164,30 +164,30 @@ namespace Ahkm
             AddOperator((PredicateOperatorName)operatorDeclaration);
         }
 
-        private PredicateExpression AddEventColumnPredicate(XRf3 eventColumn, PredicateComparator comparator, PredicateValue value)
+        private PredicateExpression AddEventColumnPredicate(ColumnDefinition eventColumn, Comparator comparator, PredicateValue value)
         {
-            if (items.Count > 0 && items.Last().GetType() != typeof(KRDa))
+            if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate must follow the operator.");
             // A comparator with no type accepts any source. Otherwise FRyO.TRyK must accept the
             // source type against the comparator type, or the predicate is refused.
             if (comparator.Type != null
-                && !FRyO.TRyK(eventColumn.aRfj(), comparator.Type))
+                && !FRyO.AreCompatible(eventColumn.GetDataType(), comparator.Type))
                 throw new ArgumentException("The comparator and source column must have the same data type, and the data type of the source cannot be converted.");
             // Only event columns whose CRfw() result is "data" may be used in a filter.
-            if (!ReferenceEquals(eventColumn.CRfw(), "data"))
+            if (!ReferenceEquals(eventColumn.GetColumnType(), "data"))
                 throw new ArgumentException("The usage method of event column can be only 'data'.");
-            items.Add(new LRDO(eventColumn, comparator, value));
+            items.Add(new ComparePredicate(eventColumn, comparator, value));
             return this;
         }
 
-        private PredicateExpression AddSourcePredicate(PredicateSource source, PredicateComparator comparator, PredicateValue value)
+        private PredicateExpression AddSourcePredicate(PredicateSource source, Comparator comparator, PredicateValue value)
         {
-            if (items.Count > 0 && items.Last().GetType() != typeof(KRDa))
+            if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate must follow the operator.");
             if (comparator.Type != null
-                && !FRyO.TRyK(source.Type, comparator.Type))
+                && !FRyO.AreCompatible(source.Type, comparator.Type))
                 throw new ArgumentException("The comparator and source column must have the same data type, and the data type of the source cannot be converted.");
-            items.Add(new LRDO(source, comparator, value));
+            items.Add(new ComparePredicate(source, comparator, value));
             return this;
         }
 
@@ -366,7 +366,7 @@ namespace Ahkm
     }
 
     [DebuggerDisplay("{PackageName}.{Name}")]
-    internal class PredicateComparator
+    internal class Comparator
     {
         private string moduleId;
         private string packageName;
@@ -375,7 +375,7 @@ namespace Ahkm
         private string description;
         private bool isModuleQualified;
 
-        internal PredicateComparator(XmlPredicateComparator data)
+        internal Comparator(XmlPredicateComparator data)
         {
             Devart.Guard.ArgumentNotNull(data, "data");
             Devart.Guard.ArgumentNotNullOrEmpty(data.Name, "data.Name");
@@ -395,7 +395,7 @@ namespace Ahkm
             Type = new FRyO(data.Type);
         }
 
-        internal PredicateComparator(SqlDataReader reader)
+        internal Comparator(SqlDataReader reader)
         {
             ModuleId = ((DbDataReaderBase)reader).GetString("module_guid");
             PackageName = ((DbDataReaderBase)reader).GetString("package");
@@ -404,7 +404,7 @@ namespace Ahkm
             Type = new FRyO(reader);
         }
 
-        internal PredicateComparator(string name, string description)
+        internal Comparator(string name, string description)
         {
             Name = name;
             Description = description;
@@ -469,6 +469,19 @@ namespace Ahkm
                 description = value;
             }
         }
+
+        /// <summary>
+        /// The package name; the duplicate check and the rebinding of filter rows compare it.
+        /// </summary>
+        public string GetPackageName()
+        {
+            return PackageName;
+        }
+
+        /// <summary>
+        /// Set when another item has the same name in another package, so the package is shown too.
+        /// </summary>
+        public bool ShowPackName { get; set; }
 
         [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal bool IsModuleQualified
@@ -604,6 +617,19 @@ namespace Ahkm
                 description = value;
             }
         }
+
+        /// <summary>
+        /// The package name; the duplicate check and the rebinding of filter rows compare it.
+        /// </summary>
+        public string GetPackageName()
+        {
+            return PackageName;
+        }
+
+        /// <summary>
+        /// Set when another item has the same name in another package, so the package is shown too.
+        /// </summary>
+        public bool ShowPackName { get; set; }
 
         [System.Diagnostics.DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal bool IsModuleQualified
@@ -790,7 +816,7 @@ namespace Ahkm
         private string moduleId;
         private string value;
         private string text;
-        private TR3y source;
+        private FRyO source;
 
         public string Name
         {
@@ -852,7 +878,7 @@ namespace Ahkm
             }
         }
 
-        public TR3y Source
+        public FRyO Source
         {
             get
             {

@@ -1,19 +1,19 @@
 using System.Linq;
 using Devart.SytaTor.SqlServer.Trace.Template;
-namespace Ahkm
+namespace ProfilerTemplates
 {
     /// <summary>
     /// Wraps a stored template. Name, group and description are copied once here, so later changes
     /// to the template do not show through them.
     /// </summary>
-    internal class XRi0
+    internal class TraceTemplateEntry
     {
         private ProfilerTemplate template;
         private string name;
         private string groupName;
         private string description;
 
-        public XRi0(ProfilerTemplate template)
+        public TraceTemplateEntry(ProfilerTemplate template)
         {
             Devart.Guard.ArgumentNotNull<ProfilerTemplate>(template, "template");
             this.template = template;
@@ -25,7 +25,7 @@ namespace Ahkm
         /// <summary>
         /// Null-safe, so a missing wrapper converts to a null template instead of throwing.
         /// </summary>
-        public static implicit operator ProfilerTemplate (XRi0 wrapper)
+        public static implicit operator ProfilerTemplate (TraceTemplateEntry wrapper)
         {
             if (wrapper == null)
             {
@@ -69,7 +69,7 @@ namespace Ahkm
             }
         }
 
-        public int TRiW()
+        public int GetServerVersionNumber()
         {
             return this.template.ServerVersion;
         }
@@ -82,7 +82,7 @@ namespace Ahkm
             return this.Name;
         }
 
-        internal bool DRiE()
+        internal bool ShowOnlyCheckedFilters()
         {
             return this.template.Session.Events.Count > 0;
         }

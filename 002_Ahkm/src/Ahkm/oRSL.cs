@@ -1,47 +1,50 @@
 using System;
 using System.Collections.Generic;
 using Devart.SytaTor.SqlServer.Trace.Template;
+using FileLogging;
+using ProfilerPresentation;
+using ProfilerTemplates;
 namespace Ahkm
 {
-    internal class oRSL
+    internal class TraceLaunchArgs
     {
-        private SRgb profile;
-        private UhNK sessionSettings;
+        private TraceLoadResult profile;
+        private FileTargetOptions sessionSettings;
         private IDictionary<string, Type> columnTypes;
         private bool stopTraceEnabled;
         private DateTime stopTraceAt;
         private bool saveToFile;
         private string traceFileName;
-        private XRi0 template;
+        private TraceTemplateEntry template;
 
         /// <summary>
         /// Builds the setup from the wizard's current pages. The template is kept only when PRD5()
         /// is true; otherwise RRSB() returns null.
         /// </summary>
-        public oRSL(SRgb profile, kRil wizardPresenter)
+        public TraceLaunchArgs(TraceLoadResult profile, TraceWizardController wizardPresenter)
         {
-            Devart.Guard.ArgumentNotNull<kRil>(wizardPresenter, "wizardPresenter");
+            Devart.Guard.ArgumentNotNull<TraceWizardController>(wizardPresenter, "wizardPresenter");
             this.SetColumnTypes(new Dictionary<string, Type>());
             // Keyed by column name, so a later column with the same name overwrites the earlier
             // type.
-            foreach (sRRa column in wizardPresenter.uRDJ().CRdw())
+            foreach (ColumnInfo column in wizardPresenter.GetColumnSelection().GetColumns())
             {
-                this.aRS9()[column.gRRB()] = column.dRRK();
+                this.aRS9()[column.GetName()] = column.GetValueType();
             }
 
             this.SetProfile(profile);
-            this.SessionSettings = wizardPresenter.IRiC();
-            this.StopTraceEnabled = wizardPresenter.SRDF().StopTraceEnabled;
-            this.StopTraceAt = wizardPresenter.SRDF().StopTraceAt;
-            this.eRSA(wizardPresenter.pRD7());
+            this.SessionSettings = wizardPresenter.CreateFileSettings();
+            this.StopTraceEnabled = wizardPresenter.GetTraceSettings().StopTraceEnabled;
+            this.StopTraceAt = wizardPresenter.GetTraceSettings().StopTraceAt;
+            this.eRSA(wizardPresenter.IsTraceFileEnabled());
             // The file name is read only when saving to file is on; otherwise JRSo() stays null.
             if (this.sRSC())
             {
-                this.CRS4(wizardPresenter.SRDF().TraceFileName);
+                this.CRS4(wizardPresenter.GetTraceSettings().TraceFileName);
             }
-            if (wizardPresenter.PRD5())
+            if (wizardPresenter.IsTemplateInUse())
             {
-                this.SetTemplate(wizardPresenter.SRDF().MRUA());
+                this.SetTemplate(wizardPresenter.GetTraceSettings().GetSelectedTemplate());
             }
         }
 
@@ -49,7 +52,7 @@ namespace Ahkm
         /// Builds the setup from a saved document. This path never sets a template, so RRSB()
         /// returns null.
         /// </summary>
-        public oRSL(XmlProfilerDocument document, SRgb profile)
+        public TraceLaunchArgs(XmlProfilerDocument document, TraceLoadResult profile)
         {
             Devart.Guard.ArgumentNotNull<XmlProfilerDocument>(document, "xmlProfilerDocument");
             this.SetProfile(profile);
@@ -61,7 +64,7 @@ namespace Ahkm
                 this.aRS9()[column.Name] = Type.GetType(column.TypeName);
             }
 
-            this.SessionSettings = new UhNK()
+            this.SessionSettings = new FileTargetOptions()
             {
                 MaxFileSize = document.SessionSettings.MaxFileSize,
                 RolloverFileEnabled = document.SessionSettings.RolloverFileEnabled,
@@ -87,17 +90,17 @@ namespace Ahkm
             }
         }
 
-        public SRgb KRSG()
+        public TraceLoadResult GetSession()
         {
             return this.profile;
         }
 
-        private void SetProfile(SRgb value)
+        private void SetProfile(TraceLoadResult value)
         {
             this.profile = value;
         }
 
-        public UhNK SessionSettings
+        public FileTargetOptions SessionSettings
         {
             get
             {
@@ -153,7 +156,7 @@ namespace Ahkm
             this.saveToFile = value;
         }
 
-        public string JRSo()
+        public string GetTraceFileName()
         {
             return this.traceFileName;
         }
@@ -163,12 +166,12 @@ namespace Ahkm
             this.traceFileName = value;
         }
 
-        public XRi0 RRSB()
+        public TraceTemplateEntry RRSB()
         {
             return this.template;
         }
 
-        private void SetTemplate(XRi0 value)
+        private void SetTemplate(TraceTemplateEntry value)
         {
             this.template = value;
         }

@@ -2,20 +2,21 @@ using System;
 using System.Windows.Forms;
 using Devart.SytaTor.SqlServer.Trace.Views;
 using Devart.Shell;
-namespace Ahkm
+using ProfilerPresentation;
+namespace ProfilerViews
 {
     /// <summary>
     /// Opens the connection, then loads the events, actions, filters and columns pages one at a
     /// time. It passes itself as the callback, and each finished load calls OnReady again.
     /// </summary>
-    internal class uRi5 : YhNa, IWaitable
+    internal class TraceMonitor : FilterView, IWaitable
     {
-        private kRil wizardPresenter;
-        private YhNa view;
-        private YhNa eventsView;
-        private YhNa actionsView;
-        private YhNa filtersView;
-        private YhNa columnsView;
+        private TraceWizardController wizardPresenter;
+        private FilterView view;
+        private FilterView eventsView;
+        private FilterView actionsView;
+        private FilterView filtersView;
+        private FilterView columnsView;
         private bool eventsPending;
         private bool actionsPending;
         private bool filtersPending;
@@ -25,18 +26,18 @@ namespace Ahkm
         private bool columnsRequested;
         private bool isLoading;
 
-        public uRi5(YhNa view, kRil wizardPresenter)
+        public TraceMonitor(FilterView view, TraceWizardController wizardPresenter)
         {
-            Devart.Guard.ArgumentNotNull<YhNa>(view, "view");
+            Devart.Guard.ArgumentNotNull<FilterView>(view, "view");
             this.view = view;
             this.wizardPresenter = wizardPresenter;
         }
 
-        kRil YhNa.WizardPresenter
+        TraceWizardController FilterView.WizardPresenter
         {
             set
             {
-                Devart.Guard.ArgumentNotNull<kRil>(value, "value");
+                Devart.Guard.ArgumentNotNull<TraceWizardController>(value, "value");
                 this.wizardPresenter = value;
             }
         }
@@ -49,7 +50,7 @@ namespace Ahkm
             }
         }
 
-        public bool FRib()
+        public bool IsActive()
         {
             return this.isLoading;
         }
@@ -59,33 +60,33 @@ namespace Ahkm
             this.isLoading = value;
         }
 
-        public void BeginWait()
+        public void BeginWaiting()
         {
-            this.view.BeginWait();
+            this.view.BeginWaiting();
         }
 
-        public void EndWait()
+        public void EndWaiting()
         {
-            this.view.EndWait();
+            this.view.EndWaiting();
         }
 
         /// <summary>
         /// Because this is async void, an exception from OpenAsync is caught and passed on as a
         /// value. If it escaped, no caller could observe it.
         /// </summary>
-        public async void gRic()
+        public async void Start()
         {
-            if (!this.wizardPresenter.kRD3().IsOpen)
+            if (!this.wizardPresenter.GetDataConnection().IsOpen)
             {
                 // Cleared before the await and set back to true only on failure. On success the
                 // following load steps decide when to re-enable it.
-                this.wizardPresenter.URiK(false);
+                this.wizardPresenter.SetNavigationEnabled(false);
                 this.SetLoading(true);
 
                 Exception error = null;
                 try
                 {
-                    await this.wizardPresenter.kRD3().OpenAsync();
+                    await this.wizardPresenter.GetDataConnection().ConnectionSupport.OpenAsync();
                 }
                 catch (Exception ex)
                 {
@@ -96,7 +97,7 @@ namespace Ahkm
             }
             else
             {
-                ((YhNa)this).OnEnter();
+                ((FilterView)this).OnEnter();
             }
         }
 
@@ -105,12 +106,12 @@ namespace Ahkm
         /// </summary>
         private void OnConnectionOpened(Exception error)
         {
-            if (this.wizardPresenter.bRDU())
+            if (this.wizardPresenter.IsTracingStarted())
             {
                 return;
             }
 
-            this.view.EndWait();
+            this.view.EndWaiting();
             // The view may be closed while the open is pending. BeginInvoke on a disposed control
             // would throw, so this checks first.
             var control = (ContainerControl)this.view;
@@ -124,15 +125,15 @@ namespace Ahkm
                 // Queued to the control's thread because the loading steps touch views.
                 control.BeginInvoke(new Action(() =>
                 {
-                    if (this.wizardPresenter.SRDF().eRUi())
+                    if (this.wizardPresenter.GetTraceSettings().CheckConnectionSupport())
                     {
-                        ((YhNa)this).OnEnter();
+                        ((FilterView)this).OnEnter();
                     }
                     else
                     {
                         this.SetLoading(false);
                         // The error is always null here, since this branch runs only on success.
-                        this.wizardPresenter.BRi4(this.wizardPresenter.LRiZ(), error);
+                        this.wizardPresenter.ShowPageError(this.wizardPresenter.GetCurrentPageView(), error);
                     }
                 }));
             }
@@ -140,14 +141,14 @@ namespace Ahkm
             {
                 control.BeginInvoke(new Action(() =>
                 {
-                    this.wizardPresenter.ERDh(false);
-                    YhNa currentView = this.wizardPresenter.LRiZ();
+                    this.wizardPresenter.SetApplyPending(false);
+                    FilterView currentView = this.wizardPresenter.GetCurrentPageView();
                     // Ends the wait on the page now shown, which may not be this view, so it does
                     // not stay stuck busy.
-                    currentView.EndWait();
-                    this.wizardPresenter.URiK(true);
+                    currentView.EndWaiting();
+                    this.wizardPresenter.SetNavigationEnabled(true);
                     this.SetLoading(false);
-                    this.wizardPresenter.BRi4(currentView, error);
+                    this.wizardPresenter.ShowPageError(currentView, error);
                 }));
             }
         }
@@ -156,9 +157,9 @@ namespace Ahkm
         /// Picks the template or the session as the source. Both paths follow the same
         /// request/pending order.
         /// </summary>
-        void YhNa.OnEnter()
+        void FilterView.OnEnter()
         {
-            if (this.wizardPresenter.PRD5())
+            if (this.wizardPresenter.IsTemplateInUse())
             {
                 this.LoadFromTemplate();
             }
@@ -171,45 +172,45 @@ namespace Ahkm
         private void LoadFromSession()
         {
             // With no events nothing is loaded, and the wizard just readies the current page.
-            if (this.wizardPresenter.cRDq().ARdv())
+            if (this.wizardPresenter.GetEventSelection().HasSelectedEvents())
             {
                 this.BeginWaitFor(this.view);
-                this.wizardPresenter.IRiO(false);
+                this.wizardPresenter.SetButtonsEnabledAndUpdate(false);
                 this.SetLoading(true);
-                this.eventsView = this.wizardPresenter.cRDq().SRdI();
+                this.eventsView = this.wizardPresenter.GetEventSelection().GetView();
                 // Each loader is given this object first, so its completion comes back to OnReady.
                 // The real view is handed over only once that step runs there.
-                this.wizardPresenter.cRDq().qRds(this);
-                if (this.wizardPresenter.pRDn().KRRy())
+                this.wizardPresenter.GetEventSelection().SetView(this);
+                if (this.wizardPresenter.GetActionSelection().HasCheckedActions())
                 {
                     this.actionsRequested = true;
-                    this.actionsView = this.wizardPresenter.pRDn().nRRP();
-                    this.wizardPresenter.pRDn().pRRU(this);
+                    this.actionsView = this.wizardPresenter.GetActionSelection().GetReadyTarget();
+                    this.wizardPresenter.GetActionSelection().SetReadyTarget(this);
                 }
 
-                if (this.wizardPresenter.BRDG().eRx9())
+                if (this.wizardPresenter.GetFilterSelection().HasStoredFilters())
                 {
                     this.filtersRequested = true;
-                    this.filtersView = this.wizardPresenter.BRDG().VRxz();
-                    this.wizardPresenter.BRDG().XRPg(this);
+                    this.filtersView = this.wizardPresenter.GetFilterSelection().GetView();
+                    this.wizardPresenter.GetFilterSelection().SetView(this);
                 }
 
-                if (this.wizardPresenter.uRDJ().fRdW())
+                if (this.wizardPresenter.GetColumnSelection().HasSelectedColumns())
                 {
                     this.columnsRequested = true;
-                    this.columnsView = this.wizardPresenter.uRDJ().WRd7();
-                    this.wizardPresenter.uRDJ().eRdQ(this);
+                    this.columnsView = this.wizardPresenter.GetColumnSelection().GetView();
+                    this.wizardPresenter.GetColumnSelection().SetView(this);
                 }
 
                 // Events start right away. Actions, filters and columns are only marked as
                 // requested and are started one by one from OnReady.
                 this.eventsPending = true;
                 this.BeginWaitFor(this.eventsView);
-                this.wizardPresenter.cRDq().yRdV();
+                this.wizardPresenter.GetEventSelection().StartLoading();
             }
             else
             {
-                var currentView = this.wizardPresenter.LRiZ();
+                var currentView = this.wizardPresenter.GetCurrentPageView();
                 if (currentView != null)
                 {
                     if (currentView == this.view)
@@ -218,13 +219,13 @@ namespace Ahkm
                     }
                     else
                     {
-                        currentView.EndWait();
+                        currentView.EndWaiting();
                         currentView.OnEnter();
                     }
                 }
 
                 this.SetLoading(false);
-                this.wizardPresenter.SRik();
+                this.wizardPresenter.CommitTemplateChanges();
             }
         }
 
@@ -232,42 +233,42 @@ namespace Ahkm
         {
             // Same flow as LoadFromSession, but a page is requested only when the template holds
             // entries for it.
-            if (this.wizardPresenter.cRDq().Events.Count > 0)
+            if (this.wizardPresenter.GetEventSelection().Events.Count > 0)
             {
                 this.BeginWaitFor(this.view);
-                this.wizardPresenter.IRiO(false);
+                this.wizardPresenter.SetButtonsEnabledAndUpdate(false);
                 this.SetLoading(true);
-                this.eventsView = this.wizardPresenter.cRDq().SRdI();
-                this.wizardPresenter.cRDq().qRds(this);
-                if (this.wizardPresenter.pRDn().Actions.Count > 0)
+                this.eventsView = this.wizardPresenter.GetEventSelection().GetView();
+                this.wizardPresenter.GetEventSelection().SetView(this);
+                if (this.wizardPresenter.GetActionSelection().Actions.Count > 0)
                 {
                     this.actionsRequested = true;
-                    this.actionsView = this.wizardPresenter.pRDn().nRRP();
-                    this.wizardPresenter.pRDn().pRRU(this);
+                    this.actionsView = this.wizardPresenter.GetActionSelection().GetReadyTarget();
+                    this.wizardPresenter.GetActionSelection().SetReadyTarget(this);
                 }
 
-                if (this.wizardPresenter.BRDG().yRPW().Count > 0)
+                if (this.wizardPresenter.GetFilterSelection().GetFilterRows().Count > 0)
                 {
                     this.filtersRequested = true;
-                    this.filtersView = this.wizardPresenter.BRDG().VRxz();
-                    this.wizardPresenter.BRDG().XRPg(this);
+                    this.filtersView = this.wizardPresenter.GetFilterSelection().GetView();
+                    this.wizardPresenter.GetFilterSelection().SetView(this);
                 }
 
                 // Columns load if either column list from uRDJ() is non-empty.
-                if (this.wizardPresenter.uRDJ().CRdu().Count > 0 || this.wizardPresenter.uRDJ().CRdw().Count > 0)
+                if (this.wizardPresenter.GetColumnSelection().GetColumnItems().Count > 0 || this.wizardPresenter.GetColumnSelection().GetColumns().Count > 0)
                 {
                     this.columnsRequested = true;
-                    this.columnsView = this.wizardPresenter.uRDJ().WRd7();
-                    this.wizardPresenter.uRDJ().eRdQ(this);
+                    this.columnsView = this.wizardPresenter.GetColumnSelection().GetView();
+                    this.wizardPresenter.GetColumnSelection().SetView(this);
                 }
 
                 this.eventsPending = true;
                 this.BeginWaitFor(this.eventsView);
-                this.wizardPresenter.cRDq().yRdV();
+                this.wizardPresenter.GetEventSelection().StartLoading();
             }
             else
             {
-                var currentView = this.wizardPresenter.LRiZ();
+                var currentView = this.wizardPresenter.GetCurrentPageView();
                 if (currentView != null)
                 {
                     if (currentView == this.view)
@@ -276,17 +277,17 @@ namespace Ahkm
                     }
                     else
                     {
-                        currentView.EndWait();
+                        currentView.EndWaiting();
                         currentView.OnEnter();
                     }
                 }
 
                 this.SetLoading(false);
-                this.wizardPresenter.SRik();
+                this.wizardPresenter.CommitTemplateChanges();
             }
         }
 
-        void YhNa.OnLeave()
+        void FilterView.OnLeave()
         {
         }
 
@@ -295,9 +296,9 @@ namespace Ahkm
         /// branch that starts a load returns, and the next call continues from there. The order is
         /// events, actions, filters, columns.
         /// </summary>
-        void YhNa.OnReady()
+        void FilterView.OnReady()
         {
-            if (this.wizardPresenter.bRDU())
+            if (this.wizardPresenter.IsTracingStarted())
             {
                 return;
             }
@@ -309,15 +310,15 @@ namespace Ahkm
                 {
                     // Falls back to looking the page up by name when no view was captured, and
                     // does the same for the pages below.
-                    this.eventsView = this.wizardPresenter.SRDd().VREH("Events");
+                    this.eventsView = this.wizardPresenter.GetWizard().GetPageView("Events");
                 }
 
                 // Hands the loader its real view in place of this callback holder.
-                this.wizardPresenter.cRDq().qRds(this.eventsView);
-                this.wizardPresenter.cRDq().URdH();
+                this.wizardPresenter.GetEventSelection().SetView(this.eventsView);
+                this.wizardPresenter.GetEventSelection().SyncCheckedEvents();
                 if (this.eventsView != null)
                 {
-                    this.eventsView.EndWait();
+                    this.eventsView.EndWaiting();
                     this.eventsView.OnReady();
                 }
             }
@@ -327,13 +328,13 @@ namespace Ahkm
                 this.actionsPending = false;
                 if (this.actionsView == null)
                 {
-                    this.actionsView = this.wizardPresenter.SRDd().VREH("Actions");
+                    this.actionsView = this.wizardPresenter.GetWizard().GetPageView("Actions");
                 }
 
-                this.wizardPresenter.pRDn().pRRU(this.actionsView);
+                this.wizardPresenter.GetActionSelection().SetReadyTarget(this.actionsView);
                 if (this.actionsView != null)
                 {
-                    this.actionsView.EndWait();
+                    this.actionsView.EndWaiting();
                     this.actionsView.OnReady();
                 }
             }
@@ -342,7 +343,7 @@ namespace Ahkm
                 this.actionsRequested = false;
                 this.actionsPending = true;
                 this.BeginWaitFor(this.actionsView);
-                this.wizardPresenter.pRDn().WRRg();
+                this.wizardPresenter.GetActionSelection().LoadActions();
                 return;
             }
 
@@ -351,13 +352,13 @@ namespace Ahkm
                 this.filtersPending = false;
                 if (this.filtersView == null)
                 {
-                    this.filtersView = this.wizardPresenter.SRDd().VREH("Filters");
+                    this.filtersView = this.wizardPresenter.GetWizard().GetPageView("Filters");
                 }
 
-                this.wizardPresenter.BRDG().XRPg(this.filtersView);
+                this.wizardPresenter.GetFilterSelection().SetView(this.filtersView);
                 if (this.filtersView != null)
                 {
-                    this.filtersView.EndWait();
+                    this.filtersView.EndWaiting();
                     this.filtersView.OnReady();
                 }
             }
@@ -366,7 +367,7 @@ namespace Ahkm
                 this.filtersRequested = false;
                 this.filtersPending = true;
                 this.BeginWaitFor(this.filtersView);
-                this.wizardPresenter.BRDG().ARxT();
+                this.wizardPresenter.GetFilterSelection().StartLoading();
                 return;
             }
 
@@ -375,15 +376,15 @@ namespace Ahkm
                 this.columnsPending = false;
                 if (this.columnsView == null)
                 {
-                    this.columnsView = this.wizardPresenter.SRDd().VREH("Columns");
+                    this.columnsView = this.wizardPresenter.GetWizard().GetPageView("Columns");
                 }
 
-                this.wizardPresenter.uRDJ().eRdQ(this.columnsView);
+                this.wizardPresenter.GetColumnSelection().SetView(this.columnsView);
                 if (this.columnsView != null)
                 {
-                    this.columnsView.EndWait();
+                    this.columnsView.EndWaiting();
                     this.columnsView.OnReady();
-                    ((ColumnsView)this.columnsView).aR0Q();
+                    ((ColumnsView)this.columnsView).RefreshColumns();
                 }
             }
             else if (this.columnsRequested)
@@ -391,7 +392,7 @@ namespace Ahkm
                 this.columnsRequested = false;
                 this.columnsPending = true;
                 this.BeginWaitFor(this.columnsView);
-                this.wizardPresenter.uRDJ().gRd0();
+                this.wizardPresenter.GetColumnSelection().StartLoading();
                 return;
             }
 
@@ -404,27 +405,27 @@ namespace Ahkm
             this.actionsRequested = false;
             this.filtersRequested = false;
             this.columnsRequested = false;
-            this.view.EndWait();
+            this.view.EndWaiting();
             // Readies this view only when it is still the page shown, since the user may have
             // moved on meanwhile.
-            if (this.wizardPresenter.LRiZ() == this.view)
+            if (this.wizardPresenter.GetCurrentPageView() == this.view)
             {
                 this.view.OnReady();
             }
 
             this.SetLoading(false);
-            this.wizardPresenter.IRiO(true);
-            this.wizardPresenter.SRik();
+            this.wizardPresenter.SetButtonsEnabledAndUpdate(true);
+            this.wizardPresenter.CommitTemplateChanges();
         }
 
         /// <summary>
         /// Pages that could not be resolved can be null, so null is skipped here.
         /// </summary>
-        private void BeginWaitFor(YhNa target)
+        private void BeginWaitFor(FilterView target)
         {
             if (target != null)
             {
-                target.BeginWait();
+                target.BeginWaiting();
             }
         }
     }

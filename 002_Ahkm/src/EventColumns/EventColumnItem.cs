@@ -1,4 +1,5 @@
 using Devart;
+using Ahkm;
 
 namespace EventColumns
 {
@@ -11,7 +12,7 @@ namespace EventColumns
 		private object source;
 		private string description;
 		private string name;
-		private ColumnKind columnKind;
+		private FRyO columnKind;
 		private string eventName;
 		private string column;
 
@@ -21,10 +22,10 @@ namespace EventColumns
 			Guard.ArgumentNotNull(column, "column");
 			Guard.ArgumentNotNull(formatter, "formatter");
 			this.source = e;
-			this.columnKind = column.yGwZvDUuXh();
+			this.columnKind = column.GetDataType();
 			this.name = column.Name;
-			this.Event = formatter.GQkhe1UuUM(e.Name);
-			this.Column = formatter.GQkhe1UuUM(column.Name);
+			this.Event = formatter.FormatName(e.Name);
+			this.Column = formatter.FormatName(column.Name);
 			this.description = column.Description;
 		}
 
@@ -33,20 +34,20 @@ namespace EventColumns
 			Guard.ArgumentNotNull(act, "act");
 			Guard.ArgumentNotNull(formatter, "formatter");
 			this.source = act;
-			this.columnKind = act.fCmZnZMa9N();
+			this.columnKind = act.GetDataType();
 			this.name = act.Name;
 			this.Event = "Global Fields";
-			this.Column = formatter.GQkhe1UuUM(act.Name);
+			this.Column = formatter.FormatName(act.Name);
 			this.description = act.Description;
 		}
 
 		/// <summary>
 		/// Converts using the raw name, not the localized Column text.
 		/// </summary>
-		public static explicit operator ColumnItem(EventColumnItem a)
+		public static explicit operator ColumnInfo(EventColumnItem a)
 		{
 			Guard.ArgumentNotNull(a, "model");
-			return new ColumnItem(a.name, a.Column, a.columnKind);
+			return new ColumnInfo(a.name, a.Column, a.columnKind);
 		}
 
 		public string Event
@@ -87,7 +88,7 @@ namespace EventColumns
 			return description;
 		}
 
-		public ColumnKind GetColumnKind()
+		public FRyO GetColumnKind()
 		{
 			return columnKind;
 		}

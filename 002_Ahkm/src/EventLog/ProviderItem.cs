@@ -11,14 +11,14 @@ namespace EventLog
 	/// List item for one event; instances sort by raw SystemName, not by the formatted display
 	/// name.
 	/// </summary>
-	class ProviderItem : IComparable
+	class EventItem : IComparable
 	{
 	
 		/// <summary>
 		/// Used only for the shared All entry, which has no wrapped event, so members that reach it
 		/// check for All first.
 		/// </summary>
-		private ProviderItem()
+		private EventItem()
 		{
 			this.Name = "<All>";
 			this.SystemName = "<All>";
@@ -94,8 +94,8 @@ namespace EventLog
 
 
 
-		EventMetadata.EventInfo wrappedEvent;
-		public static explicit operator EventMetadata.EventInfo(ProviderItem item)
+		EventDefinition wrappedEvent;
+		public static explicit operator EventDefinition(EventItem item)
 		{
 			if (item == null)
 			{
@@ -105,7 +105,7 @@ namespace EventLog
 		}
 
 
-		public ProviderItem(EventMetadata.EventInfo traceEvent, Formatting.NameFormatter formatter)
+		public EventItem(EventDefinition traceEvent, ITextLocalizer formatter)
 		{
 			Devart.Guard.ArgumentNotNull(traceEvent, "e");
 			Devart.Guard.ArgumentNotNull(formatter, "formatter");
@@ -127,7 +127,7 @@ namespace EventLog
 
 		public int CompareTo(object obj)
 		{
-			ProviderItem other = obj as ProviderItem;
+			EventItem other = obj as EventItem;
 			// Comparing with null or another type throws, so mixed lists cannot be sorted.
 			if (other == null)
 			{
@@ -142,26 +142,26 @@ namespace EventLog
 		internal string GetDescription()
 		{
 			// Reference check against the shared instance, since All has no event to read.
-			if (this == All)
+			if (this == AnyEvent)
 			{ return string.Empty; }
 			return this.wrappedEvent.Description;
 		}
 
 		internal string GetModuleIdOfPackage()
 		{
-			if (this == All)
+			if (this == AnyEvent)
 			{ return null; }
 			return this.wrappedEvent.GetPackage().ModuleId;
 		}
 
-		internal string GetSourceName()
+		internal string GetPackageName()
 		{
-			if (this == All)
+			if (this == AnyEvent)
 			{ return string.Empty; }
 			return this.wrappedEvent.GetPackage().Name;
 		}
 
-		public static ProviderItem All = new ProviderItem();
+		public static EventItem AnyEvent = new EventItem();
 
 
 		public override string ToString()

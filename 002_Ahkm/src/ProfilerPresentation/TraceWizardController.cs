@@ -16,6 +16,9 @@ using TraceActions;
 using TraceFilterEditor;
 using TraceProfiler.Wizard;
 using TraceTemplate;
+using Ahkm;
+using EventLog;
+using ProfilerViews;
 
 namespace ProfilerPresentation
 {
@@ -309,7 +312,7 @@ namespace ProfilerPresentation
 			Guard.ArgumentNotNull(model, "model");
 			Guard.ArgumentNotNull(model.GetSession(), "model.Session");
 			this.LoadSession(model.GetSession());
-			this.GetTraceSettings().UseTraceFile = model.GetUseTraceFile();
+			this.GetTraceSettings().UseTraceFile = model.sRSC();
 			if (!string.IsNullOrEmpty(model.GetTraceFileName()))
 			{
 				this.GetTraceSettings().TraceFileName = model.GetTraceFileName();
@@ -328,9 +331,9 @@ namespace ProfilerPresentation
 			// Limits the event list to checked events only when the session holds at least one
 			// event.
 			this.GetEventSelection().ShowOnlyCheckedEvents = (model.GetSession().Events.Count<EventDefinition>() > 0);
-			foreach (KeyValuePair<string, Type> keyValuePair in model.GetColumns())
+			foreach (KeyValuePair<string, Type> keyValuePair in model.aRS9())
 			{
-				this.GetColumnSelection().GetColumns().Add(new ColumnItem(keyValuePair.Key, this.GetItemFactory()));
+				this.GetColumnSelection().GetColumns().Add(new ColumnInfo(keyValuePair.Key, this.GetItemFactory()));
 			}
 		}
 
@@ -358,14 +361,14 @@ namespace ProfilerPresentation
 			IGrouping<EventItem, EventFilter>[] groups = this.GetFilterSelection().GetFilterRows().GroupBy(f => f.Event).ToArray();
 			if (groups.Length != 0)
 			{
-				IGrouping<EventItem, EventFilter> commonGroup = groups.FirstOrDefault(g => EventItem.AllEvents == g.Key);
+				IGrouping<EventItem, EventFilter> commonGroup = groups.FirstOrDefault(g => EventItem.AnyEvent == g.Key);
 				// With no AllEvents group, each event gets only its own rows. Rows whose event is
 				// unchecked still set a filter on that event, but it is left out of the result.
 				if (commonGroup == null)
 				{
 					foreach (IGrouping<EventItem, EventFilter> group in groups)
 					{
-						FilterGroup filterGroup = new FilterGroup();
+						PredicateExpression filterGroup = new PredicateExpression();
 						AddFilters(filterGroup, group);
 						((EventDefinition)group.Key).SetFilter(filterGroup);
 					}
@@ -377,7 +380,7 @@ namespace ProfilerPresentation
 					// of 2 rows each.
 					foreach (EventDefinition eventDefinition in checkedEvents.Select(e => (EventDefinition)e))
 					{
-						FilterGroup filterGroup2 = new FilterGroup();
+						PredicateExpression filterGroup2 = new PredicateExpression();
 						AddFilters(filterGroup2, commonGroup);
 						eventDefinition.SetFilter(filterGroup2);
 					}
@@ -390,9 +393,9 @@ namespace ProfilerPresentation
 					bool hasOperator = commonGroup != null && commonGroup.Count<EventFilter>() > 0 && commonGroup.First<EventFilter>().Operator != null;
 					foreach (IGrouping<EventItem, EventFilter> group2 in groups)
 					{
-						if (EventItem.AllEvents != group2.Key)
+						if (EventItem.AnyEvent != group2.Key)
 						{
-							FilterGroup filterGroup3 = new FilterGroup();
+							PredicateExpression filterGroup3 = new PredicateExpression();
 							if (hasOperator)
 							{
 								AddFilters(filterGroup3, group2);
@@ -418,7 +421,7 @@ namespace ProfilerPresentation
 						// Checked events with no rows of their own still receive the common rows.
 						if (groups.FirstOrDefault(g => g.Key == eventItem2) == null)
 						{
-							FilterGroup filterGroup4 = new FilterGroup();
+							PredicateExpression filterGroup4 = new PredicateExpression();
 							AddFilters(filterGroup4, commonGroup);
 							((EventDefinition)eventItem2).SetFilter(filterGroup4);
 						}
@@ -431,7 +434,7 @@ namespace ProfilerPresentation
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static void AddFilters(FilterGroup filterGroup, IGrouping<EventItem, EventFilter> filters)
+		private static void AddFilters(PredicateExpression filterGroup, IGrouping<EventItem, EventFilter> filters)
 		{
 			foreach (EventFilter filter in filters)
 			{
@@ -453,11 +456,11 @@ namespace ProfilerPresentation
 					{
 						throw new InvalidCastException("The source of filter can only be XPredicateSource or XEventColumn.");
 					}
-					filterGroup.AddColumnComparison(columnDefinition, (Comparator)filter.Comparator, filter.Pattern);
+					filterGroup.AddPredicate(columnDefinition, (Comparator)filter.Comparator, filter.Pattern);
 				}
 				else
 				{
-					filterGroup.AddSourceComparison(predicateSource, (Comparator)filter.Comparator, filter.Pattern);
+					filterGroup.AddPredicate(predicateSource, (Comparator)filter.Comparator, filter.Pattern);
 				}
 			}
 		}
@@ -590,7 +593,7 @@ namespace ProfilerPresentation
 			// Starts only with an idle connection and no running monitor. Events must be checked,
 			// unless a template is in use and the event catalogue is not yet loaded, and all
 			// filters must be valid.
-			return this.GetDataConnection() != null && !this.IsConnectionBusy() && !this.IsMonitorActive() && (((this.GetTraceSettings().UseTemplate && !this.GetEventSelection().IsLoaded()) || this.GetEventSelection().HasCheckedEvents()) && this.GetFilterSelection().AreFiltersValid());
+			return this.GetDataConnection() != null && !this.IsConnectionBusy() && !this.IsMonitorActive() && (((this.GetTraceSettings().UseTemplate && !this.GetEventSelection().IsLoaded()) || this.GetEventSelection().HasSelectedEvents()) && this.GetFilterSelection().AreFiltersValid());
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -600,7 +603,7 @@ namespace ProfilerPresentation
 			// reuse it.
 			if (this.monitor == null)
 			{
-				this.monitor = new TraceMonitor(this.GetTraceSettings().GetMonitorSettings(), this);
+				this.monitor = new TraceMonitor(this.GetTraceSettings().GetView(), this);
 			}
 			this.monitor.Start();
 		}
@@ -610,7 +613,7 @@ namespace ProfilerPresentation
 		{
 			if (this.IsTemplateInUse())
 			{
-				this.GetTraceSettings().ApplyTemplate();
+				this.GetTraceSettings().ApplySelectedTemplate();
 			}
 			// Deferred changes are applied only when the connection is idle. Otherwise the pending
 			// flag stays set for a later call.
@@ -663,7 +666,7 @@ namespace ProfilerPresentation
 		internal bool HasUnsavedChanges()
 		{
 			// Reports true while any background operation or page load is still running.
-			return this.GetTraceSettings().IsBusy() || this.GetEventSelection().IsLoading() || this.GetActionSelection().IsLoading() || this.GetFilterSelection().IsLoading() || this.GetColumnSelection().IsLoading();
+			return this.GetTraceSettings().IsBusy() || this.GetEventSelection().IsLoading() || this.GetActionSelection().IsLoading() || this.GetFilterSelection().IsBusy() || this.GetColumnSelection().IsLoading();
 		}
 	}
 }

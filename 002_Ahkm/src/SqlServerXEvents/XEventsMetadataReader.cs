@@ -11,6 +11,7 @@ using Devart.Common;
 using Devart.SytaTor.Data;
 using Devart.SytaTor.Utils;
 using Devart.Data.SqlServer;
+using Ahkm;
 
 namespace SqlServerXEvents
 {
@@ -48,7 +49,7 @@ namespace SqlServerXEvents
             IDbConnectionExtension connection = connectionSupport.LockIDbConnection(null);
             try
             {
-                IEnumerable<XPackage> packages = GetPackages(connection);
+                IEnumerable<PackageInfo> packages = GetPackages(connection);
 
                 List<EventDefinition> result = new List<EventDefinition>();
 
@@ -105,7 +106,7 @@ INNER JOIN sys.dm_xe_packages p
 
                             // First throws if the row's package guid is not in the list, for
                             // example a package filtered out by capability bit 1.
-                            result.Add(new EventDefinition(packages.First(p => p.GetId() == packageId), reader));
+                            result.Add(new EventDefinition(packages.First(p => p.Id == packageId), reader));
                         }
                     }
                 }
@@ -253,7 +254,7 @@ WHERE o.object_type = 'type' OR o.object_type = 'map') types
 
                     IDbDataParameter packageIdParameter = command.CreateParameter();
                     packageIdParameter.ParameterName = "@packageId";
-                    packageIdParameter.Value = target.GetPackage().GetId();
+                    packageIdParameter.Value = target.GetPackage().Id;
                     command.Parameters.Add(packageIdParameter);
 
                     IDbDataParameter objectNameParameter = command.CreateParameter();
@@ -483,9 +484,9 @@ OR objects.name = 'event_file')", delegate(IDataReader reader)
 
         #region Private methods
         [MethodImpl(MethodImplOptions.NoInlining)]
-        IEnumerable<XPackage> GetPackages(IDbConnectionExtension connection)
+        IEnumerable<PackageInfo> GetPackages(IDbConnectionExtension connection)
         {
-            List<XPackage> result = new List<XPackage>();
+            List<PackageInfo> result = new List<PackageInfo>();
 
             using (IDbCommand command = connection.CreateCommand())
             {
@@ -504,7 +505,7 @@ OR capabilities & 1 = 0)";
                 {
                     while (reader.Read())
                     {
-                        result.Add(new XPackage(reader));
+                        result.Add(new PackageInfo(reader));
                     }
                 }
             }

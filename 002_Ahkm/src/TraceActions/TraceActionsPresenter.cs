@@ -81,7 +81,7 @@ namespace TraceActions
 
 		public bool HasCheckedActions()
 		{
-			if (!presenter.GetWizard().gXff8N7r6g("Actions"))
+			if (!presenter.GetWizard().HasPageView("Actions"))
 				return false;
 			if (worker.IsBusy)
 				return false;
@@ -129,7 +129,7 @@ namespace TraceActions
 			if (presenter.IsTemplateInUse())
 			{
 				UncheckAll();
-				foreach (XmlAction action in ((ProfilerTemplate)presenter.GetTraceSettings().wTQdlS2ssR()).Session.Actions)
+				foreach (XmlAction action in ((ProfilerTemplate)presenter.GetTraceSettings().GetSelectedTemplate()).Session.Actions)
 				{
 					TraceActionItem item = FindActionItem(action);
 					if (item != null)
@@ -138,7 +138,7 @@ namespace TraceActions
 			}
 			else
 			{
-				ProfilerTemplate defaultTemplate = presenter.GetTraceSettings().wswdxYWNga();
+				ProfilerTemplate defaultTemplate = presenter.GetTraceSettings().GetLegacyTemplate();
 				if (defaultTemplate != null)
 				{
 					UncheckAll();
@@ -192,7 +192,7 @@ namespace TraceActions
 			foreach (ActionDescriptor act in accessor.GetActions().OrderBy(x => x.Name))
 				Actions.Add(new TraceActionItem(act, presenter.GetItemFactory())
 				{
-					Checked = selectedItems.Any(ca => string.Equals(ca.ngXZyEfykD(), act.ngXZyEfykD(), StringComparison.Ordinal) && string.Equals(ca.Name, act.Name, StringComparison.Ordinal))
+					Checked = selectedItems.Any(ca => string.Equals(ca.GetPackageName(), act.GetPackageName(), StringComparison.Ordinal) && string.Equals(ca.Name, act.Name, StringComparison.Ordinal))
 				});
 		}
 

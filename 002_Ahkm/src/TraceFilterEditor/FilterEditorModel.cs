@@ -8,6 +8,8 @@ using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.Shell.Controls;
 using ProfilerPresentation;
 using SqlServerXEvents;
+using Ahkm;
+using EventLog;
 
 namespace TraceFilterEditor
 {
@@ -101,11 +103,11 @@ public void BuildFilterRows()
 if (controller.IsTemplateInUse())
 {
 GetFilterRows().Clear();
-foreach (XmlEvent xmlEvent in ((ProfilerTemplate)controller.GetTraceSettings().GetTemplate()).Session.Events)
+foreach (XmlEvent xmlEvent in ((ProfilerTemplate)controller.GetTraceSettings().GetSelectedTemplate()).Session.Events)
 {
 if (xmlEvent.Predicates != null && xmlEvent.Predicates.Count > 0)
 {
-EventItem eventItem = controller.GetEventSelection().FindEvent(xmlEvent);
+EventItem eventItem = controller.GetEventSelection().FindEventItem(xmlEvent);
 AddPredicateRows(xmlEvent.Predicates, eventItem);
 }
 }
@@ -184,7 +186,7 @@ return connection != dataConnection || GetSourceItems().Count == 0 || GetCompara
 /// </summary>
 internal bool HasStoredFilters()
 {
-return controller.GetWizard().IsPageVisited("Filters") && GetFilterRows().Count > 0;
+return controller.GetWizard().HasPageView("Filters") && GetFilterRows().Count > 0;
 }
 /// <summary>
 /// Full metadata is loaded when the connection changed or the source or comparator lists are empty;

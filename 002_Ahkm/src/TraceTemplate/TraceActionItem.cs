@@ -27,7 +27,7 @@ namespace TraceTemplate
 			Guard.ArgumentNotNull(action, "action");
 			this.action = action;
 			// The localizer must not be null; it is used without a check.
-			this.Name = localizer.GQkhe1UuUM(this.action.Name);
+			this.Name = localizer.FormatName(this.action.Name);
 			this.Description = this.action.Description;
 		}
 
@@ -81,12 +81,12 @@ namespace TraceTemplate
 
 		public string GetPackageName()
 		{
-			return action.ngXZyEfykD();
+			return action.GetPackageName();
 		}
 
 		public string GetModuleId()
 		{
-			return action.cBJZbnUfPA();
+			return action.GetModuleId();
 		}
 	}
 }

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Devart.Shell;
 using Devart.Shell.Common;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace Devart.SytaTor.StartPage.ViewModels
 {

@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Devart.Shell;
 using Devart.Shell.Common.Utils;
 using Devart.Shell.Controls;
-using Devart.Shell.ServiceManager;
+using static Devart.Shell.ServiceManager;
 using Devart.Shell.Wizards;
 using Devart.SytaTor;
 using Devart.SytaTor.SqlServer.Trace.Views;
@@ -16,6 +16,7 @@ using Devart.SytaTor.SqlServer;
 using Devart.SytaTor.Wizards;
 using ProfilerPresentation;
 using TraceProfiler.WizardPages;
+using Ahkm;
 
 namespace TraceProfiler.Wizard
 {
@@ -50,11 +51,11 @@ namespace TraceProfiler.Wizard
             HeaderImageId = 10300;
             Data = new TraceWizardController(this, profilerData);
             Data.GetTraceSettings().SetConnection(connection);
-            if (profilerData != null && profilerData.HasCompleteData())
+            if (profilerData != null && profilerData.sRSC())
             {
                 // The file name from complete launch data seeds prevFileName, so the General page
                 // check reloads trace events only when the user changes the file.
-                prevFileName = profilerData.GetReadingEventFile();
+                prevFileName = profilerData.GetTraceFileName();
             }
             if (WinUtils.SystemHasLargeFonts)
             {
@@ -295,9 +296,9 @@ namespace TraceProfiler.Wizard
             {
                 // The filter fields are converted and the columns collected before the filter
                 // check, so the check sees the converted fields.
-                wizardData.GetFilterSelection().ConvertAvailableFieldToFilterField();
+                wizardData.GetFilterSelection().RemoveStaleFilterRows();
                 wizardData.GetColumnSelection().ExecutePreCollectColumns();
-                if (Data.GetFilterSelection().GetFilterField())
+                if (Data.GetFilterSelection().AreFiltersValid())
                     return true;
                 Messages.ShowError(Window, SqlTraceSR.CorrectXEventFilter);
                 return false;
@@ -423,7 +424,7 @@ namespace TraceProfiler.Wizard
 
             // Every page check after this point opens the connection and checks the server version
             // first.
-            if (Data.GetDataConnection() == null || !Data.GetTraceSettings().OpenConnectionAndCheckVersion(Data.GetDataConnection()))
+            if (Data.GetDataConnection() == null || !Data.GetTraceSettings().IsConnectionSupported(Data.GetDataConnection()))
             {
                 return false;
             }
@@ -443,7 +444,7 @@ namespace TraceProfiler.Wizard
                     else
                         newFile = true;
 
-                    if (Data.GetTraceSettings().LoadTraceSqlEvents(newFile))
+                    if (Data.GetTraceSettings().ConfirmTraceFileOverwrite(newFile))
                     {
                         prevFileName = Data.GetTraceSettings().TraceFileName;
                         return true;
@@ -452,14 +453,14 @@ namespace TraceProfiler.Wizard
                 case "Events":
                     // Until the event tree is built, the Events page is accepted without a
                     // selection check.
-                    if (Data.GetEventSelection().IsEventTreeCreated())
+                    if (Data.GetEventSelection().IsLoaded())
                     {
                         return Data.GetEventSelection().HasSelectedEvents();
                     }
                     return true;
                 //-- Test the correctness of the entered filter data
                 case "Filters":
-                    return Data.GetFilterSelection().GetFilterField();
+                    return Data.GetFilterSelection().AreFiltersValid();
                 default:
                     return true;
             }

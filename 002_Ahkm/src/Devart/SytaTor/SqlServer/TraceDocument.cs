@@ -1,0 +1,61 @@
+using System;
+using System.Threading;
+using Ahkm;
+using Devart.Shell;
+using ProfilerPresentation;
+
+namespace Devart.SytaTor.SqlServer
+{
+	/// <summary>
+	/// The document a trace runs in: the wizard creates it, opens the built session in it and lets
+	/// it listen to the server's events.
+	/// </summary>
+	internal class TraceDocument : DocumentBase
+	{
+		private static int count;
+		private TraceLoadResult session;
+		private TraceLaunchArgs settings;
+
+		private TraceDocument(string moniker)
+			: base(moniker, "Design", new Guid("BC8D980D-7B02-493A-B551-F9D4EBD5FFC0"))
+		{
+			IsNew = true;
+		}
+
+		/// <summary>
+		/// True until the document is saved as a profiler project.
+		/// </summary>
+		public bool IsNew { get; private set; }
+
+		/// <summary>
+		/// A new, unsaved document for the wizard's trace.
+		/// </summary>
+		public static TraceDocument New(TraceWizardController controller)
+		{
+			Guard.ArgumentNotNull(controller, "controller");
+			return new TraceDocument(string.Format("Trace{0}.ssp", Interlocked.Increment(ref count)));
+		}
+
+		/// <summary>
+		/// Keeps the wizard's settings, so the wizard can be opened again on them.
+		/// </summary>
+		public void WriteHistory(TraceWizardController controller)
+		{
+			Guard.ArgumentNotNull(controller, "controller");
+			settings = new TraceLaunchArgs(session, controller);
+		}
+
+		public void OpenSession(TraceLoadResult session, TraceWizardController controller)
+		{
+			Guard.ArgumentNotNull(session, "session");
+			this.session = session;
+			WriteHistory(controller);
+			// TODO: Trace execution: the session is created, the trace document listens and shows events
+		}
+
+		public void ListenEvents()
+		{
+			// TODO: Trace execution: the session is created, the trace document listens and shows events
+		}
+	}
+}

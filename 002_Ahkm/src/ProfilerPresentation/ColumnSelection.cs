@@ -1,0 +1,184 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Ahkm;
+using Devart;
+using Devart.SytaTor;
+using Devart.SytaTor.SqlServer.Trace.Template;
+using EventColumns;
+using SqlServerXEvents;
+
+namespace ProfilerPresentation
+{
+	/// <summary>
+	/// The Columns page model: the columns the trace shows, chosen among the columns of the checked
+	/// events and the checked actions (read on a background worker).
+	/// </summary>
+	internal class ColumnSelection
+	{
+		private readonly TraceWizardController presenter;
+		private readonly BackgroundWorker worker;
+		private readonly List<ColumnInfo> columns;
+		private readonly IList<EventColumnItem> columnItems;
+		private bool itemsLoaded;
+		private FilterView view;
+
+		public ColumnSelection(TraceWizardController presenter)
+		{
+			Guard.ArgumentNotNull(presenter, "presenter");
+			this.presenter = presenter;
+			columns = new List<ColumnInfo>();
+			columnItems = new BindingList<EventColumnItem>();
+			worker = new BackgroundWorker();
+			worker.WorkerSupportsCancellation = true;
+			worker.DoWork += WorkerDoWork;
+			worker.RunWorkerCompleted += WorkerCompleted;
+		}
+
+		/// <summary>
+		/// The selected columns, in the order the trace shows them.
+		/// </summary>
+		public List<ColumnInfo> GetColumns()
+		{
+			return columns;
+		}
+
+		/// <summary>
+		/// The columns that can be selected.
+		/// </summary>
+		public IList<EventColumnItem> GetColumnItems()
+		{
+			return columnItems;
+		}
+
+		public FilterView GetView()
+		{
+			return view;
+		}
+
+		public void SetView(FilterView value)
+		{
+			view = value;
+		}
+
+		/// <summary>
+		/// Columns count as chosen only once the Columns page was visited.
+		/// </summary>
+		public bool HasSelectedColumns()
+		{
+			return presenter.GetWizard().HasPageView("Columns") && columns.Count > 0;
+		}
+
+		/// <summary>
+		/// Selects the columns a template names.
+		/// </summary>
+		public void LoadColumns(List<XmlColumn> templateColumns)
+		{
+			Guard.ArgumentNotNull(templateColumns, "templateColumns");
+			columns.Clear();
+			foreach (XmlColumn column in templateColumns)
+			{
+				columns.Add(new ColumnInfo(column.Name, presenter.GetItemFactory()));
+			}
+		}
+
+		public void UncheckAll()
+		{
+			columns.Clear();
+		}
+
+		/// <summary>
+		/// Before execution: once the page listed the available columns, selected columns no longer
+		/// available are dropped, and with none left all available columns are taken.
+		/// </summary>
+		public void ExecutePreCollectColumns()
+		{
+			if (!itemsLoaded)
+			{
+				return;
+			}
+			List<ColumnInfo> available = columnItems.Select(item => (ColumnInfo)item).GroupBy(c => c.GetName()).Select(g => g.First()).ToList();
+			columns.RemoveAll(c => !available.Any(a => a.GetName() == c.GetName()));
+			if (columns.Count == 0)
+			{
+				columns.AddRange(available);
+			}
+		}
+
+		/// <summary>
+		/// Reads the columns of the checked events; the checked actions are added as global fields.
+		/// </summary>
+		public void StartLoading()
+		{
+			if (worker.IsBusy)
+			{
+				return;
+			}
+			GetView().BeginWaiting();
+			presenter.SetButtonsEnabledAndUpdate(false);
+			EventDefinition[] events = presenter.GetEventSelection().Events.Where(e => e.Checked).Select(e => (EventDefinition)e).ToArray();
+			ActionDescriptor[] actions = presenter.GetActionSelection().Actions.Where(a => a.Checked).Select(a => (ActionDescriptor)a).ToArray();
+			worker.RunWorkerAsync(new object[] { presenter.GetDataConnection(), events, actions });
+		}
+
+		public void CancelLoading()
+		{
+			if (worker.IsBusy)
+			{
+				worker.CancelAsync();
+			}
+		}
+
+		public bool IsLoading()
+		{
+			return worker.IsBusy;
+		}
+
+		private void WorkerDoWork(object sender, DoWorkEventArgs e)
+		{
+			object[] arguments = (object[])e.Argument;
+			IDataConnection connection = (IDataConnection)arguments[0];
+			Guard.ArgumentNotNull(connection, "connection");
+			IDataConnectionSupport support = connection.ConnectionSupport;
+			if (!support.IsOpen)
+			{
+				support.Open();
+			}
+			XEventsMetadataReader reader = new XEventsMetadataReader(support);
+			List<EventColumnItem> items = new List<EventColumnItem>();
+			foreach (EventDefinition definition in (EventDefinition[])arguments[1])
+			{
+				if (definition.Columns == null)
+				{
+					reader.LoadColumns(definition);
+				}
+				items.AddRange(definition.Columns.Where(c => c.GetColumnType() == "data").Select(c => new EventColumnItem(definition, c, presenter.GetItemFactory())));
+			}
+			items.AddRange(((ActionDescriptor[])arguments[2]).Select(a => new EventColumnItem(a, presenter.GetItemFactory())));
+			e.Result = items;
+			e.Cancel = ((BackgroundWorker)sender).CancellationPending;
+		}
+
+		private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Cancelled || presenter.IsTracingStarted())
+			{
+				return;
+			}
+			GetView().EndWaiting();
+			if (e.Error != null)
+			{
+				presenter.ShowPageError(GetView(), e.Error);
+				return;
+			}
+			columnItems.Clear();
+			foreach (EventColumnItem item in (List<EventColumnItem>)e.Result)
+			{
+				columnItems.Add(item);
+			}
+			itemsLoaded = true;
+			presenter.SetButtonsEnabledAndUpdate(true);
+			GetView().OnReady();
+		}
+	}
+}
