@@ -10,7 +10,7 @@ namespace Devart.SytaTor.SqlServer
 	/// The document a trace runs in: the wizard creates it, opens the built session in it and lets
 	/// it listen to the server's events.
 	/// </summary>
-	internal class TraceDocument : DocumentBase
+	internal partial class TraceDocument : DocumentBase
 	{
 		private static int count;
 		private TraceLoadResult session;
