@@ -557,7 +557,7 @@ namespace Devart.SytaTor
 			// The command is registered with its caption and tooltip before a Tools menu item
 			// refers to it.
 			ServiceManager.Commands.AddCommand("DataGeneratorTool", "Standard", null, DataGeneratorSR.DataGeneratorCommandText, DataGeneratorSR.DataGeneratorCommandToolTipText, 2600, CommandBehaviour.Default);
-			cb.AddBarControl(CommandBarControlType.Button, "DataGeneratorTool", "DataGenerator", "CRToolsMenu", 900);
+			cb.AddBarControl(CommandBarControlType.Button, "DataGeneratorTool", "Standard", "CRToolsMenu", 900);
 		}
 
 		public static void AddDocumenterBars()

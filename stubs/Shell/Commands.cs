@@ -235,6 +235,18 @@ namespace Devart.Shell
 		private readonly List<CommandBar> bars = new List<CommandBar>();
 		private readonly List<CommandBarItem> items = new List<CommandBarItem>();
 
+		/// <summary>Starts with the shell's own menus, which the product's bars and items refer to.</summary>
+		public CommandBarService()
+		{
+			AddCommandBar(CommandBarType.MenuBar, "CRMainMenu", null, null, 0);
+			AddCommandBar(CommandBarType.SubMenu, "CRFileMenu", "&File", "CRMainMenu", 100);
+			AddCommandBar(CommandBarType.SubMenu, "CRFileNew", "&New", "CRFileMenu", 100);
+			AddCommandBar(CommandBarType.SubMenu, "CREditMenu", "&Edit", "CRMainMenu", 200);
+			AddCommandBar(CommandBarType.SubMenu, "CRViewMenu", "&View", "CRMainMenu", 300);
+			AddCommandBar(CommandBarType.SubMenu, "CRToolsMenu", "&Tools", "CRMainMenu", 700);
+			AddCommandBar(CommandBarType.SubMenu, "CRHelpMenu", "&Help", "CRMainMenu", 900);
+		}
+
 		public IList<CommandBar> Bars
 		{
 			get { return bars; }

@@ -183,6 +183,7 @@ namespace Devart.Shell
 		{
 			ServiceManager.Windows.ActiveWindow = this;
 			OnActivated();
+			ServiceManager.Windows.OnWindowActivated(this);
 			EventHandler handler = Activated;
 			if (handler != null)
 			{
@@ -250,6 +251,8 @@ namespace Devart.Shell
 		private readonly List<IWindow> windows = new List<IWindow>();
 
 		public event Action<IWindow> WindowCreated;
+		public event Action<IWindow> WindowActivated;
+		public event Action<IWindow> WindowClosed;
 
 		public IWindow ActiveWindow { get; set; }
 
@@ -263,11 +266,7 @@ namespace Devart.Shell
 			DocumentWindow window = new DocumentWindow(document);
 			document.Window = window;
 			windows.Add(window);
-			Action<IWindow> handler = WindowCreated;
-			if (handler != null)
-			{
-				handler(window);
-			}
+			Raise(WindowCreated, window);
 			window.Activate();
 			return window;
 		}
@@ -285,7 +284,13 @@ namespace Devart.Shell
 					caption = Convert.ToString(property.GetValue(null, null));
 				}
 			}
-			ShellToolWindow window = new ShellToolWindow(attribute.Id, caption, () => (Control)Activator.CreateInstance(controlType, true));
+			return RegisterToolWindow(attribute.Id, caption, () => (Control)Activator.CreateInstance(controlType, true));
+		}
+
+		/// <summary>Registers a tool window whose control is created when first asked for.</summary>
+		public IToolWindow RegisterToolWindow(string id, string caption, Func<Control> createControl)
+		{
+			ShellToolWindow window = new ShellToolWindow(id, caption, createControl);
 			windows.Add(window);
 			return window;
 		}
@@ -303,6 +308,20 @@ namespace Devart.Shell
 			if (ActiveWindow == window)
 			{
 				ActiveWindow = null;
+			}
+			Raise(WindowClosed, window);
+		}
+
+		internal void OnWindowActivated(IWindow window)
+		{
+			Raise(WindowActivated, window);
+		}
+
+		private static void Raise(Action<IWindow> handler, IWindow window)
+		{
+			if (handler != null)
+			{
+				handler(window);
 			}
 		}
 	}

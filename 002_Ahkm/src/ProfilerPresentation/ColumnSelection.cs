@@ -66,7 +66,7 @@ namespace ProfilerPresentation
 		/// </summary>
 		public bool HasSelectedColumns()
 		{
-			return presenter.GetWizard().HasPageView("Columns") && columns.Count > 0;
+			return presenter.GetWizard().IsPageVisited("Columns") && columns.Count > 0;
 		}
 
 		/// <summary>

@@ -81,7 +81,7 @@ namespace TraceActions
 
 		public bool HasCheckedActions()
 		{
-			if (!presenter.GetWizard().HasPageView("Actions"))
+			if (!presenter.GetWizard().IsPageVisited("Actions"))
 				return false;
 			if (worker.IsBusy)
 				return false;

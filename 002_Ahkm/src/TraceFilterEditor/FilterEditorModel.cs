@@ -186,7 +186,7 @@ return connection != dataConnection || GetSourceItems().Count == 0 || GetCompara
 /// </summary>
 internal bool HasStoredFilters()
 {
-return controller.GetWizard().HasPageView("Filters") && GetFilterRows().Count > 0;
+return controller.GetWizard().IsPageVisited("Filters") && GetFilterRows().Count > 0;
 }
 /// <summary>
 /// Full metadata is loaded when the connection changed or the source or comparator lists are empty;
