@@ -6,6 +6,7 @@ using Devart.Shell;
 using Devart.SytaTor;
 using Devart.SytaTor.Splash;
 using Devart.SytaTor.StartPage;
+using Devart.SytaTor.Studio;
 
 namespace SytaTor.Start
 {
@@ -36,7 +37,10 @@ namespace SytaTor.Start
 			if (wpf)
 			{
 				splash.Close();
-				ShowStartPage();
+				if ((StartupAction)ServiceManager.Options.GetOptionGroup("Shell").GetValue("StartupAction") == StartupAction.ShowStartupPage)
+				{
+					ShowStartPage();
+				}
 			}
 			else
 			{

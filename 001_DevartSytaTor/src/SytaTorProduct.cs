@@ -6,6 +6,7 @@ using Devart.Shell;
 using Devart.SytaTor.Controls;
 using Devart.SytaTor.SqlSearch.Interfaces;
 using Devart.SytaTor.SqlServer;
+using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.SytaTor.StartPage;
 using Devart.SytaTor.Studio;
 using TraceProfiler.Wizard;
@@ -24,6 +25,9 @@ namespace Devart.SytaTor
 			ServiceManager.Options.RegisterOptionGroup(new SytaTorShellOptionGroup());
 			ServiceManager.Options.RegisterOptionGroup(new SytaTorRestoreDocumentsOptionGroup());
 			ServiceManager.ErrorReports.AddHandler(new CommonServiceErrorHandler());
+			ServiceManager.GetContainer(Constants.SqlProviderId).Register<IConnectionModelBuilder>(new ConnectionModelBuilder());
+			// The start page reads the server of a recent project through the provider's connection string builder.
+			ServiceManager.GetService<IDatabaseProviderService>().Register(new DatabaseProvider(Constants.SqlProviderId, kind => new System.Data.Common.DbConnectionStringBuilder()));
 			// NewSql, NewQuery and NewQueryProfilerTool create their documents with an empty editor factory id.
 			((DocumentService)ServiceManager.Documents).RegisterFactory(Guid.Empty, (source, view) =>
 				view == "Code" ? new SqlDocument(Convert.ToString(source)) : new DocumentBase(Convert.ToString(source), view, Guid.Empty));
@@ -78,6 +82,7 @@ namespace Devart.SytaTor
 				commandTarget.RegisterCommandHandlers("ProfileServerEvents", "ServerEventProfiler", ProfileServerEvents_Invoke);
 				commandTarget.RegisterCommandHandlers("ProfileServerEventsMenu", "Database", ProfileServerEvents_Invoke);
 				commandTarget.RegisterCommandHandlers(EventsProfilerShell.EventsProfilerOpenFile, "Standard", EventsProfilerOpenFile_Invoke);
+				TraceCommands.Register(commandTarget);
 			}
 		}
 
@@ -101,11 +106,12 @@ namespace Devart.SytaTor
 				{
 					return;
 				}
+				TraceLaunchArgs model;
 				using (Stream stream = File.OpenRead(dialog.FileName))
 				{
-					ProfilerDocumentSerializer.Instance.Load(stream);
+					model = TraceDocument.OpenProject(stream);
 				}
-				// TODO: Profiler projects: save and open *.ssp, reopen the wizard from a project, recent projects
+				new TraceProfilerWizard(ServiceManager.GetContainer(Constants.SqlProviderId), null, model).ShowWizard(ServiceManager.MainWindow);
 			}
 		}
 	}

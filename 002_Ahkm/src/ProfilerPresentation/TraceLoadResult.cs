@@ -1,6 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using Devart;
+using Devart.Data.SqlServer;
+using Devart.SytaTor.SqlServer.Trace;
+using Ahkm;
 using Devart.SytaTor.SqlServer.Trace.Template;
 using FileLogging;
 
@@ -9,6 +14,11 @@ using FileLogging;
 /// </summary>
 internal class TraceLoadResult
 {
+	/// <summary>
+	/// The Application Name of the profiler's own connections; the session leaves their batches out.
+	/// </summary>
+	internal const string ClientAppName = "sytaTor Events Profiler";
+
 	private ConnectionModel connection;
 	private FileTargetOptions fileOptions;
 
@@ -24,9 +34,22 @@ internal class TraceLoadResult
 
 	public IEnumerable<ActionDescriptor> Actions { get; private set; }
 
+	/// <summary>
+	/// The name of the event session on the server; its event_file target has the same name.
+	/// </summary>
+	public string SessionName { get; private set; }
+
 	public ConnectionModel GetConnection()
 	{
 		return connection;
+	}
+
+	/// <summary>
+	/// The connection of a session read from a profiler project.
+	/// </summary>
+	public void SetConnection(ConnectionModel value)
+	{
+		connection = value;
 	}
 
 	/// <summary>
@@ -37,6 +60,53 @@ internal class TraceLoadResult
 		Guard.ArgumentNotNullOrEmpty(connectionString, "connectionString");
 		connection = new ConnectionModel { ConnectionString = connectionString };
 		fileOptions = options;
-		// TODO: Trace execution: the session is created, the trace document listens and shows events
+		SessionName = "sytaTor_" + Guid.NewGuid().ToString("N");
+		using (SqlConnection sqlConnection = new SqlConnection(connectionString))
+		{
+			sqlConnection.Open();
+			using (SqlCommand command = new SqlCommand(BuildSessionText(), sqlConnection))
+			{
+				command.ExecuteNonQuery();
+			}
+		}
+	}
+
+	/// <summary>
+	/// CREATE EVENT SESSION: the events with their actions and filters, and the event_file target.
+	/// </summary>
+	private string BuildSessionText()
+	{
+		StringBuilder text = new StringBuilder();
+		text.AppendFormat("CREATE EVENT SESSION [{0}] ON SERVER", SessionName);
+		string actions = string.Join(", ", Actions.Select(a => a.GetPackageName() + "." + a.Name));
+		string separator = " ";
+		foreach (EventDefinition eventDefinition in Events)
+		{
+			PredicateExpression filter = eventDefinition.GetPredicates();
+			// The session adds the exclusion of the profiler's own connections to each filter.
+			if (filter != null && filter.ExceedsMaxLength())
+			{
+				throw new XEventException(string.Format("The filter of the event '{0}' is too long.", eventDefinition.Name));
+			}
+			text.AppendFormat("{0}\r\nADD EVENT {1}.{2} (", separator, eventDefinition.GetPackage().Name, eventDefinition.Name);
+			if (actions.Length > 0)
+			{
+				text.AppendFormat("ACTION ({0}) ", actions);
+			}
+			text.Append("WHERE ");
+			if (filter != null && filter.Count() > 0)
+			{
+				text.Append(filter).Append(" AND ");
+			}
+			text.AppendFormat("sqlserver.client_app_name <> N'{0}')", ClientAppName);
+			separator = ",";
+		}
+		text.AppendFormat("\r\nADD TARGET package0.event_file (SET filename = N'{0}', max_file_size = {1}", SessionName, fileOptions.MaxFileSize);
+		if (fileOptions.RolloverFileEnabled)
+		{
+			text.AppendFormat(", max_rollover_files = {0}", fileOptions.MaxRolloverFiles);
+		}
+		text.Append(")\r\nWITH (MAX_DISPATCH_LATENCY = 1 SECONDS)");
+		return text.ToString();
 	}
 }

@@ -20,6 +20,11 @@ namespace Devart.SytaTor.StartPage.ViewModels
         #region Fields
         private const string DevartRss = "https://www.news-feed.example/rss";
 
+        /// <summary>
+        /// The news feed address: the appSettings key "NewsFeed", else DevartRss.
+        /// </summary>
+        internal static string FeedAddress = System.Configuration.ConfigurationManager.AppSettings["NewsFeed"] ?? DevartRss;
+
         private List<SyndicationItem> rssList = new List<SyndicationItem>(10);
         /// <summary>
         /// Starts at -1 so the first NextRss lands on index 0.
@@ -251,7 +256,7 @@ namespace Devart.SytaTor.StartPage.ViewModels
             }
 
             this.rssList.Clear();
-            string rssUrl = DevartRss;
+            string rssUrl = FeedAddress;
             XmlReader reader = null;
             try
             {

@@ -50,12 +50,12 @@ namespace Devart.SytaTor.SqlServer
 			Guard.ArgumentNotNull(session, "session");
 			this.session = session;
 			WriteHistory(controller);
-			// TODO: Trace execution: the session is created, the trace document listens and shows events
+			OpenTrace();
 		}
 
 		public void ListenEvents()
 		{
-			// TODO: Trace execution: the session is created, the trace document listens and shows events
+			StartTrace();
 		}
 	}
 }

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Linq;
+using Ahkm;
+using Devart.Shell;
+using Devart.SytaTor;
+using Devart.SytaTor.SqlServer;
+using Devart.SytaTor.SqlServer.Trace.Template;
+using TraceProfiler.Wizard;
+using Xunit;
+
+namespace SytaTor.Tests
+{
+	public class ProfilerProjectTests
+	{
+		private static XmlProfilerDocument CreateDocument(DateTime stopAt)
+		{
+			XmlProfilerDocument document = new XmlProfilerDocument();
+			document.ConnectionModel = new ConnectionSerializer(new ConnectionModel { ConnectionString = "Data Source=ProjectTests;Initial Catalog=master" });
+			XmlEvent xmlEvent = new XmlEvent { Name = "sql_batch_completed", Package = new XmlPackage { Name = "sqlserver", Id = Guid.NewGuid(), ModuleId = "m1" } };
+			xmlEvent.Predicates.Add(new XmlPredicate
+			{
+				Source = new XmlEventColumn { Name = "duration", Type = new XmlType { Name = "uint64", PackageName = "package0" } },
+				Comparator = new XmlPredicateComparator { Name = ">" },
+				Pattern = "1000"
+			});
+			xmlEvent.Predicates.Add(new XmlPredicateOperator { Name = "AndNot" });
+			xmlEvent.Predicates.Add(new XmlPredicate
+			{
+				Source = new XmlPredicateSource { Name = "database_name", PackageName = "sqlserver", ModuleId = "m1", Type = new XmlType { Name = "unicode_string", PackageName = "package0" } },
+				Comparator = new XmlPredicateComparator { Name = "equal_unicode_string", PackageName = "package0", ModuleId = "m0" },
+				Pattern = "tempdb"
+			});
+			document.Session.Events.Add(xmlEvent);
+			document.Session.Actions.Add(new XmlAction { Name = "sql_text", PackageName = "sqlserver", ModuleId = "m1" });
+			document.Columns.Add(new XmlColumn { Name = "duration", TypeName = typeof(long).FullName });
+			document.SessionSettings = new XmlSessionSettings { MaxFileSize = 7, RolloverFileEnabled = true, MaxRolloverFiles = 4 };
+			document.StopSessionSettings = new XmlStopSessionSettings { StopTraceEnabled = true, StopTraceAt = stopAt };
+			document.TraceFile = new XmlTraceFile { FileName = "trace.pdtf" };
+			return document;
+		}
+
+		private static TraceLaunchArgs Open(XmlProfilerDocument document)
+		{
+			MemoryStream stream = new MemoryStream();
+			ProfilerDocumentSerializer.Instance.Save(stream, document);
+			return TraceDocument.OpenProject(new MemoryStream(stream.ToArray()));
+		}
+
+		[Fact]
+		public void SavedProjectOpensWithTheSameSessionAndSettings()
+		{
+			DateTime stopAt = DateTime.Now.AddDays(1);
+			TraceLaunchArgs first = Open(CreateDocument(stopAt));
+
+			TraceLaunchArgs second = Open(TraceDocument.CreateProject(first.GetSession(), first));
+
+			EventDefinition eventDefinition = second.GetSession().Events.Single();
+			Assert.Equal("sqlserver.sql_batch_completed", eventDefinition.GetPackage().Name + "." + eventDefinition.Name);
+			Assert.Equal("(duration > (1000) AND NOT [m0].package0.equal_unicode_string([m1].sqlserver.database_name,N'tempdb'))", eventDefinition.GetPredicates().ToString());
+			Assert.Equal("sql_text", second.GetSession().Actions.Single().Name);
+			Assert.Equal(typeof(long), second.aRS9()["duration"]);
+			Assert.Equal(new[] { 7, 4 }, new[] { second.SessionSettings.MaxFileSize, second.SessionSettings.MaxRolloverFiles });
+			Assert.True(second.SessionSettings.RolloverFileEnabled);
+			Assert.True(second.StopTraceEnabled);
+			Assert.Equal(stopAt, second.StopTraceAt);
+			Assert.Equal("trace.pdtf", second.GetTraceFileName());
+			Assert.Equal("Data Source=ProjectTests;Initial Catalog=master", second.GetSession().GetConnection().ConnectionString);
+		}
+
+		[Fact]
+		public void StopTimeInThePastTurnsStopOff()
+		{
+			TraceLaunchArgs model = Open(CreateDocument(DateTime.Now.AddDays(-1)));
+
+			Assert.False(model.StopTraceEnabled);
+		}
+
+		[Fact]
+		public void WizardReopensFromTheProject()
+		{
+			TraceLaunchArgs model = Open(CreateDocument(DateTime.Now.AddDays(1)));
+			TraceProfilerWizard wizard = new TraceProfilerWizard(ServiceManager.GetContainer(Constants.SqlProviderId), null, model);
+
+			wizard.Data.LoadFromModel(model);
+
+			Assert.Equal("ProjectTests", wizard.Data.GetDataConnection().ConnectionSupport.ConnectionString.Split(';')[0].Split('=')[1]);
+			Assert.True(wizard.Data.GetEventSelection().Events.Single().Checked);
+			var rows = wizard.Data.GetFilterSelection().GetFilterRows();
+			Assert.Equal(2, rows.Count);
+			Assert.Equal("AND NOT", rows[1].Operator.ToString());
+			Assert.Equal("tempdb", rows[1].Pattern);
+			Assert.True(wizard.Data.GetActionSelection().Actions.Single().Checked);
+			Assert.Equal("trace.pdtf", wizard.Data.GetTraceSettings().TraceFileName);
+			Assert.Equal(4, wizard.Data.GetTraceSettings().MaxRolloverFiles);
+			Assert.True(wizard.Data.GetEventSelection().ShowOnlyCheckedEvents);
+		}
+	}
+}

@@ -1,0 +1,237 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Devart.Shell;
+using Devart.SytaTor;
+using Devart.SytaTor.Common.SqlServer;
+using Devart.SytaTor.SqlServer;
+using Devart.SytaTor.SqlServer.Trace.Filter;
+using Devart.SytaTor.SqlServer.Trace.Template;
+using Devart.SytaTor.SqlServer.Trace.Views;
+using EventLog;
+using ProfilerPresentation;
+using TraceProfiler.Wizard;
+using Xunit;
+
+namespace SytaTor.Tests
+{
+	/// <summary>
+	/// The trace wizard's pages behind the licence check: the wizard is built (its licence check
+	/// refuses) and its pages and controller are driven without showing or executing it.
+	/// </summary>
+	public class TraceWizardTests
+	{
+		private const string ConnectionString = "Data Source=WizardTests;Initial Catalog=master;Application Name=WizardTests";
+
+		private static IDataConnection Connect()
+		{
+			return SytaTorUtils.CreateConnection(Constants.SqlProviderId, Guid.NewGuid(), "WizardTests", null, ConnectionString, null,
+				ConnectionCreationOptions.SuppressConnectionEvents, true);
+		}
+
+		private static TraceProfilerWizard CreateWizard(bool open = true)
+		{
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			IDataConnection connection = Connect();
+			if (open)
+			{
+				connection.ConnectionSupport.Open();
+			}
+			return new TraceProfilerWizard(ServiceManager.GetContainer(Constants.SqlProviderId), connection, null);
+		}
+
+		/// <summary>
+		/// Shows a page and pumps the messages until its model has loaded.
+		/// </summary>
+		private static void Enter(TraceProfilerWizard wizard, string pageId)
+		{
+			wizard.ShowPage(pageId, true);
+			Wait(() => !wizard.Data.HasUnsavedChanges());
+		}
+
+		private static void Wait(Func<bool> done)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done() && watch.Elapsed < TimeSpan.FromSeconds(20))
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			Application.DoEvents();
+			Assert.True(done());
+		}
+
+		private static ProfilerTemplate Template(TraceProfilerWizard wizard, string name)
+		{
+			return (ProfilerTemplate)wizard.Data.GetTraceSettings().GetTraceTemplates().First(t => t.Name == name && t.GetServerVersionNumber() >= 13000000);
+		}
+
+		[Fact]
+		public void LicenceRefusalKeepsTheWizardFromShowingAndExecuting()
+		{
+			TraceProfilerWizard wizard = CreateWizard(false);
+
+			Assert.False(wizard.IsLicensed);
+			Assert.Equal(DialogResult.Cancel, wizard.ShowWizard());
+			Assert.False(wizard.Execute());
+			Assert.Equal(MessageBoxIcon.Warning, ServiceManager.Messages.LastIcon);
+		}
+
+		[Fact]
+		public void GeneralPageListsTheTemplatesOfTheServerBandAndLoadsTheLegacyTemplate()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+
+			var templates = wizard.Data.GetTraceSettings().GetTemplatesForCurrentServer();
+			Assert.NotEmpty(templates);
+			Assert.All(templates, t => Assert.InRange(t.GetServerVersionNumber(), 13000000, 13999999));
+			Assert.Equal(1, wizard.Data.GetTraceSettings().GetLegacyTemplate().ServerVersion);
+			// Without a launch model the legacy template's events are put in the (not yet loaded) list, checked.
+			Assert.NotEmpty(wizard.Data.GetEventSelection().Events);
+			Assert.All(wizard.Data.GetEventSelection().Events, e => Assert.True(e.Checked));
+		}
+
+		[Fact]
+		public void GeneralPageChecksTheTraceFileOneProblemAtATime()
+		{
+			TraceProfilerWizard wizard = CreateWizard(false);
+			var settings = wizard.Data.GetTraceSettings();
+			string folder = Path.Combine(Path.GetTempPath(), "WizardTests" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(folder, "taken.pdtf"));
+			try
+			{
+				Action<string, string> check = (file, expected) =>
+				{
+					settings.TraceFileName = file;
+					settings.ValidateTraceFile();
+					Assert.Equal(expected, settings.TraceFileErrorText);
+				};
+				check(" ", SqlTraceSR.ChooseTraceFile);
+				check(Path.Combine(folder, "trace.txt"), string.Format(SqlTraceSR.WarningTextSpecifyName, ".pdtf"));
+				check(Path.Combine(folder, "missing", "trace.pdtf"), SqlTraceSR.WarningTextDirectoryNotExists);
+				// A folder already holds the name, so no file can be made there.
+				check(Path.Combine(folder, "taken.pdtf"), SqlTraceSR.NoPermissionToWriteCreateFile);
+				check(Path.Combine(folder, "trace.pdtf"), string.Empty);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
+		public void EventsPageLoadsTheCatalogKeepsTicksAndShowsOnlyCheckedOnes()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			EventSelection selection = wizard.Data.GetEventSelection();
+
+			Assert.True(selection.IsLoaded());
+			Assert.Contains(selection.Events, e => e.SystemName == "wait_info");
+			// The legacy template's events stay checked after the catalog replaced the list.
+			Assert.True(selection.HasSelectedEvents());
+			selection.UncheckAll();
+			selection.Events.First(e => e.SystemName == "wait_info").Checked = true;
+			EventsView view = (EventsView)selection.GetView();
+			view.Controls.OfType<CheckBox>().Single().Checked = true;
+			DataGridView grid = view.Controls.OfType<DataGridView>().Single();
+			Assert.Equal(new[] { "wait_info" }, ((System.Collections.IEnumerable)grid.DataSource).Cast<EventItem>().Select(e => e.SystemName));
+		}
+
+		[Fact]
+		public void ActionsPageKeepsTicksAcrossAReloadAndSyncsWithTheTemplate()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Actions");
+			var actions = wizard.Data.GetActionSelection();
+			Assert.NotEmpty(actions.Actions);
+			actions.UncheckAll();
+			actions.Actions.First(a => a.GetActionName() == "sql_text").Checked = true;
+
+			IDataConnection other = Connect();
+			wizard.Data.GetTraceSettings().SetConnection(other);
+			Assert.True(actions.NeedsReload());
+			Enter(wizard, "Actions");
+			Assert.Equal(new[] { "sql_text" }, actions.Actions.Where(a => a.Checked).Select(a => a.GetActionName()));
+
+			var settings = wizard.Data.GetTraceSettings();
+			settings.UseTemplate = true;
+			settings.SetSelectedTemplate(settings.GetTraceTemplates().First(t => t.Name == "Standard" && t.GetServerVersionNumber() >= 13000000));
+			actions.SyncCheckedActions();
+			Assert.Equal(((ProfilerTemplate)settings.GetSelectedTemplate()).Session.Actions.Select(a => a.Name).OrderBy(n => n), actions.Actions.Where(a => a.Checked).Select(a => a.GetActionName()).OrderBy(n => n));
+		}
+
+		[Fact]
+		public void LoadFromTemplateReportsAnActionTheServerLacks()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			Enter(wizard, "Actions");
+			ProfilerTemplate template = Template(wizard, "Standard");
+			template.Session.Actions[0].Name = "no_such_action";
+
+			InvalidOperationException error = Assert.Throws<InvalidOperationException>(() => wizard.Data.LoadFromTemplate(template));
+			Assert.Contains("no_such_action", error.Message);
+		}
+
+		[Fact]
+		public void FiltersPageBuildsTemplateRowsAndValidatesFirstAndLaterRows()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			wizard.Data.LoadFromTemplate(Template(wizard, "Standard"));
+			var filters = wizard.Data.GetFilterSelection();
+			EventFilter row = filters.GetFilterRows().Single();
+			Assert.Equal("sql_batch_completed", row.Event.SystemName);
+			Assert.Equal("tempdb", row.Pattern);
+			Enter(wizard, "Filters");
+			string caption;
+			string text;
+			Assert.True(filters.TryValidateFilter(row, out caption, out text));
+
+			// A first row may carry only NOT.
+			row.Operator = new FilterOperator(PredicateOperatorName.And);
+			Assert.False(filters.TryValidateFilter(row, out caption, out text));
+			Assert.Equal("Operator", caption);
+			row.Operator = FilterOperator.Empty;
+			// A later row of the same event needs an operator joining it to the one before.
+			EventFilter later = new EventFilter { Event = row.Event, Operator = FilterOperator.Empty, Source = row.Source, Comparator = row.Comparator, Pattern = "master" };
+			filters.GetFilterRows().Add(later);
+			Assert.False(filters.TryValidateFilter(later, out caption, out text));
+			Assert.False(filters.AreFiltersValid());
+			later.Operator = new FilterOperator(PredicateOperatorName.Or);
+			Assert.True(filters.TryValidateFilter(later, out caption, out text));
+			// An all-events row after an event's row is not the first row of the grid.
+			EventFilter all = new EventFilter { Event = EventItem.AnyEvent, Operator = FilterOperator.Empty, Source = row.Source, Comparator = row.Comparator, Pattern = "x" };
+			filters.GetFilterRows().Add(all);
+			Assert.False(filters.TryValidateFilter(all, out caption, out text));
+		}
+
+		[Fact]
+		public void ColumnsPageListsTheCheckedEventsColumnsAndGlobalFields()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			Enter(wizard, "Actions");
+			wizard.Data.LoadFromTemplate(Template(wizard, "Standard"));
+			Enter(wizard, "Columns");
+			ColumnSelection columns = wizard.Data.GetColumnSelection();
+
+			Assert.Contains(columns.GetColumnItems(), c => !c.IsActionSource() && c.GetName() == "batch_text");
+			Assert.Contains(columns.GetColumnItems(), c => c.IsActionSource() && c.GetName() == "session_id");
+			// The template's columns are the selected ones, ticked in the view's list.
+			Assert.True(columns.HasSelectedColumns());
+			CheckedListBox list = ((ColumnsView)columns.GetView()).Controls.OfType<CheckedListBox>().Single();
+			Assert.Contains(list.CheckedItems.Cast<EventColumns.EventColumnItem>(), c => c.GetName() == "batch_text");
+		}
+	}
+}
