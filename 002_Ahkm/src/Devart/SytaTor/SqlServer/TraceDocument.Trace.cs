@@ -65,7 +65,7 @@ namespace Devart.SytaTor.SqlServer
 			}
 			connection = new SqlConnection(session.GetConnection().ConnectionString);
 			connection.Open();
-			using (SqlCommand command = new SqlCommand("SELECT o.module_guid, p.name AS package, o.name FROM sys.dm_xe_objects o JOIN sys.dm_xe_packages p ON p.guid = o.package_guid WHERE o.object_type = 'target' AND o.name = @name", connection))
+			using (SqlCommand command = new SqlCommand("SELECT p.module_guid, p.name AS package, o.name FROM sys.dm_xe_objects o JOIN sys.dm_xe_packages p ON p.guid = o.package_guid WHERE o.object_type = 'target' AND o.name = @name", connection))
 			{
 				command.Parameters.Add("@name", "event_file");
 				using (SqlDataReader reader = command.ExecuteReader())

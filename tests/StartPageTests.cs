@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Devart.SytaTor.StartPage.ViewModels;
+using Xunit;
+
+namespace SytaTor.Tests
+{
+	/// <summary>
+	/// The start page parts that run without WPF: the news feed and the command view model. StartPageViewModel
+	/// needs a WPF runtime to construct (ResourceDictionary, brushes, XAML logo), so its visibility rules are not
+	/// run here.
+	/// </summary>
+	public class StartPageTests : IDisposable
+	{
+		private readonly string feedFile = Path.Combine(Path.GetTempPath(), "StartPageTests-" + Guid.NewGuid().ToString("N") + ".xml");
+		private readonly string savedAddress = RssViewModel.FeedAddress;
+		private readonly RssViewModel rss;
+
+		public StartPageTests()
+		{
+			RssViewModel.FeedAddress = feedFile;
+			rss = new RssViewModel();
+		}
+
+		public void Dispose()
+		{
+			rss.Dispose();
+			RssViewModel.FeedAddress = savedAddress;
+			File.Delete(feedFile);
+		}
+
+		private void WriteFeed(string items)
+		{
+			File.WriteAllText(feedFile, "<rss version=\"2.0\"><channel><title>News</title><link>http://news.test/</link><description>news</description>"
+				+ items + "</channel></rss>");
+		}
+
+		private static string Item(string title, string link, string date = "Tue, 05 Mar 2024 10:30:00 GMT")
+		{
+			return "<item>" + (title == null ? "" : "<title>" + title + "</title>") + (link == null ? "" : "<link>" + link + "</link>")
+				+ "<pubDate>" + date + "</pubDate></item>";
+		}
+
+		/// <summary>What the background worker runs when the timer ticks.</summary>
+		private void Load()
+		{
+			typeof(RssViewModel).GetMethod("LoadRss", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(rss, null);
+		}
+
+		[Fact]
+		public void FeedLoadsFromTheSettingAndRotatesWithWrapAround()
+		{
+			WriteFeed(Item("First", "http://news.test/1") + Item("Second", "http://news.test/2") + Item("Third", "http://news.test/3"));
+			Load();
+			rss.NextCommand.Execute(null);
+			Assert.Equal("First", rss.RssString);
+			Assert.Equal("http://news.test/1", rss.RssUrl);
+			rss.PrevCommand.Execute(null);
+			Assert.Equal("Third", rss.RssString);
+			Assert.Equal("http://news.test/3", rss.RssUrl);
+			rss.NextCommand.Execute(null);
+			Assert.Equal("First", rss.RssString);
+		}
+
+		[Fact]
+		public void ItemsWithoutTitleOrLinkAreLeftOut()
+		{
+			WriteFeed(Item("First", "http://news.test/1") + Item("No link", null) + Item(null, "http://news.test/untitled") + Item("Last", "http://news.test/4"));
+			Load();
+			rss.NextCommand.Execute(null);
+			rss.NextCommand.Execute(null);
+			Assert.Equal("Last", rss.RssString);
+			rss.NextCommand.Execute(null);
+			Assert.Equal("First", rss.RssString);
+		}
+
+		[Fact]
+		public void FailedLoadDisablesTheFeed()
+		{
+			Load();
+			WriteFeed(Item("First", "http://news.test/1"));
+			Load();
+			rss.NextCommand.Execute(null);
+			Assert.Null(rss.RssString);
+		}
+
+		[Fact]
+		public void FeedWithNonRfcDateLoads()
+		{
+			WriteFeed(Item("Dated", "http://news.test/1", "2024-03-05 10:30:00"));
+			Load();
+			rss.NextCommand.Execute(null);
+			Assert.Equal("Dated", rss.RssString);
+		}
+
+		[Fact]
+		public void CommandNameDropsAccessKeys()
+		{
+			CommandViewModel command = new CommandViewModel { Name = "&Open Project" };
+			Assert.Equal("Open Project", command.Name);
+		}
+
+		[Fact]
+		public void ImageWithoutIdIsNotLoadedAndHotImageFallsBackToIt()
+		{
+			CommandViewModel command = new CommandViewModel();
+			Assert.Null(command.Image);
+			object image = new object();
+			string changed = null;
+			command.PropertyChanged += (s, e) => changed = e.PropertyName;
+			command.Image = image;
+			Assert.Equal("Image", changed);
+			Assert.Same(image, command.ImageHot);
+		}
+	}
+}
