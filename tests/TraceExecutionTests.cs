@@ -8,6 +8,7 @@ using Devart.Shell;
 using Devart.SytaTor;
 using Devart.SytaTor.Common.SqlServer;
 using Devart.SytaTor.SqlServer;
+using Devart.SytaTor.SqlServer.Trace.Filter;
 using FileLogging;
 using SqlServerXEvents;
 using TraceProfiler.Wizard;
@@ -60,6 +61,8 @@ namespace SytaTor.Tests
 			XEventsMetadataReader reader = new XEventsMetadataReader(Connect().ConnectionSupport);
 			EventDefinition[] events = reader.GetEvents().Where(e => e.GetPackage().Name == "sqlserver" &&
 				(e.Name == "sql_batch_starting" || e.Name == "sql_batch_completed")).GroupBy(e => e.Name).Select(g => g.First()).ToArray();
+			events.First(e => e.Name == "sql_batch_completed").SetFilter(new PredicateExpression().AddPredicate(
+				reader.GetPredicateSources().First(p => p.Name == "database_name"), reader.GetPredicateComparers().First(c => c.Name == "="), "master"));
 			return new TraceLoadResult(events, reader.GetActions().Where(a => a.Name == "client_app_name"));
 		}
 
@@ -77,6 +80,8 @@ namespace SytaTor.Tests
 					command.ExecuteScalar();
 				}
 				Assert.Equal("client_app_name", Convert.ToString(Scalar(other, "SELECT a.name FROM sys.server_event_session_actions a JOIN sys.server_event_sessions s ON s.event_session_id = a.event_session_id WHERE s.name = @name", session.SessionName)));
+				Assert.Contains("(sqlserver.database_name = N'master') AND sqlserver.client_app_name <> N'" + TraceLoadResult.ClientAppName + "'",
+					Convert.ToString(Scalar(other, "SELECT e.predicate FROM sys.server_event_session_events e JOIN sys.server_event_sessions s ON s.event_session_id = e.event_session_id WHERE s.name = @name AND e.name = 'sql_batch_completed'", session.SessionName)));
 			}
 			document.ReadNewEvents();
 
