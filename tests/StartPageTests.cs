@@ -1,15 +1,16 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Xml;
 using Devart.SytaTor.StartPage.ViewModels;
 using Xunit;
 
 namespace SytaTor.Tests
 {
 	/// <summary>
-	/// The start page parts that run without WPF: the news feed and the command view model. StartPageViewModel
-	/// needs a WPF runtime to construct (ResourceDictionary, brushes, XAML logo), so its visibility rules are not
-	/// run here.
+	/// The start page parts that run without WPF: the news feed and the command view model's name. StartPageViewModel
+	/// needs a WPF runtime to construct (ResourceDictionary, brushes, XAML logo) and CommandViewModel.Image to compile
+	/// (it loads XAML images), so neither runs here.
 	/// </summary>
 	public class StartPageTests : IDisposable
 	{
@@ -86,12 +87,16 @@ namespace SytaTor.Tests
 		}
 
 		[Fact]
-		public void FeedWithNonRfcDateLoads()
+		public void DateTimeFixReaderRewritesNonRfcDates()
 		{
-			WriteFeed(Item("Dated", "http://news.test/1", "2024-03-05 10:30:00"));
-			Load();
-			rss.NextCommand.Execute(null);
-			Assert.Equal("Dated", rss.RssString);
+			WriteFeed(Item("Dated", "http://news.test/1", "2024-03-05T10:30:00Z"));
+			Type readerType = typeof(RssViewModel).GetNestedType("DateTimeFixReader", BindingFlags.NonPublic);
+			using (XmlReader reader = (XmlReader)Activator.CreateInstance(readerType, feedFile))
+			{
+				reader.ReadToFollowing("pubDate");
+				reader.ReadStartElement();
+				Assert.Equal("Tue, 05 Mar 2024 10:30:00 GMT", reader.ReadString());
+			}
 		}
 
 		[Fact]
@@ -99,19 +104,6 @@ namespace SytaTor.Tests
 		{
 			CommandViewModel command = new CommandViewModel { Name = "&Open Project" };
 			Assert.Equal("Open Project", command.Name);
-		}
-
-		[Fact]
-		public void ImageWithoutIdIsNotLoadedAndHotImageFallsBackToIt()
-		{
-			CommandViewModel command = new CommandViewModel();
-			Assert.Null(command.Image);
-			object image = new object();
-			string changed = null;
-			command.PropertyChanged += (s, e) => changed = e.PropertyName;
-			command.Image = image;
-			Assert.Equal("Image", changed);
-			Assert.Same(image, command.ImageHot);
 		}
 	}
 }

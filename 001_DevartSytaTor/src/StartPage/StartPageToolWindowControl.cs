@@ -61,7 +61,7 @@ namespace Devart.SytaTor.StartPage
       startPageViewModel.BuyCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.BuyOnlineUrl), "startpage");
       startPageViewModel.SupportCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.SupportUrl), "startpage");
       startPageViewModel.ForumCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.ForumUrl), "startpage");
-      startPageViewModel.HelpCommand = new SytaTorCommand("Help", "ShowContents");
+      startPageViewModel.HelpCommand = new SytaTorCommand("Standard", "ShowContents");
       startPageViewModel.DevartCommand = new OpenUrlCommand("www.softwarevendor.example", "startpage");
       startPageViewModel.FeedbackCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.SupportEmail), "startpage");
 
