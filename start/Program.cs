@@ -28,9 +28,10 @@ namespace SytaTor.Start
 				ServiceManager.Features.Available.Add(line);
 			}
 			bool wpf = Type.GetType("Mono.Runtime") == null;
-			SytaTorProduct.Load();
-			// The splash screen shows the product information, so it comes after the product is loaded.
+			// The splash screen shows the product information, so that is registered first; it is up while the rest loads.
+			SytaTorProduct.RegisterProductInfo();
 			Form splash = wpf ? ShowSplash() : null;
+			SytaTorProduct.Load();
 			ServiceManager.Messages.Interactive = true;
 			MainWindow mainWindow = new MainWindow();
 			ServiceManager.MainWindow = mainWindow;

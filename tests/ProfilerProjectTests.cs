@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Ahkm;
 using Devart.Shell;
 using Devart.SytaTor;
@@ -40,11 +41,16 @@ namespace SytaTor.Tests
 			return document;
 		}
 
-		private static TraceLaunchArgs Open(XmlProfilerDocument document)
+		private static MemoryStream Save(XmlProfilerDocument document)
 		{
 			MemoryStream stream = new MemoryStream();
 			ProfilerDocumentSerializer.Instance.Save(stream, document);
-			return TraceDocument.OpenProject(new MemoryStream(stream.ToArray()));
+			return new MemoryStream(stream.ToArray());
+		}
+
+		private static TraceLaunchArgs Open(XmlProfilerDocument document)
+		{
+			return TraceDocument.OpenProject(Save(document));
 		}
 
 		[Fact]
@@ -66,6 +72,30 @@ namespace SytaTor.Tests
 			Assert.Equal(stopAt, second.StopTraceAt);
 			Assert.Equal("trace.pdtf", second.GetTraceFileName());
 			Assert.Equal("Data Source=ProjectTests;Initial Catalog=master", second.GetSession().GetConnection().ConnectionString);
+		}
+
+		[Fact]
+		public void SaveWritesTheVersion()
+		{
+			XmlProfilerDocument loaded = ProfilerDocumentSerializer.Instance.Load(Save(CreateDocument(DateTime.Now)));
+
+			Assert.Equal("1.0", loaded.Version);
+		}
+
+		[Fact]
+		public void FileWithoutVersionIsReadWithTheLegacyConnectionReader()
+		{
+			ServiceManager.GetContainer(Constants.SqlProviderId).Register<IConnectionModelBuilder>(new ConnectionModelBuilder());
+			// The legacy reader finds the connection wherever it is, here inside the document.
+			string xml = "<SerializationModel><document><connection string=\"Data Source=old;Initial Catalog=db\" />"
+				+ "<session><events /><actions /></session></document></SerializationModel>";
+
+			XmlProfilerDocument loaded = ProfilerDocumentSerializer.Instance.Load(new MemoryStream(Encoding.UTF8.GetBytes(xml)));
+
+			Assert.True(string.IsNullOrEmpty(loaded.Version));
+			Assert.Equal("Data Source=old;Initial Catalog=db", loaded.ConnectionModel.Model.ConnectionString);
+			Assert.Empty(loaded.Session.Events);
+			Assert.Null(loaded.TraceFile);
 		}
 
 		[Fact]

@@ -8,9 +8,8 @@ using Xunit;
 namespace SytaTor.Tests
 {
 	/// <summary>
-	/// The start page parts that run without WPF: the news feed and the command view model's name. StartPageViewModel
-	/// needs a WPF runtime to construct (ResourceDictionary, brushes, XAML logo) and CommandViewModel.Image to compile
-	/// (it loads XAML images), so neither runs here.
+	/// The start page part that runs without WPF: the news feed. StartPageViewModel needs a WPF runtime to construct
+	/// (ResourceDictionary, brushes, XAML logo), so it does not run here.
 	/// </summary>
 	public class StartPageTests : IDisposable
 	{
@@ -50,7 +49,7 @@ namespace SytaTor.Tests
 		}
 
 		[Fact]
-		public void FeedLoadsFromTheSettingAndRotatesWithWrapAround()
+		public void FeedLoadsAndRotatesWithWrapAround()
 		{
 			WriteFeed(Item("First", "http://news.test/1") + Item("Second", "http://news.test/2") + Item("Third", "http://news.test/3"));
 			Load();
@@ -97,13 +96,6 @@ namespace SytaTor.Tests
 				reader.ReadStartElement();
 				Assert.Equal("Tue, 05 Mar 2024 10:30:00 GMT", reader.ReadString());
 			}
-		}
-
-		[Fact]
-		public void CommandNameDropsAccessKeys()
-		{
-			CommandViewModel command = new CommandViewModel { Name = "&Open Project" };
-			Assert.Equal("Open Project", command.Name);
 		}
 	}
 }

@@ -29,6 +29,7 @@ namespace SytaTor.Tests
 			{
 				ServiceManager.Features.Available.Add(feature);
 			}
+			SytaTorProduct.RegisterProductInfo();
 			SytaTorProduct.Load();
 		}
 
@@ -97,25 +98,19 @@ namespace SytaTor.Tests
 		}
 
 		[Fact]
-		public void NewQueryOpensADesignDocument()
-		{
-			Load("QueryBuilder");
-			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("NewQuery"));
-			IDocument document = ServiceManager.Documents.ActiveDocument;
-			Assert.Equal("Query1.sql", document.Moniker);
-			Assert.Equal(new[] { "Design" }, document.Views);
-			Assert.False(document is ISqlDocument);
-			Assert.NotNull(document.Window);
-		}
-
-		[Fact]
 		public void ToolCommandsForwardToTheirCommandsOrAreUnsupported()
 		{
 			Load("QueryBuilder", "DataComparer", "DataComparerUI");
 			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("NewSqlTool"));
 			Assert.IsType<SqlDocument>(ServiceManager.Documents.ActiveDocument);
+			// NewQueryTool forwards to NewQuery, which opens a query designer document.
 			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("NewQueryTool"));
-			Assert.Equal("Design", ((DocumentBase)ServiceManager.Documents.ActiveDocument).CurrentView);
+			DocumentBase query = (DocumentBase)ServiceManager.Documents.ActiveDocument;
+			Assert.Equal("Query1.sql", query.Moniker);
+			Assert.Equal(new[] { "Design" }, query.Views);
+			Assert.Equal("Design", query.CurrentView);
+			Assert.False(query is ISqlDocument);
+			Assert.NotNull(query.Window);
 			// DataComparisonTool forwards to DataComparisonMenu, which no module of this code registers.
 			Assert.Equal(CommandStatus.Unsupported, Invoke("DataComparisonTool"));
 			Assert.Equal(2, ServiceManager.Documents.Count());

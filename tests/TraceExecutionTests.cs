@@ -83,11 +83,20 @@ namespace SytaTor.Tests
 				Assert.Contains("(sqlserver.database_name = N'master') AND sqlserver.client_app_name <> N'" + TraceLoadResult.ClientAppName + "'",
 					Convert.ToString(Scalar(other, "SELECT e.predicate FROM sys.server_event_session_events e JOIN sys.server_event_sessions s ON s.event_session_id = e.event_session_id WHERE s.name = @name AND e.name = 'sql_batch_completed'", session.SessionName)));
 			}
+			// Auto scroll (the toolbar's AutoScrollWindow) keeps the newest row in view as events arrive.
+			CommandService commands = (CommandService)ServiceManager.Commands;
+			TraceCommands.Register(commands);
+			commands.InvokeCommand("AutoScrollWindow", "ServerEventProfiler", document);
+			Assert.True(document.AutoScroll);
 			document.ReadNewEvents();
 
 			DataGridViewRow[] rows = document.Grid.GridControl.Rows.Cast<DataGridViewRow>().ToArray();
 			Assert.Contains(rows, r => (string)r.Cells["name"].Value == "sql_batch_completed" && (string)r.Cells["batch_text"].Value == "SELECT 42" &&
 				(string)r.Cells["client_app_name"].Value == "OtherApp");
+			Assert.True(rows.Length > 1);
+			Assert.Equal(rows.Length - 1, document.Grid.GridControl.FirstDisplayedScrollingRowIndex);
+			commands.InvokeCommand("AutoScrollWindow", "ServerEventProfiler", document);
+			Assert.False(document.AutoScroll);
 			document.StopTrace();
 			Assert.False(document.IsRunning);
 			document.ClearTrace();

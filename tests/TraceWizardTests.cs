@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Ahkm;
 using Devart.Shell;
 using Devart.SytaTor;
 using Devart.SytaTor.Common.SqlServer;
@@ -13,6 +14,7 @@ using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.SytaTor.SqlServer.Trace.Views;
 using EventLog;
 using ProfilerPresentation;
+using SqlServerXEvents;
 using TraceProfiler.Wizard;
 using Xunit;
 
@@ -25,6 +27,10 @@ namespace SytaTor.Tests
 	public class TraceWizardTests
 	{
 		private const string ConnectionString = "Data Source=WizardTests;Initial Catalog=master;Application Name=WizardTests";
+
+		private FilterSourceItem source;
+
+		private ComparatorItem comparator;
 
 		private static IDataConnection Connect()
 		{
@@ -62,6 +68,43 @@ namespace SytaTor.Tests
 			}
 			Application.DoEvents();
 			Assert.True(done());
+		}
+
+		/// <summary>
+		/// A wizard (not opened) whose event list holds the given catalog events, checked, and the
+		/// source and comparator of "sqlserver.database_name = pattern" rows.
+		/// </summary>
+		private TraceProfilerWizard FilterWizard(params string[] names)
+		{
+			TraceProfilerWizard wizard = CreateWizard(false);
+			XEventsMetadataReader reader = new XEventsMetadataReader(Connect().ConnectionSupport);
+			foreach (string name in names)
+			{
+				EventItem item = new EventItem(reader.GetEvents().First(e => e.Name == name), wizard.Data.GetItemFactory());
+				item.Checked = true;
+				wizard.Data.GetEventSelection().Events.Add(item);
+			}
+			source = new FilterSourceItem(reader.GetPredicateSources().First(p => p.Name == "database_name"), wizard.Data.GetItemFactory());
+			comparator = new ComparatorItem(reader.GetPredicateComparers().First(c => c.Name == "="), wizard.Data.GetItemFactory());
+			return wizard;
+		}
+
+		private EventFilter AddRow(TraceProfilerWizard wizard, EventItem item, FilterOperator filterOperator, string pattern)
+		{
+			EventFilter row = new EventFilter { Event = item, Operator = filterOperator, Source = source, Comparator = comparator, Pattern = pattern };
+			wizard.Data.GetFilterSelection().GetFilterRows().Add(row);
+			return row;
+		}
+
+		private static string Predicate(EventItem item)
+		{
+			PredicateExpression predicate = ((EventDefinition)item).GetPredicates();
+			return predicate == null ? null : predicate.ToString();
+		}
+
+		private static string DatabaseIs(string pattern)
+		{
+			return "sqlserver.database_name = N'" + pattern + "'";
 		}
 
 		private static ProfilerTemplate Template(TraceProfilerWizard wizard, string name)
@@ -213,6 +256,96 @@ namespace SytaTor.Tests
 			EventFilter all = new EventFilter { Event = EventItem.AnyEvent, Operator = FilterOperator.Empty, Source = row.Source, Comparator = row.Comparator, Pattern = "x" };
 			filters.GetFilterRows().Add(all);
 			Assert.False(filters.TryValidateFilter(all, out caption, out text));
+		}
+
+		[Fact]
+		public void BuildModelWithoutAnAllEventsRowGivesEachEventOnlyItsOwnRows()
+		{
+			TraceProfilerWizard wizard = FilterWizard("sql_batch_starting", "sql_batch_completed", "wait_info");
+			EventItem[] events = wizard.Data.GetEventSelection().Events.ToArray();
+			events[2].Checked = false;
+			AddRow(wizard, events[0], null, "a");
+			AddRow(wizard, events[0], new FilterOperator(PredicateOperatorName.And), "b");
+			AddRow(wizard, events[2], null, "c");
+
+			TraceLoadResult result = wizard.Data.BuildModel();
+			Assert.Equal(new[] { "sql_batch_starting", "sql_batch_completed" }, result.Events.Select(e => e.Name));
+			Assert.Equal("(" + DatabaseIs("a") + " AND " + DatabaseIs("b") + ")", Predicate(events[0]));
+			Assert.Null(Predicate(events[1]));
+			// The unchecked event's rows still set its filter, though it is left out of the session.
+			Assert.Equal("(" + DatabaseIs("c") + ")", Predicate(events[2]));
+		}
+
+		[Fact]
+		public void BuildModelGivesEveryCheckedEventItsOwnCopyOfTheAllEventsRows()
+		{
+			TraceProfilerWizard wizard = FilterWizard("sql_batch_starting", "sql_batch_completed", "wait_info");
+			EventItem[] events = wizard.Data.GetEventSelection().Events.ToArray();
+			events[2].Checked = false;
+			AddRow(wizard, EventItem.AnyEvent, null, "x");
+			AddRow(wizard, EventItem.AnyEvent, new FilterOperator(PredicateOperatorName.Or), "y");
+
+			wizard.Data.BuildModel();
+			Assert.Equal("(" + DatabaseIs("x") + " OR " + DatabaseIs("y") + ")", Predicate(events[0]));
+			Assert.Equal(Predicate(events[0]), Predicate(events[1]));
+			Assert.NotSame(((EventDefinition)events[0]).GetPredicates(), ((EventDefinition)events[1]).GetPredicates());
+			Assert.Null(Predicate(events[2]));
+		}
+
+		[Fact]
+		public void BuildModelJoinsTheAllEventsRowsWithEachEventsOwnRows()
+		{
+			TraceProfilerWizard wizard = FilterWizard("sql_batch_starting", "sql_batch_completed");
+			EventItem[] events = wizard.Data.GetEventSelection().Events.ToArray();
+			// The all-events row leads without an operator (the empty one of the grid): it goes first,
+			// and the event's own row joins it with its operator.
+			AddRow(wizard, EventItem.AnyEvent, FilterOperator.Empty, "x");
+			AddRow(wizard, events[0], new FilterOperator(PredicateOperatorName.And), "a");
+			wizard.Data.BuildModel();
+			Assert.Equal("(" + DatabaseIs("x") + " AND " + DatabaseIs("a") + ")", Predicate(events[0]));
+			// A checked event without rows of its own gets the all-events rows alone.
+			Assert.Equal("(" + DatabaseIs("x") + ")", Predicate(events[1]));
+
+			// After an event's row the all-events row carries the operator: the event's rows go first.
+			// The build then clears that operator, so the event without rows gets a valid copy.
+			wizard.Data.GetFilterSelection().GetFilterRows().Clear();
+			AddRow(wizard, events[0], null, "a");
+			EventFilter common = AddRow(wizard, EventItem.AnyEvent, new FilterOperator(PredicateOperatorName.Or), "x");
+			wizard.Data.BuildModel();
+			Assert.Equal("(" + DatabaseIs("a") + " OR " + DatabaseIs("x") + ")", Predicate(events[0]));
+			Assert.Equal("(" + DatabaseIs("x") + ")", Predicate(events[1]));
+			Assert.False(FilterOperator.IsSet(common.Operator));
+		}
+
+		[Fact]
+		public void FilterRowOperatorsLeadWithNotOnlyAndComeBackFromTheSession()
+		{
+			TraceProfilerWizard wizard = FilterWizard("sql_batch_completed");
+			EventItem item = wizard.Data.GetEventSelection().Events.Single();
+			var filters = wizard.Data.GetFilterSelection();
+			string caption;
+			string text;
+			EventFilter first = AddRow(wizard, item, new FilterOperator(PredicateOperatorName.Not), "a");
+			EventFilter later = AddRow(wizard, item, new FilterOperator(PredicateOperatorName.Not), "b");
+			Assert.True(filters.TryValidateFilter(first, out caption, out text));
+			// NOT alone does not join a row to the one before.
+			Assert.False(filters.TryValidateFilter(later, out caption, out text));
+			Assert.Equal("Operator", caption);
+			later.Operator = new FilterOperator(PredicateOperatorName.AndNot);
+			Assert.True(filters.TryValidateFilter(later, out caption, out text));
+
+			TraceLoadResult result = wizard.Data.BuildModel();
+			Assert.Equal("(NOT " + DatabaseIs("a") + " AND NOT " + DatabaseIs("b") + ")", Predicate(item));
+			// Reopened on the session, each operator is put back on the row it leads.
+			result.SetConnection(new ConnectionModel { ConnectionString = ConnectionString });
+			TraceProfilerWizard reopened = CreateWizard(false);
+			reopened.Data.LoadFromModel(new TraceLaunchArgs(result, wizard.Data));
+			Assert.Equal(new[] { "NOT a", "AND NOT b" }, reopened.Data.GetFilterSelection().GetFilterRows().Select(r => r.Operator + " " + r.Pattern));
+
+			// Behind an all-events row the event's first row is a later row and needs a joining operator.
+			filters.GetFilterRows().Insert(0, new EventFilter { Event = EventItem.AnyEvent, Source = source, Comparator = comparator, Pattern = "x" });
+			Assert.False(filters.TryValidateFilter(first, out caption, out text));
+			Assert.True(filters.TryValidateFilter(filters.GetFilterRows()[0], out caption, out text));
 		}
 
 		[Fact]

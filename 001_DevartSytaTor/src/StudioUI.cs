@@ -940,7 +940,9 @@ namespace Devart.SytaTor
                 commandTarget.RegisterCommandHandlers("FindData", "Standard", FindData_Invoke, ToolCommand_Update);
             }
             if (ServiceManager.Features.IsAvailable("DataGenerator"))
+            {
                 commandTarget.RegisterCommandHandlers("DataGeneratorTool", "Standard", DataGeneratorTool_Invoke, ToolCommand_Update);
+            }
 		}
 
 		/// <summary>

@@ -14,14 +14,19 @@ using TraceProfiler.Wizard;
 namespace Devart.SytaTor
 {
 	/// <summary>
-	/// The product's start class: the shell calls Load once, which registers the product's information, options,
-	/// error handler, documents, tool windows, commands, menus, toolbars and handlers.
+	/// The product's start class: the shell calls RegisterProductInfo, shows its splash screen (which reads that
+	/// information), then calls Load once, which registers the product's options, error handler, documents, tool
+	/// windows, commands, menus, toolbars and handlers.
 	/// </summary>
 	public static class SytaTorProduct
 	{
-		public static void Load()
+		public static void RegisterProductInfo()
 		{
 			ServiceManager.Shell.ProductInfo = new ProductInfo();
+		}
+
+		public static void Load()
+		{
 			ServiceManager.Options.RegisterOptionGroup(new SytaTorShellOptionGroup());
 			ServiceManager.Options.RegisterOptionGroup(new SytaTorRestoreDocumentsOptionGroup());
 			ServiceManager.ErrorReports.AddHandler(new CommonServiceErrorHandler());

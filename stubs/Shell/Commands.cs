@@ -50,10 +50,8 @@ namespace Devart.Shell
 	public interface ICommand
 	{
 		string Name { get; }
-		string Category { get; }
 		string Text { get; }
 		string ToolTip { get; }
-		int ImageId { get; }
 		bool Enabled { get; set; }
 		bool Visible { get; set; }
 	}
@@ -88,11 +86,8 @@ namespace Devart.Shell
 
 		public string Name { get; private set; }
 		public string Category { get; private set; }
-		public string Group { get; set; }
 		public string Text { get; set; }
 		public string ToolTip { get; set; }
-		public int ImageId { get; set; }
-		public CommandBehaviour Behaviour { get; set; }
 		public bool Enabled { get; set; }
 		public bool Visible { get; set; }
 		internal CommandHandler InvokeHandler;
@@ -103,6 +98,12 @@ namespace Devart.Shell
 	public class CommandService : ICommandService, ICommandTarget
 	{
 		private readonly List<ShellCommand> commands = new List<ShellCommand>();
+
+		/// <summary>Starts with the shell's own commands.</summary>
+		public CommandService()
+		{
+			StandardCommands.Register(this);
+		}
 
 		public IEnumerable<ICommand> Commands
 		{
@@ -117,11 +118,8 @@ namespace Devart.Shell
 				command = new ShellCommand(name, category);
 				commands.Add(command);
 			}
-			command.Group = group;
 			command.Text = text;
 			command.ToolTip = toolTip;
-			command.ImageId = imageId;
-			command.Behaviour = behaviour;
 		}
 
 		public ICommand FindCommand(string name, string category)
@@ -200,22 +198,15 @@ namespace Devart.Shell
 		public string ParentName { get; set; }
 		public int Index { get; set; }
 		public bool Visible { get; set; }
-		public string CommandName { get; set; }
-		public string Category { get; set; }
-		public Guid ModuleId { get; set; }
 	}
 
 	public class CommandBarItem
 	{
-		public CommandBarControlType ControlType { get; set; }
 		public string CommandName { get; set; }
 		public string Category { get; set; }
 		public string BarName { get; set; }
 		public int Index { get; set; }
 		public CommandBarItemFlags Flags { get; set; }
-		public string PopupName { get; set; }
-		public int Width { get; set; }
-		public bool Editable { get; set; }
 	}
 
 	public interface ICommandBarService
@@ -276,24 +267,21 @@ namespace Devart.Shell
 			bar.ParentName = parentName;
 			bar.Index = index;
 			bar.Visible = visible;
-			bar.CommandName = commandName;
-			bar.Category = category;
-			bar.ModuleId = moduleId;
 		}
 
 		public void AddBarControl(CommandBarControlType type, string commandName, string category, string barName, int index, CommandBarItemFlags flags = CommandBarItemFlags.None)
 		{
-			items.Add(new CommandBarItem { ControlType = type, CommandName = commandName, Category = category, BarName = barName, Index = index, Flags = flags });
+			items.Add(new CommandBarItem { CommandName = commandName, Category = category, BarName = barName, Index = index, Flags = flags });
 		}
 
 		public void AddBarControl(CommandBarControlType type, string commandName, string category, string barName, int index, string popupName)
 		{
-			items.Add(new CommandBarItem { ControlType = type, CommandName = commandName, Category = category, BarName = barName, Index = index, PopupName = popupName });
+			items.Add(new CommandBarItem { CommandName = commandName, Category = category, BarName = barName, Index = index });
 		}
 
 		public void AddBarComboBox(CommandBarControlType type, string commandName, string category, string barName, int index, int width, bool editable)
 		{
-			items.Add(new CommandBarItem { ControlType = type, CommandName = commandName, Category = category, BarName = barName, Index = index, Width = width, Editable = editable });
+			items.Add(new CommandBarItem { CommandName = commandName, Category = category, BarName = barName, Index = index });
 		}
 	}
 
@@ -303,45 +291,33 @@ namespace Devart.Shell
 		void SetToolWindowAutoVisibility(object toolWindow, string context);
 	}
 
-	/// <summary>Keeps which bars and tool windows show in which UI context, and the active contexts.</summary>
+	/// <summary>Keeps which bars show in which UI context; a context is active while the active document has a view of its name.</summary>
 	public class UIContextsService : IUIContextsService
 	{
 		private readonly Dictionary<string, HashSet<string>> barContexts = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
-		private readonly Dictionary<string, HashSet<string>> toolWindowContexts = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
-
-		public UIContextsService()
-		{
-			ActiveContexts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-		}
-
-		public ISet<string> ActiveContexts { get; private set; }
 
 		public void SetCommandBarAutoVisibility(string barName, string context)
 		{
-			Add(barContexts, barName, context);
+			HashSet<string> contexts;
+			if (!barContexts.TryGetValue(barName, out contexts))
+			{
+				contexts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+				barContexts.Add(barName, contexts);
+			}
+			contexts.Add(context);
 		}
 
+		/// <summary>The main window shows a tool window when it is activated, so its contexts are not kept.</summary>
 		public void SetToolWindowAutoVisibility(object toolWindow, string context)
 		{
-			Add(toolWindowContexts, Convert.ToString(toolWindow), context);
 		}
 
 		/// <summary>A bar without auto-visibility is always shown; otherwise one of its contexts must be active.</summary>
 		public bool IsCommandBarVisible(string barName)
 		{
 			HashSet<string> contexts;
-			return !barContexts.TryGetValue(barName, out contexts) || contexts.Overlaps(ActiveContexts);
-		}
-
-		private static void Add(Dictionary<string, HashSet<string>> map, string key, string context)
-		{
-			HashSet<string> contexts;
-			if (!map.TryGetValue(key, out contexts))
-			{
-				contexts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-				map.Add(key, contexts);
-			}
-			contexts.Add(context);
+			IDocument document = ServiceManager.Documents.ActiveDocument;
+			return !barContexts.TryGetValue(barName, out contexts) || (document != null && contexts.Overlaps(document.Views));
 		}
 	}
 }
@@ -351,7 +327,11 @@ namespace Devart.Shell.Common
 	/// <summary>Base of WPF commands (start page): always executable.</summary>
 	public class CommandBase : System.Windows.Input.ICommand
 	{
-		public event EventHandler CanExecuteChanged;
+		public event EventHandler CanExecuteChanged
+		{
+			add { }
+			remove { }
+		}
 
 		public virtual bool CanExecute(object parameter)
 		{
@@ -360,15 +340,6 @@ namespace Devart.Shell.Common
 
 		public virtual void Execute(object parameter)
 		{
-		}
-
-		protected void OnCanExecuteChanged()
-		{
-			EventHandler handler = CanExecuteChanged;
-			if (handler != null)
-			{
-				handler(this, EventArgs.Empty);
-			}
 		}
 	}
 

@@ -1,7 +1,6 @@
 // Stand-in for DevExpress (grid views, splash form, MVVM view model base): small replacements on WinForms.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -177,17 +176,8 @@ namespace DevExpress.XtraSplashScreen
 
 namespace DevExpress.Xpf.Mvvm
 {
-	public class ViewModelBase : INotifyPropertyChanged
+	/// <summary>Base of view models; the start page's view model raises no change.</summary>
+	public class ViewModelBase
 	{
-		public event PropertyChangedEventHandler PropertyChanged;
-
-		protected void RaisePropertyChanged(string propertyName)
-		{
-			PropertyChangedEventHandler handler = PropertyChanged;
-			if (handler != null)
-			{
-				handler(this, new PropertyChangedEventArgs(propertyName));
-			}
-		}
 	}
 }

@@ -81,12 +81,29 @@ namespace Devart.Shell
 		public string CurrentView { get; private set; }
 		public IDocumentWindow Window { get; set; }
 
+		/// <summary>The control the main window shows for the document; null shows a plain text box.</summary>
+		public virtual Control ViewControl
+		{
+			get { return null; }
+		}
+
 		public virtual void OpenView(string view)
 		{
 			if (view != null && Views[view] != null)
 			{
 				CurrentView = view;
 			}
+		}
+
+		/// <summary>Saves the document to the file; false when the document cannot be saved.</summary>
+		public virtual bool Save(string fileName)
+		{
+			return false;
+		}
+
+		/// <summary>The shell's Copy command on the document.</summary>
+		public virtual void Copy()
+		{
 		}
 	}
 
@@ -175,8 +192,6 @@ namespace Devart.Shell
 
 	public class ShellWindow : IWindow
 	{
-		public event EventHandler Activated;
-
 		public string Caption { get; set; }
 
 		public void Activate()
@@ -184,11 +199,6 @@ namespace Devart.Shell
 			ServiceManager.Windows.ActiveWindow = this;
 			OnActivated();
 			ServiceManager.Windows.OnWindowActivated(this);
-			EventHandler handler = Activated;
-			if (handler != null)
-			{
-				handler(this, EventArgs.Empty);
-			}
 		}
 
 		protected virtual void OnActivated()
@@ -255,11 +265,6 @@ namespace Devart.Shell
 		public event Action<IWindow> WindowClosed;
 
 		public IWindow ActiveWindow { get; set; }
-
-		public IEnumerable<IWindow> Windows
-		{
-			get { return windows; }
-		}
 
 		public IDocumentWindow CreateDocumentWindow(IDocument document)
 		{

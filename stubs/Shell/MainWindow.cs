@@ -10,8 +10,8 @@ namespace Devart.Shell
 	/// <summary>
 	/// The host's main window. Its menu and toolbars come from the registered command bars; an item runs the
 	/// handler of its command, and the command's update handler decides whether the item is enabled and visible.
-	/// Documents show as tabs, the last activated tool window below them. The Commands menu lists the commands
-	/// that have a handler but no place on a bar.
+	/// Documents show as tabs (the document's view control, else a text box), the last activated tool window
+	/// below them. The Commands menu lists the commands that have a handler but no place on a bar.
 	/// </summary>
 	public class MainWindow : Form
 	{
@@ -155,7 +155,14 @@ namespace Devart.Shell
 			{
 				IDocumentWindow window = (IDocumentWindow)page.Tag;
 				DocumentBase document = window.Document as DocumentBase;
-				string text = document == null || document.CurrentView == null ? window.Caption : string.Format("{0} [{1}]", window.Caption, document.CurrentView);
+				Control view = document == null ? null : document.ViewControl;
+				if (view != null && view.Parent != page)
+				{
+					page.Controls.Clear();
+					view.Dock = DockStyle.Fill;
+					page.Controls.Add(view);
+				}
+				string text = document == null || document.CurrentView == null ? window.Document.Moniker : string.Format("{0} [{1}]", document.Moniker, document.CurrentView);
 				if (page.Text != text)
 				{
 					page.Text = text;

@@ -12,11 +12,6 @@ namespace Devart.Shell.Config
 
 		public string Name { get; set; }
 
-		public IEnumerable<string> OptionNames
-		{
-			get { return defaults.Keys; }
-		}
-
 		public void AddOption(string name, object defaultValue)
 		{
 			defaults[name] = defaultValue;

@@ -191,16 +191,18 @@ namespace Devart.Shell
 		}
 	}
 
+	/// <summary>The host: a WinForms shell in the user's culture.</summary>
 	public class ShellInfo
 	{
-		public ShellInfo()
+		public IdeType IdeType
 		{
-			IdeType = IdeType.WinForms;
-			LocaleInfo = CultureInfo.CurrentUICulture;
+			get { return IdeType.WinForms; }
 		}
 
-		public IdeType IdeType { get; set; }
-		public CultureInfo LocaleInfo { get; set; }
+		public CultureInfo LocaleInfo
+		{
+			get { return CultureInfo.CurrentUICulture; }
+		}
 
 		/// <summary>The product information registered as the IProductInfo service.</summary>
 		public IProductInfo ProductInfo
@@ -228,17 +230,11 @@ namespace Devart.Shell
 
 	/// <summary>
 	/// Message boxes. The last message is recorded; boxes are shown only when Interactive is set, otherwise
-	/// questions get QuietAnswer.
+	/// questions are answered Yes.
 	/// </summary>
 	public class MessageService
 	{
-		public MessageService()
-		{
-			QuietAnswer = true;
-		}
-
 		public bool Interactive { get; set; }
-		public bool QuietAnswer { get; set; }
 		public string LastMessage { get; private set; }
 		public MessageBoxIcon LastIcon { get; private set; }
 
@@ -262,18 +258,13 @@ namespace Devart.Shell
 			Show(owner, Format(text, args), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 		}
 
-		public void ShowInformation(IWin32Window owner, string text, params object[] args)
-		{
-			Show(owner, Format(text, args), MessageBoxButtons.OK, MessageBoxIcon.Information);
-		}
-
 		private DialogResult Show(IWin32Window owner, string text, MessageBoxButtons buttons, MessageBoxIcon icon)
 		{
 			LastMessage = text;
 			LastIcon = icon;
 			if (!Interactive)
 			{
-				return QuietAnswer ? DialogResult.Yes : DialogResult.No;
+				return DialogResult.Yes;
 			}
 			IProductInfo productInfo = ServiceManager.Shell.ProductInfo;
 			string caption = productInfo == null ? "sytaTor Studio" : productInfo.GetString(ProductInfoString.ProductName);
@@ -286,54 +277,34 @@ namespace Devart.Shell
 		}
 	}
 
-	/// <summary>Records the features used.</summary>
+	/// <summary>Usage statistics: the stand-in sends and keeps none.</summary>
 	public class AnalyticsService
 	{
-		public AnalyticsService()
-		{
-			Tracked = new List<string>();
-		}
-
-		public IList<string> Tracked { get; private set; }
-
 		public void TrackFeature(string feature)
 		{
-			Tracked.Add(feature);
 		}
 	}
 
+	/// <summary>The host's modules: the stand-in loads no module besides the product.</summary>
 	public class ModuleService
 	{
-		private readonly Dictionary<Guid, object> modules = new Dictionary<Guid, object>();
-
-		public void RegisterModule(Guid id, object module)
-		{
-			modules[id] = module;
-		}
-
 		public bool IsModuleRegistered(Guid id)
 		{
-			return modules.ContainsKey(id);
+			return false;
 		}
 	}
 
-	/// <summary>Counts the wait requests; a wait cursor shows while one is open.</summary>
+	/// <summary>Shows a wait cursor between Start and Stop.</summary>
 	public class WaitService
 	{
-		public int Depth { get; private set; }
-
 		public void Start()
 		{
-			Depth++;
 			Cursor.Current = Cursors.WaitCursor;
 		}
 
 		public void Stop()
 		{
-			if (Depth > 0 && --Depth == 0)
-			{
-				Cursor.Current = Cursors.Default;
-			}
+			Cursor.Current = Cursors.Default;
 		}
 	}
 
@@ -351,11 +322,6 @@ namespace Devart.Shell
 		{
 			return BlankXaml;
 		}
-
-		public Image GetImage(int imageId)
-		{
-			return new Bitmap(16, 16);
-		}
 	}
 
 	public interface IVisualStyleService
@@ -369,7 +335,12 @@ namespace Devart.Shell
 	/// <summary>The system colours (a light style).</summary>
 	public class VisualStyleService : IVisualStyleService
 	{
-		public event EventHandler StyleChanged;
+		/// <summary>The style never changes.</summary>
+		public event EventHandler StyleChanged
+		{
+			add { }
+			remove { }
+		}
 
 		public bool IsDark
 		{
@@ -396,15 +367,6 @@ namespace Devart.Shell
 					return SystemColors.ActiveCaption;
 				default:
 					return SystemColors.Window;
-			}
-		}
-
-		protected void OnStyleChanged()
-		{
-			EventHandler handler = StyleChanged;
-			if (handler != null)
-			{
-				handler(this, EventArgs.Empty);
 			}
 		}
 	}

@@ -55,9 +55,7 @@ namespace Devart.Shell
 
 	public enum SaveOptions
 	{
-		No,
-		Yes,
-		Prompt
+		No
 	}
 
 	/// <summary>What the product knows about itself (names, links, images).</summary>

@@ -1,6 +1,5 @@
 // Stand-in for the vendor IDE shell (Devart.Shell): utilities (files, folders, clipboard, waiting, connection opening).
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -12,37 +11,24 @@ using System.Windows.Forms;
 namespace Devart.Shell.Utils
 {
 	/// <summary>
-	/// Folder settings of this machine, read where the shell would read its registry: a folder set here,
-	/// else the environment variable SYTATOR_DIR_&lt;NAME&gt;, else a folder of that name beside the program.
+	/// Folder settings of this machine, read where the shell would read its registry: the environment
+	/// variable SYTATOR_DIR_&lt;NAME&gt;, else a folder of that name beside the program.
 	/// </summary>
 	public static class ShellFolders
 	{
-		private static string documentsDirectory;
-
-		public static readonly Dictionary<string, string> Directories = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-
 		/// <summary>The application documents folder: SYTATOR_DOCUMENTS, else "sytaTor Studio" in the user's home.</summary>
 		public static string DocumentsDirectory
 		{
 			get
 			{
-				return documentsDirectory ?? Environment.GetEnvironmentVariable("SYTATOR_DOCUMENTS") ??
+				return Environment.GetEnvironmentVariable("SYTATOR_DOCUMENTS") ??
 					Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "sytaTor Studio");
-			}
-			set
-			{
-				documentsDirectory = value;
 			}
 		}
 
 		public static string Find(string name)
 		{
-			string directory;
-			if (Directories.TryGetValue(name, out directory))
-			{
-				return directory;
-			}
-			directory = Environment.GetEnvironmentVariable("SYTATOR_DIR_" + name.ToUpperInvariant());
+			string directory = Environment.GetEnvironmentVariable("SYTATOR_DIR_" + name.ToUpperInvariant());
 			if (!string.IsNullOrEmpty(directory))
 			{
 				return directory;

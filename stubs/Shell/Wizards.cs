@@ -14,8 +14,7 @@ namespace Devart.Shell.Wizards
 		None = 0,
 		Back = 1,
 		Next = 2,
-		Finish = 4,
-		Cancel = 8
+		Finish = 4
 	}
 
 	/// <summary>How a page is shown: which button is the default and whether Next and Execute are enabled.</summary>
@@ -40,11 +39,9 @@ namespace Devart.Shell.Wizards
 	{
 		public WizardExecutionDoneEventArgs(Exception error, bool succeeded)
 		{
-			Error = error;
 			Succeeded = succeeded;
 		}
 
-		public Exception Error { get; private set; }
 		public bool Succeeded { get; private set; }
 	}
 
@@ -121,7 +118,6 @@ namespace Devart.Shell.Wizards
 
 		public WizardForm(IIocContainer container)
 		{
-			ServiceContainer = container;
 			Size = new Size(640, 480);
 			StartPosition = FormStartPosition.CenterParent;
 			ShowInTaskbar = false;
@@ -139,10 +135,6 @@ namespace Devart.Shell.Wizards
 			executeButton.Click += (sender, e) => Execute();
 			cancelButton.Click += (sender, e) => Abort(false);
 		}
-
-		public event EventHandler<WizardExecutionDoneEventArgs> ExecutionDone;
-
-		public IIocContainer ServiceContainer { get; private set; }
 
 		public string Caption
 		{
@@ -211,24 +203,10 @@ namespace Devart.Shell.Wizards
 			get { return CurrentPageId == null ? null : GetPage(CurrentPageId); }
 		}
 
-		public bool IsAborted
-		{
-			get { return aborted; }
-		}
-
 		/// <summary>The answer of the last licence check; null while the licence was not checked.</summary>
 		public bool? IsLicensed
 		{
 			get { return licensed; }
-		}
-
-		public IEnumerable<string> PageIds
-		{
-			get
-			{
-				EnsurePages();
-				return pages.Select(p => p.Id).ToList();
-			}
 		}
 
 		/// <summary>Asks the licence manager for the provider and remembers the answer.</summary>
@@ -374,11 +352,6 @@ namespace Devart.Shell.Wizards
 
 		protected void OnExecutionDone(WizardExecutionDoneEventArgs e)
 		{
-			EventHandler<WizardExecutionDoneEventArgs> handler = ExecutionDone;
-			if (handler != null)
-			{
-				handler(this, e);
-			}
 			if (e.Succeeded)
 			{
 				finished = true;
@@ -543,7 +516,6 @@ namespace Devart.Shell.Wizards
 				(disabledButtons & WizardButtons.Next) == 0;
 			executeButton.Enabled = navigationPanelEnabled && (disabledButtons & WizardButtons.Finish) == 0 &&
 				((steps & (UISequenceSteps.ExecuteStepEnabled | UISequenceSteps.DefaultFinish)) != 0 || CanExecuteNow());
-			cancelButton.Enabled = (disabledButtons & WizardButtons.Cancel) == 0;
 			if (actionText != null)
 			{
 				executeButton.Text = actionText;

@@ -105,8 +105,6 @@ namespace Devart.Data.SqlServer
 		{
 			if (connection == null || connection.State != ConnectionState.Open)
 				throw new InvalidOperationException("Connection must be opened.");
-			if (CommandType != CommandType.Text)
-				throw new NotSupportedException("The SQL Server stand-in runs command text only.");
 			return connection.Server.Execute(connection, CommandText ?? string.Empty, parameters.Items);
 		}
 	}

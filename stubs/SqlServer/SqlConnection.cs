@@ -9,7 +9,6 @@ namespace Devart.Data.SqlServer
 	{
 		private string connectionString = string.Empty;
 		private ConnectionState state = ConnectionState.Closed;
-		private string database;
 
 		public SqlConnection()
 		{
@@ -31,7 +30,7 @@ namespace Devart.Data.SqlServer
 		{
 			get
 			{
-				string user = Setting("User ID", "User Id", "UID");
+				string user = Setting("User ID");
 				return string.IsNullOrEmpty(user) ? Environment.UserDomainName + "\\" + Environment.UserName : user;
 			}
 		}
@@ -39,16 +38,12 @@ namespace Devart.Data.SqlServer
 		public override string ConnectionString
 		{
 			get { return connectionString; }
-			set
-			{
-				connectionString = value ?? string.Empty;
-				database = null;
-			}
+			set { connectionString = value ?? string.Empty; }
 		}
 
 		public override string Database
 		{
-			get { return database ?? Setting("Initial Catalog", "Database") ?? "master"; }
+			get { return Setting("Initial Catalog", "Database") ?? "master"; }
 		}
 
 		public override string DataSource
@@ -93,7 +88,7 @@ namespace Devart.Data.SqlServer
 
 		public override void ChangeDatabase(string databaseName)
 		{
-			database = databaseName;
+			throw new NotSupportedException();
 		}
 
 		public new SqlCommand CreateCommand()

@@ -157,21 +157,12 @@ namespace Devart.Data.SqlServer
 
 		public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
 		{
-			return Copy((byte[])GetValue(ordinal), dataOffset, buffer, bufferOffset, length);
+			throw new NotSupportedException();
 		}
 
 		public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
 		{
-			return Copy(GetString(ordinal).ToCharArray(), dataOffset, buffer, bufferOffset, length);
-		}
-
-		private static long Copy<T>(T[] data, long dataOffset, T[] buffer, int bufferOffset, int length)
-		{
-			if (buffer == null)
-				return data.Length;
-			int count = (int)Math.Max(0, Math.Min(length, data.Length - dataOffset));
-			Array.Copy(data, dataOffset, buffer, bufferOffset, count);
-			return count;
+			throw new NotSupportedException();
 		}
 
 		public override IEnumerator GetEnumerator()
@@ -181,14 +172,7 @@ namespace Devart.Data.SqlServer
 
 		public override DataTable GetSchemaTable()
 		{
-			DataTable table = new DataTable("SchemaTable");
-			table.Columns.Add("ColumnName", typeof(string));
-			table.Columns.Add("ColumnOrdinal", typeof(int));
-			table.Columns.Add("DataType", typeof(Type));
-			table.Columns.Add("AllowDBNull", typeof(bool));
-			for (int i = 0; i < FieldCount; i++)
-				table.Rows.Add(GetName(i), i, GetFieldType(i), true);
-			return table;
+			throw new NotSupportedException();
 		}
 	}
 

@@ -10,9 +10,7 @@ CREATE TABLE sys.dm_xe_object_columns (name TEXT COLLATE NOCASE, column_id INTEG
 	column_type TEXT COLLATE NOCASE, column_value TEXT COLLATE NOCASE, capabilities INTEGER, description TEXT COLLATE NOCASE);
 CREATE TABLE sys.dm_xe_map_values (name TEXT COLLATE NOCASE, object_package_guid TEXT COLLATE NOCASE, map_key INTEGER,
 	map_value TEXT COLLATE NOCASE);
-CREATE TABLE sys.server_event_sessions (event_session_id INTEGER, name TEXT COLLATE NOCASE, event_retention_mode_desc TEXT,
-	max_dispatch_latency INTEGER, max_memory INTEGER, max_event_size INTEGER, memory_partition_mode_desc TEXT,
-	track_causality INTEGER, startup_state INTEGER);
+CREATE TABLE sys.server_event_sessions (event_session_id INTEGER, name TEXT COLLATE NOCASE, max_dispatch_latency INTEGER);
 CREATE TABLE sys.server_event_session_events (event_session_id INTEGER, event_id INTEGER, name TEXT COLLATE NOCASE,
 	package TEXT COLLATE NOCASE, module TEXT COLLATE NOCASE, predicate TEXT);
 CREATE TABLE sys.server_event_session_actions (event_session_id INTEGER, event_id INTEGER, name TEXT COLLATE NOCASE,
@@ -107,13 +105,9 @@ INSERT INTO sys.dm_xe_objects (name, object_type, package_guid, description, cap
 	('event_file', 'target', 'p0', 'Use the event_file target to save the event data to an XEL file, which can be archived and used for later analysis and review.', NULL, NULL, NULL, NULL, NULL),
 	('asynchronous_file_target', 'target', 'p0', 'Asynchronous file target', NULL, NULL, NULL, NULL, NULL);
 
--- Events: the readonly CHANNEL and KEYWORD columns (map keys), then the data columns.
+-- The data columns of the events.
 INSERT INTO sys.dm_xe_object_columns (name, column_id, object_name, object_package_guid, type_name, type_package_guid, column_type, column_value, description) VALUES
-	('CHANNEL', 2, 'sql_batch_starting', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'sql_batch_starting', 'ss', 'keyword_map', 'ss', 'readonly', '2', 'Event ETW keyword'),
 	('batch_text', 0, 'sql_batch_starting', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The text of the batch'),
-	('CHANNEL', 2, 'sql_batch_completed', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'sql_batch_completed', 'ss', 'keyword_map', 'ss', 'readonly', '2', 'Event ETW keyword'),
 	('cpu_time', 0, 'sql_batch_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The CPU time (in microseconds) used by the batch'),
 	('duration', 1, 'sql_batch_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The time (in microseconds) that it took to execute the batch'),
 	('physical_reads', 2, 'sql_batch_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The number of physical page reads issued by the batch'),
@@ -122,46 +116,42 @@ INSERT INTO sys.dm_xe_object_columns (name, column_id, object_name, object_packa
 	('row_count', 5, 'sql_batch_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The number of rows returned or affected by the batch'),
 	('result', 6, 'sql_batch_completed', 'ss', 'call_result_type', 'ss', 'data', NULL, 'The result of the batch'),
 	('batch_text', 7, 'sql_batch_completed', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The text of the batch'),
-	('CHANNEL', 2, 'rpc_completed', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'rpc_completed', 'ss', 'keyword_map', 'ss', 'readonly', '2', 'Event ETW keyword'),
 	('cpu_time', 0, 'rpc_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The CPU time (in microseconds) used by the RPC'),
 	('duration', 1, 'rpc_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The time (in microseconds) that it took to execute the RPC'),
 	('row_count', 2, 'rpc_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The number of rows returned by the RPC'),
 	('result', 3, 'rpc_completed', 'ss', 'call_result_type', 'ss', 'data', NULL, 'The result of the RPC'),
 	('object_name', 4, 'rpc_completed', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The name of the called procedure'),
 	('statement', 5, 'rpc_completed', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The text of the call'),
-	('CHANNEL', 2, 'sql_statement_completed', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'sql_statement_completed', 'ss', 'keyword_map', 'ss', 'readonly', '2', 'Event ETW keyword'),
 	('duration', 0, 'sql_statement_completed', 'ss', 'int64', 'p0', 'data', NULL, 'The time (in microseconds) that it took to execute the statement'),
 	('cpu_time', 1, 'sql_statement_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The CPU time (in microseconds) used by the statement'),
 	('row_count', 2, 'sql_statement_completed', 'ss', 'uint64', 'p0', 'data', NULL, 'The number of rows returned or affected by the statement'),
 	('statement', 3, 'sql_statement_completed', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The text of the statement'),
-	('CHANNEL', 2, 'login', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'login', 'ss', 'keyword_map', 'ss', 'readonly', '4', 'Event ETW keyword'),
 	('is_cached', 0, 'login', 'ss', 'boolean', 'p0', 'data', NULL, 'The connection was reused from the pool'),
 	('database_id', 1, 'login', 'ss', 'uint16', 'p0', 'data', NULL, 'The ID of the database'),
-	('CHANNEL', 2, 'logout', 'ss', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'logout', 'ss', 'keyword_map', 'ss', 'readonly', '4', 'Event ETW keyword'),
 	('is_cached', 0, 'logout', 'ss', 'boolean', 'p0', 'data', NULL, 'The connection was reused from the pool'),
 	('duration', 1, 'logout', 'ss', 'uint64', 'p0', 'data', NULL, 'The time (in microseconds) the session was connected'),
-	('CHANNEL', 2, 'error_reported', 'ss', 'etw_channel', 'p0', 'readonly', '1', 'Event ETW channel'),
-	('KEYWORD', 3, 'error_reported', 'ss', 'keyword_map', 'ss', 'readonly', '1', 'Event ETW keyword'),
 	('error_number', 0, 'error_reported', 'ss', 'int32', 'p0', 'data', NULL, 'The error number'),
 	('severity', 1, 'error_reported', 'ss', 'int32', 'p0', 'data', NULL, 'The error severity'),
 	('state', 2, 'error_reported', 'ss', 'int32', 'p0', 'data', NULL, 'The error state'),
 	('message', 3, 'error_reported', 'ss', 'unicode_string', 'p0', 'data', NULL, 'The text of the error message'),
-	('CHANNEL', 2, 'error_reported', 'sm', 'etw_channel', 'p0', 'readonly', '1', 'Event ETW channel'),
-	('KEYWORD', 3, 'error_reported', 'sm', 'keyword_map', 'ss', 'readonly', '1', 'Event ETW keyword'),
 	('error_number', 0, 'error_reported', 'sm', 'int32', 'p0', 'data', NULL, 'The error number'),
 	('severity', 1, 'error_reported', 'sm', 'int32', 'p0', 'data', NULL, 'The error severity'),
 	('message', 2, 'error_reported', 'sm', 'unicode_string', 'p0', 'data', NULL, 'The text of the error message'),
-	('CHANNEL', 2, 'wait_info', 'os', 'etw_channel', 'p0', 'readonly', '3', 'Event ETW channel'),
-	('KEYWORD', 3, 'wait_info', 'os', 'keyword_map', 'os', 'readonly', '1', 'Event ETW keyword'),
 	('duration', 0, 'wait_info', 'os', 'uint64', 'p0', 'data', NULL, 'The total wait time (in milliseconds)'),
 	('signal_duration', 1, 'wait_info', 'os', 'uint64', 'p0', 'data', NULL, 'The signal wait time (in milliseconds)'),
-	('CHANNEL', 2, 'audit_event', 'sa', 'etw_channel', 'p0', 'readonly', '1', 'Event ETW channel'),
-	('KEYWORD', 3, 'audit_event', 'sa', 'keyword_map', 'ss', 'readonly', '8', 'Event ETW keyword'),
 	('succeeded', 0, 'audit_event', 'sa', 'boolean', 'p0', 'data', NULL, 'The action succeeded');
+
+-- The readonly CHANNEL and KEYWORD columns of the events: map keys.
+CREATE TEMP TABLE xe_event_maps (event TEXT, package TEXT, channel TEXT, keyword TEXT, keyword_package TEXT);
+INSERT INTO xe_event_maps VALUES
+	('sql_batch_starting', 'ss', '3', '2', 'ss'), ('sql_batch_completed', 'ss', '3', '2', 'ss'), ('rpc_completed', 'ss', '3', '2', 'ss'),
+	('sql_statement_completed', 'ss', '3', '2', 'ss'), ('login', 'ss', '3', '4', 'ss'), ('logout', 'ss', '3', '4', 'ss'),
+	('error_reported', 'ss', '1', '1', 'ss'), ('error_reported', 'sm', '1', '1', 'ss'), ('wait_info', 'os', '3', '1', 'os'),
+	('audit_event', 'sa', '1', '8', 'ss');
+INSERT INTO sys.dm_xe_object_columns (name, column_id, object_name, object_package_guid, type_name, type_package_guid, column_type, column_value, description)
+	SELECT 'CHANNEL', 2, event, package, 'etw_channel', 'p0', 'readonly', channel, 'Event ETW channel' FROM xe_event_maps
+	UNION ALL SELECT 'KEYWORD', 3, event, package, 'keyword_map', keyword_package, 'readonly', keyword, 'Event ETW keyword' FROM xe_event_maps;
+DROP TABLE xe_event_maps;
 
 INSERT INTO sys.dm_xe_map_values VALUES
 	('etw_channel', 'p0', 1, 'Admin'), ('etw_channel', 'p0', 2, 'Operational'), ('etw_channel', 'p0', 3, 'Analytic'),

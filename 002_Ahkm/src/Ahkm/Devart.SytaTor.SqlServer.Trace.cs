@@ -261,7 +261,7 @@ namespace Ahkm
 		}
 
 		/// <summary>
-		/// Constructs EventTypeInfo from SqlDataReader
+		/// Constructs FRyO from SqlDataReader
 		/// </summary>
 		/// <param name="reader">SqlReader to read from</param>
 		internal FRyO(SqlDataReader reader)
@@ -272,7 +272,7 @@ namespace Ahkm
 		}
 
 		/// <summary>
-		/// Constructs EventTypeInfo from XmlType
+		/// Constructs FRyO from XmlType
 		/// </summary>
 		/// <param name="data">Xml type</param>
 		internal FRyO(XmlType data)
@@ -559,7 +559,7 @@ namespace Ahkm
 
 		protected override bool IsWizardValid()
 		{
-			// In either presenter state the wizard is not executed. The ERDh(true) call runs
+			// In either presenter state the wizard is not executed. The SetApplyPending(true) call runs
 			// first, then validation fails.
 			if (Presenter.IsConnectionBusy() || Presenter.IsMonitorActive())
 			{

@@ -168,12 +168,12 @@ namespace Ahkm
         {
             if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate must follow the operator.");
-            // A comparator with no type accepts any source. Otherwise FRyO.TRyK must accept the
+            // A comparator with no type accepts any source. Otherwise FRyO.AreCompatible must accept the
             // source type against the comparator type, or the predicate is refused.
             if (comparator.Type != null
                 && !FRyO.AreCompatible(eventColumn.GetDataType(), comparator.Type))
                 throw new ArgumentException("The comparator and source column must have the same data type, and the data type of the source cannot be converted.");
-            // Only event columns whose CRfw() result is "data" may be used in a filter.
+            // Only event columns whose GetColumnType() result is "data" may be used in a filter.
             if (!ReferenceEquals(eventColumn.GetColumnType(), "data"))
                 throw new ArgumentException("The usage method of event column can be only 'data'.");
             items.Add(new ComparePredicate(eventColumn, comparator, value));

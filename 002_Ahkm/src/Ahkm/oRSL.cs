@@ -18,7 +18,7 @@ namespace Ahkm
         private TraceTemplateEntry template;
 
         /// <summary>
-        /// Builds the setup from the wizard's current pages. The template is kept only when PRD5()
+        /// Builds the setup from the wizard's current pages. The template is kept only when IsTemplateInUse()
         /// is true; otherwise RRSB() returns null.
         /// </summary>
         public TraceLaunchArgs(TraceLoadResult profile, TraceWizardController wizardPresenter)
@@ -37,7 +37,7 @@ namespace Ahkm
             this.StopTraceEnabled = wizardPresenter.GetTraceSettings().StopTraceEnabled;
             this.StopTraceAt = wizardPresenter.GetTraceSettings().StopTraceAt;
             this.eRSA(wizardPresenter.IsTraceFileEnabled());
-            // The file name is read only when saving to file is on; otherwise JRSo() stays null.
+            // The file name is read only when saving to file is on; otherwise GetTraceFileName() stays null.
             if (this.sRSC())
             {
                 this.CRS4(wizardPresenter.GetTraceSettings().TraceFileName);

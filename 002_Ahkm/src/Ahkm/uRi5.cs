@@ -254,7 +254,7 @@ namespace ProfilerViews
                     this.wizardPresenter.GetFilterSelection().SetView(this);
                 }
 
-                // Columns load if either column list from uRDJ() is non-empty.
+                // Columns load if either column list from GetColumnSelection() is non-empty.
                 if (this.wizardPresenter.GetColumnSelection().GetColumnItems().Count > 0 || this.wizardPresenter.GetColumnSelection().GetColumns().Count > 0)
                 {
                     this.columnsRequested = true;

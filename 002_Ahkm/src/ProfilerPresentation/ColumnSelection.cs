@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -14,25 +15,17 @@ namespace ProfilerPresentation
 	/// The Columns page model: the columns the trace shows, chosen among the columns of the checked
 	/// events and the checked actions (read on a background worker).
 	/// </summary>
-	internal class ColumnSelection
+	internal class ColumnSelection : PageLoader
 	{
-		private readonly TraceWizardController presenter;
-		private readonly BackgroundWorker worker;
 		private readonly List<ColumnInfo> columns;
 		private readonly IList<EventColumnItem> columnItems;
 		private bool itemsLoaded;
-		private FilterView view;
 
 		public ColumnSelection(TraceWizardController presenter)
+			: base(presenter)
 		{
-			Guard.ArgumentNotNull(presenter, "presenter");
-			this.presenter = presenter;
 			columns = new List<ColumnInfo>();
 			columnItems = new BindingList<EventColumnItem>();
-			worker = new BackgroundWorker();
-			worker.WorkerSupportsCancellation = true;
-			worker.DoWork += WorkerDoWork;
-			worker.RunWorkerCompleted += WorkerCompleted;
 		}
 
 		/// <summary>
@@ -49,16 +42,6 @@ namespace ProfilerPresentation
 		public IList<EventColumnItem> GetColumnItems()
 		{
 			return columnItems;
-		}
-
-		public FilterView GetView()
-		{
-			return view;
-		}
-
-		public void SetView(FilterView value)
-		{
-			view = value;
 		}
 
 		/// <summary>
@@ -110,43 +93,17 @@ namespace ProfilerPresentation
 		/// </summary>
 		public void StartLoading()
 		{
-			if (worker.IsBusy)
-			{
-				return;
-			}
-			GetView().BeginWaiting();
-			presenter.SetButtonsEnabledAndUpdate(false);
 			EventDefinition[] events = presenter.GetEventSelection().Events.Where(e => e.Checked).Select(e => (EventDefinition)e).ToArray();
 			ActionDescriptor[] actions = presenter.GetActionSelection().Actions.Where(a => a.Checked).Select(a => (ActionDescriptor)a).ToArray();
-			worker.RunWorkerAsync(new object[] { presenter.GetDataConnection(), events, actions });
+			RunWorker(Tuple.Create(events, actions));
 		}
 
-		public void CancelLoading()
+		protected override object Load(IDataConnection connection, object argument)
 		{
-			if (worker.IsBusy)
-			{
-				worker.CancelAsync();
-			}
-		}
-
-		public bool IsLoading()
-		{
-			return worker.IsBusy;
-		}
-
-		private void WorkerDoWork(object sender, DoWorkEventArgs e)
-		{
-			object[] arguments = (object[])e.Argument;
-			IDataConnection connection = (IDataConnection)arguments[0];
-			Guard.ArgumentNotNull(connection, "connection");
-			IDataConnectionSupport support = connection.ConnectionSupport;
-			if (!support.IsOpen)
-			{
-				support.Open();
-			}
-			XEventsMetadataReader reader = new XEventsMetadataReader(support);
+			Tuple<EventDefinition[], ActionDescriptor[]> checkedItems = (Tuple<EventDefinition[], ActionDescriptor[]>)argument;
+			XEventsMetadataReader reader = new XEventsMetadataReader(connection.ConnectionSupport);
 			List<EventColumnItem> items = new List<EventColumnItem>();
-			foreach (EventDefinition definition in (EventDefinition[])arguments[1])
+			foreach (EventDefinition definition in checkedItems.Item1)
 			{
 				if (definition.Columns == null)
 				{
@@ -154,31 +111,18 @@ namespace ProfilerPresentation
 				}
 				items.AddRange(definition.Columns.Where(c => c.GetColumnType() == "data").Select(c => new EventColumnItem(definition, c, presenter.GetItemFactory())));
 			}
-			items.AddRange(((ActionDescriptor[])arguments[2]).Select(a => new EventColumnItem(a, presenter.GetItemFactory())));
-			e.Result = items;
-			e.Cancel = ((BackgroundWorker)sender).CancellationPending;
+			items.AddRange(checkedItems.Item2.Select(a => new EventColumnItem(a, presenter.GetItemFactory())));
+			return items;
 		}
 
-		private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		protected override void OnLoaded(object result)
 		{
-			if (e.Cancelled || presenter.IsTracingStarted())
-			{
-				return;
-			}
-			GetView().EndWaiting();
-			if (e.Error != null)
-			{
-				presenter.ShowPageError(GetView(), e.Error);
-				return;
-			}
 			columnItems.Clear();
-			foreach (EventColumnItem item in (List<EventColumnItem>)e.Result)
+			foreach (EventColumnItem item in (List<EventColumnItem>)result)
 			{
 				columnItems.Add(item);
 			}
 			itemsLoaded = true;
-			presenter.SetButtonsEnabledAndUpdate(true);
-			GetView().OnReady();
 		}
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Devart;
 using Devart.SytaTor;
 using Devart.SytaTor.SqlServer.Trace.Template;
 using EventLog;
@@ -14,22 +13,14 @@ namespace ProfilerPresentation
 	/// The Events page model: the server's events read on a background worker, with their ticks kept
 	/// across reloads.
 	/// </summary>
-	internal class EventSelection
+	internal class EventSelection : PageLoader
 	{
-		private readonly TraceWizardController presenter;
-		private readonly BackgroundWorker worker;
 		private IDataConnection loadedConnection;
-		private FilterView view;
 
 		public EventSelection(TraceWizardController presenter)
+			: base(presenter)
 		{
-			Guard.ArgumentNotNull(presenter, "presenter");
-			this.presenter = presenter;
 			Events = new BindingList<EventItem>();
-			worker = new BackgroundWorker();
-			worker.WorkerSupportsCancellation = true;
-			worker.DoWork += WorkerDoWork;
-			worker.RunWorkerCompleted += WorkerCompleted;
 		}
 
 		public IList<EventItem> Events { get; private set; }
@@ -38,16 +29,6 @@ namespace ProfilerPresentation
 		/// The page lists only the checked events.
 		/// </summary>
 		public bool ShowOnlyCheckedEvents { get; set; }
-
-		public FilterView GetView()
-		{
-			return view;
-		}
-
-		public void SetView(FilterView value)
-		{
-			view = value;
-		}
 
 		/// <summary>
 		/// True when the list holds the events of the wizard's current connection, not only those a
@@ -111,68 +92,29 @@ namespace ProfilerPresentation
 				GetView().OnReady();
 				return;
 			}
-			if (worker.IsBusy)
-			{
-				return;
-			}
-			GetView().BeginWaiting();
-			presenter.SetButtonsEnabledAndUpdate(false);
-			worker.RunWorkerAsync(presenter.GetDataConnection());
+			RunWorker(null);
 		}
 
-		public void CancelLoading()
+		protected override object Load(IDataConnection connection, object argument)
 		{
-			if (worker.IsBusy)
-			{
-				worker.CancelAsync();
-			}
-		}
-
-		public bool IsLoading()
-		{
-			return worker.IsBusy;
-		}
-
-		private void WorkerDoWork(object sender, DoWorkEventArgs e)
-		{
-			IDataConnection connection = (IDataConnection)e.Argument;
-			Guard.ArgumentNotNull(connection, "connection");
-			IDataConnectionSupport support = connection.ConnectionSupport;
-			if (!support.IsOpen)
-			{
-				support.Open();
-			}
-			e.Result = Tuple.Create(connection, new XEventsMetadataReader(support).GetEvents().OrderBy(x => x.Name, StringComparer.Ordinal).ToList());
-			e.Cancel = ((BackgroundWorker)sender).CancellationPending;
+			return Tuple.Create(connection, new XEventsMetadataReader(connection.ConnectionSupport).GetEvents().OrderBy(x => x.Name, StringComparer.Ordinal).ToList());
 		}
 
 		/// <summary>
 		/// The list is refilled on the UI thread; events checked before (by package and name) stay checked.
 		/// </summary>
-		private void WorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		protected override void OnLoaded(object result)
 		{
-			if (e.Cancelled || presenter.IsTracingStarted())
-			{
-				return;
-			}
-			GetView().EndWaiting();
-			if (e.Error != null)
-			{
-				presenter.ShowPageError(GetView(), e.Error);
-				return;
-			}
-			Tuple<IDataConnection, List<EventDefinition>> result = (Tuple<IDataConnection, List<EventDefinition>>)e.Result;
+			Tuple<IDataConnection, List<EventDefinition>> loaded = (Tuple<IDataConnection, List<EventDefinition>>)result;
 			HashSet<string> checkedEvents = new HashSet<string>(Events.Where(x => x.Checked).Select(x => x.GetPackageName() + "." + x.SystemName));
 			Events.Clear();
-			foreach (EventDefinition definition in result.Item2)
+			foreach (EventDefinition definition in loaded.Item2)
 			{
 				EventItem item = new EventItem(definition, presenter.GetItemFactory());
 				item.Checked = checkedEvents.Contains(definition.GetPackage().Name + "." + definition.Name);
 				Events.Add(item);
 			}
-			loadedConnection = result.Item1;
-			presenter.SetButtonsEnabledAndUpdate(true);
-			GetView().OnReady();
+			loadedConnection = loaded.Item1;
 		}
 	}
 }

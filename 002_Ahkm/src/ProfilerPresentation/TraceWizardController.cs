@@ -390,7 +390,7 @@ namespace ProfilerPresentation
 					// True when the first common row carries a joining operator. The event's own
 					// rows then go first, so that operator joins them to the common rows;
 					// otherwise the common rows go first.
-					bool hasOperator = commonGroup != null && commonGroup.Count<EventFilter>() > 0 && commonGroup.First<EventFilter>().Operator != null;
+					bool hasOperator = commonGroup != null && commonGroup.Count<EventFilter>() > 0 && FilterOperator.IsSet(commonGroup.First<EventFilter>().Operator);
 					foreach (IGrouping<EventItem, EventFilter> group2 in groups)
 					{
 						if (EventItem.AnyEvent != group2.Key)

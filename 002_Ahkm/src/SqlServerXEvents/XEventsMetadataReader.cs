@@ -6,7 +6,6 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using Devart;
 using Devart.SytaTor;
-using Devart.SytaTor.Data.SqlServer;
 using Devart.Common;
 using Devart.SytaTor.Data;
 using Devart.SytaTor.Utils;
@@ -439,7 +438,7 @@ WHERE o.object_type = 'type') types
         {
             List<XTarget> result = new List<XTarget>();
             // Selects both file target names so either server generation yields a target.
-            QueryExecutor.ExecuteReader(connection,
+            SqlQueryHelper.ExecuteReader(connection,
 @"SELECT
   packages.module_guid,
   packages.name AS package,
@@ -467,7 +466,7 @@ OR objects.name = 'event_file')", delegate(IDataReader reader)
             // Stays empty when the query returns no row.
             string path = string.Empty;
 
-            QueryExecutor.ExecuteReader(connection,
+            SqlQueryHelper.ExecuteReader(connection,
                 "SELECT SERVERPROPERTY('ErrorLogFileName')",
                 delegate(IDataReader reader)
                 {

@@ -41,14 +41,6 @@ namespace Devart.Data.SqlServer
 		private readonly Dictionary<string, RunningSession> running = new Dictionary<string, RunningSession>(StringComparer.OrdinalIgnoreCase);
 		private int lastEventSessionId = 65535;
 
-		private static readonly Dictionary<string, string> SessionOptions = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
-		{
-			{ "MAX_MEMORY", "max_memory" }, { "EVENT_RETENTION_MODE", "event_retention_mode_desc" },
-			{ "MAX_DISPATCH_LATENCY", "max_dispatch_latency" }, { "MAX_EVENT_SIZE", "max_event_size" },
-			{ "MEMORY_PARTITION_MODE", "memory_partition_mode_desc" }, { "TRACK_CAUSALITY", "track_causality" },
-			{ "STARTUP_STATE", "startup_state" }
-		};
-
 		private sealed class Parser
 		{
 			public readonly List<string> T;
@@ -85,31 +77,22 @@ namespace Devart.Data.SqlServer
 					throw new SqlException(string.Format("Incorrect syntax near '{0}'.", Peek));
 			}
 
-			/// <summary>[module_guid.]package.name, parts quoted or not.</summary>
+			/// <summary>package.name: { package, name }.</summary>
 			public string[] Name()
 			{
-				List<string> parts = new List<string> { TSql.Unquote(Take()) };
-				while (Accept("."))
-					parts.Add(TSql.Unquote(Take()));
-				if (parts.Count < 2)
-					throw new SqlException(string.Format("Incorrect syntax near '{0}'. Expected package.name.", parts[0]));
-				return new[] { parts.Count > 2 ? parts[parts.Count - 3] : null, parts[parts.Count - 2], parts[parts.Count - 1] };
+				string package = Take();
+				Expect(".");
+				return new[] { package, Take() };
 			}
 
-			/// <summary>'text', N'text', a number, (number) or a word such as ON.</summary>
+			/// <summary>'text', N'text' or a number.</summary>
 			public object Value()
 			{
-				if (Accept("("))
-				{
-					object inner = Value();
-					Expect(")");
-					return inner;
-				}
 				string token = Take();
 				long number;
-				if (token.StartsWith("'", StringComparison.Ordinal) || token.StartsWith("N'", StringComparison.OrdinalIgnoreCase))
-					return TSql.Unquote(token);
-				return long.TryParse(token, NumberStyles.Integer, CultureInfo.InvariantCulture, out number) ? (object)number : token.ToUpperInvariant();
+				if (long.TryParse(token, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
+					return number;
+				return TSql.Unquote(token);
 			}
 		}
 
@@ -157,11 +140,7 @@ namespace Devart.Data.SqlServer
 		{
 			long id = ++lastEventSessionId;
 			List<object[]> inserts = new List<object[]>();
-			Dictionary<string, object> options = new Dictionary<string, object>
-			{
-				{ "max_memory", 4096L }, { "event_retention_mode_desc", "ALLOW_SINGLE_EVENT_LOSS" }, { "max_dispatch_latency", 30000L },
-				{ "max_event_size", 0L }, { "memory_partition_mode_desc", "NONE" }, { "track_causality", 0L }, { "startup_state", 0L }
-			};
+			long latency = 30000;
 			int objectId = 0;
 			while (p.I < p.T.Count && p.Peek != ";")
 			{
@@ -170,23 +149,10 @@ namespace Devart.Data.SqlServer
 				if (p.Accept("WITH"))
 				{
 					p.Expect("(");
-					do
-					{
-						string option = p.Take();
-						p.Expect("=");
-						object value = p.Value();
-						string column;
-						if (!SessionOptions.TryGetValue(option, out column))
-							throw new SqlException(string.Format("Unknown event session option '{0}'.", option));
-						if (p.Accept("MB"))
-							value = (long)value * 1024;
-						else if (p.Accept("SECONDS") || p.Accept("SECOND"))
-							value = (long)value * 1000;
-						else
-							p.Accept("KB");
-						options[column] = value as string == "ON" ? 1L : value as string == "OFF" ? 0L : value as string == "INFINITE" ? 0L : value;
-					}
-					while (p.Accept(","));
+					p.Expect("MAX_DISPATCH_LATENCY");
+					p.Expect("=");
+					latency = (long)p.Value() * 1000;
+					p.Expect("SECONDS");
 					p.Expect(")");
 					continue;
 				}
@@ -218,7 +184,7 @@ namespace Devart.Data.SqlServer
 							do
 							{
 								string[] action = p.Name();
-								inserts.Add(new object[] { "INSERT INTO sys.server_event_session_actions VALUES (@id, @object, @name, @package, @module)", "@object", objectId, "@name", action[2], "@package", action[1], "@module", Resolve("action", action) });
+								inserts.Add(new object[] { "INSERT INTO sys.server_event_session_actions VALUES (@id, @object, @name, @package, @module)", "@object", objectId, "@name", action[1], "@package", action[0], "@module", Resolve("action", action) });
 							}
 							while (p.Accept(","));
 							p.Expect(")");
@@ -238,24 +204,22 @@ namespace Devart.Data.SqlServer
 					}
 				}
 				inserts.Add(isEvent
-					? new object[] { "INSERT INTO sys.server_event_session_events VALUES (@id, @object, @name, @package, @module, @predicate)", "@object", objectId, "@name", objectName[2], "@package", objectName[1], "@module", module, "@predicate", predicate }
-					: new object[] { "INSERT INTO sys.server_event_session_targets VALUES (@id, @object, @name, @package, @module)", "@object", objectId, "@name", objectName[2], "@package", objectName[1], "@module", module });
+					? new object[] { "INSERT INTO sys.server_event_session_events VALUES (@id, @object, @name, @package, @module, @predicate)", "@object", objectId, "@name", objectName[1], "@package", objectName[0], "@module", module, "@predicate", predicate }
+					: new object[] { "INSERT INTO sys.server_event_session_targets VALUES (@id, @object, @name, @package, @module)", "@object", objectId, "@name", objectName[1], "@package", objectName[0], "@module", module });
 			}
-			Query(@"INSERT INTO sys.server_event_sessions VALUES (@id, @name, @event_retention_mode_desc, @max_dispatch_latency, @max_memory,
-@max_event_size, @memory_partition_mode_desc, @track_causality, @startup_state)",
-				new object[] { "@id", id, "@name", name }.Concat(options.SelectMany(o => new[] { "@" + o.Key, o.Value })).ToArray());
+			Query("INSERT INTO sys.server_event_sessions VALUES (@id, @name, @latency)", "@id", id, "@name", name, "@latency", latency);
 			foreach (object[] insert in inserts)
 				Query((string)insert[0], new object[] { "@id", id }.Concat(insert.Skip(1)).ToArray());
 		}
 
-		/// <summary>The module guid of a catalog object named [module.]package.name; an unknown name is an error.</summary>
+		/// <summary>The module guid of a catalog object named package.name; an unknown name is an error.</summary>
 		private string Resolve(string objectType, string[] name)
 		{
 			List<object[]> rows = Rows(@"SELECT p.module_guid FROM sys.dm_xe_objects o INNER JOIN sys.dm_xe_packages p ON p.guid = o.package_guid
-WHERE o.object_type = @type AND o.name = @name AND p.name = @package AND (@module IS NULL OR p.module_guid = @module)",
-				"@type", objectType, "@name", name[2], "@package", name[1], "@module", name[0]);
+WHERE o.object_type = @type AND o.name = @name AND p.name = @package",
+				"@type", objectType, "@name", name[1], "@package", name[0]);
 			if (rows.Count == 0)
-				throw new SqlException(string.Format("The {0} name, \"{1}.{2}\", is invalid, or the object could not be found", objectType, name[1], name[2]));
+				throw new SqlException(string.Format("The {0} name, \"{1}.{2}\", is invalid, or the object could not be found", objectType, name[0], name[1]));
 			return (string)rows[0][0];
 		}
 

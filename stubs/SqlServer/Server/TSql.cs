@@ -7,9 +7,6 @@ namespace Devart.Data.SqlServer
 {
 	internal static class TSql
 	{
-		private static readonly string[] SelectListEnds = { "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "UNION", "EXCEPT", "INTERSECT", "INTO", ";" };
-		private static readonly string[] SelectEnds = { "UNION", "EXCEPT", "INTERSECT", ";" };
-
 		/// <summary>Tokens keep every character (blanks and comments too), so joining them gives the text back.</summary>
 		public static List<string> Tokenize(string sql)
 		{
@@ -34,9 +31,9 @@ namespace Devart.Data.SqlServer
 					int end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
 					i = end < 0 ? n : end + 2;
 				}
-				else if (c == '\'' || c == '[' || c == '"' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\''))
+				else if (c == '\'' || c == '[' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\''))
 				{
-					if (c != '\'' && c != '[' && c != '"')
+					if (c != '\'' && c != '[')
 						i++;
 					char close = sql[i] == '[' ? ']' : sql[i];
 					for (i++; i < n; i++)
@@ -50,13 +47,11 @@ namespace Devart.Data.SqlServer
 					}
 					i = Math.Min(i + 1, n);
 				}
-				else if (char.IsLetterOrDigit(c) || c == '_' || c == '@' || c == '#')
+				else if (char.IsLetterOrDigit(c) || c == '_' || c == '@')
 				{
-					while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@' || sql[i] == '#' || sql[i] == '$'))
+					while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '@'))
 						i++;
 				}
-				else if (i + 1 < n && ((c == '<' && (sql[i + 1] == '>' || sql[i + 1] == '=')) || ((c == '>' || c == '!') && sql[i + 1] == '=') || (c == '|' && sql[i + 1] == '|')))
-					i += 2;
 				else
 					i++;
 				tokens.Add(sql.Substring(start, i - start));
@@ -96,8 +91,8 @@ namespace Devart.Data.SqlServer
 			throw new SqlException("Incorrect syntax near '('.");
 		}
 
-		/// <summary>Indexes of the commas (or of the given word) at the top level between two parentheses.</summary>
-		public static List<int> Split(List<string> t, int open, int close, string separator = ",")
+		/// <summary>Indexes of the commas at the top level between two parentheses.</summary>
+		public static List<int> Split(List<string> t, int open, int close)
 		{
 			List<int> result = new List<int>();
 			int depth = 0;
@@ -107,7 +102,7 @@ namespace Devart.Data.SqlServer
 					depth++;
 				else if (t[i] == ")")
 					depth--;
-				else if (depth == 0 && Is(t, i, separator))
+				else if (depth == 0 && t[i] == ",")
 					result.Add(i);
 			}
 			return result;
@@ -131,63 +126,38 @@ namespace Devart.Data.SqlServer
 					return token.Substring(1, token.Length - 2).Replace("''", "'");
 				case '[':
 					return token.Substring(1, token.Length - 2).Replace("]]", "]");
-				case '"':
-					return token.Substring(1, token.Length - 2).Replace("\"\"", "\"");
 			}
 			return token;
 		}
 
 		/// <summary>
-		/// T-SQL to SQLite: N'' literals, [names], 0x literals, WITH (NOLOCK), CONVERT, CAST types, SERVERPROPERTY,
-		/// sys.fn_xe_file_target_read_file, + next to a string literal, select-list alias = expr and TOP n.
+		/// T-SQL to SQLite: 0x literals, WITH (NOLOCK), CONVERT, SERVERPROPERTY, sys.fn_xe_file_target_read_file and
+		/// select-list alias = expr. The path argument of sys.fn_xe_file_target_read_file goes to <paramref name="loadEventFiles"/>.
 		/// </summary>
-		public static string ToSqlite(List<string> tokens, Func<string, string> eventFileRows)
+		public static string ToSqlite(List<string> tokens, Action<string> loadEventFiles)
 		{
 			List<string> t = new List<string>(tokens);
 			for (int i = 0; i < t.Count; i++)
 			{
-				string s = t[i];
-				if (s.StartsWith("N'", StringComparison.OrdinalIgnoreCase))
-					t[i] = s.Substring(1);
-				else if (s[0] == '[')
-					t[i] = "\"" + Unquote(s).Replace("\"", "\"\"") + "\"";
-				else if (Regex.IsMatch(s, "^0x[0-9A-Fa-f]*$"))
-					t[i] = "X'" + (s.Length % 2 == 1 ? "0" : string.Empty) + s.Substring(2) + "'";
-			}
-			for (int i = 0; i < t.Count; i++)
-			{
 				if (!IsSignificant(t[i]))
 					continue;
+				if (Regex.IsMatch(t[i], "^0x[0-9A-Fa-f]*$"))
+					t[i] = "X'" + t[i].Substring(2) + "'";
 				int j = Next(t, i);
 				if (Is(t, i, "WITH") && j < t.Count && t[j] == "(" && Is(t, Next(t, j), "NOLOCK") && Next(t, Next(t, j)) < t.Count && t[Next(t, Next(t, j))] == ")")
 				{
 					t.RemoveRange(i, Next(t, Next(t, j)) - i + 1);
 					continue;
 				}
-				if (t[i] == "+" && (t[Previous(t, i)].StartsWith("'", StringComparison.Ordinal) || (j < t.Count && t[j].StartsWith("'", StringComparison.Ordinal))))
-					t[i] = "||";
 				if (j >= t.Count || t[j] != "(")
 					continue;
 				int k = Close(t, j);
 				List<int> commas = Split(t, j, k);
-				if (Is(t, i, "CONVERT") && commas.Count > 0)
+				if (Is(t, i, "CONVERT") && commas.Count == 1)
 				{
-					List<string> cast = new List<string> { "CAST", "(" };
-					cast.AddRange(t.GetRange(commas[0] + 1, (commas.Count > 1 ? commas[1] : k) - commas[0] - 1));
-					cast.Add(" AS " + MapType(Join(t, j + 1, commas[0])));
-					cast.Add(")");
+					string type = Join(t, j + 1, commas[0]), value = Join(t, commas[0] + 1, k);
 					t.RemoveRange(i, k - i + 1);
-					t.InsertRange(i, cast);
-				}
-				else if (Is(t, i, "CAST"))
-				{
-					List<int> asWords = Split(t, j, k, "AS");
-					if (asWords.Count > 0)
-					{
-						string type = MapType(Join(t, asWords[0] + 1, k));
-						t.RemoveRange(asWords[0] + 1, k - asWords[0] - 1);
-						t.Insert(asWords[0] + 1, " " + type);
-					}
+					t.Insert(i, "CAST(" + value + " AS " + type + ")");
 				}
 				else if (Is(t, i, "SERVERPROPERTY"))
 				{
@@ -197,82 +167,33 @@ namespace Devart.Data.SqlServer
 				}
 				else if (Is(t, i, "fn_xe_file_target_read_file") && commas.Count == 3)
 				{
-					string pattern = eventFileRows(Join(t, j + 1, commas[0]));
+					loadEventFiles(Join(t, j + 1, commas[0]));
 					string file = Join(t, commas[1] + 1, commas[2]), offset = Join(t, commas[2] + 1, k);
 					int start = i >= 2 && t[i - 1] == "." && Is(t, i - 2, "sys") ? i - 2 : i;
 					t.RemoveRange(start, k - start + 1);
-					t.Insert(start, string.Format("(SELECT module_guid, package_guid, object_name, event_data, file_name, file_offset FROM sys.xe_file_rows WHERE file_name LIKE {0} AND ({1} IS NULL OR file_name > {1} OR (file_name = {1} AND file_offset > {2})) ORDER BY file_name, file_offset)", pattern, file, offset));
+					t.Insert(start, string.Format("(SELECT module_guid, package_guid, object_name, event_data, file_name, file_offset FROM sys.xe_file_rows WHERE {0} IS NULL OR file_name > {0} OR (file_name = {0} AND file_offset > {1}) ORDER BY file_name, file_offset)", file, offset));
 					i = start;
 				}
 			}
-			List<int> selects = new List<int>();
-			for (int i = 0; i < t.Count; i++)
+			for (int i = t.Count - 1; i >= 0; i--)
 			{
 				if (Is(t, i, "SELECT"))
-					selects.Add(i);
+					RewriteSelect(t, i);
 			}
-			for (int s = selects.Count - 1; s >= 0; s--)
-				RewriteSelect(t, selects[s]);
 			return string.Concat(t);
 		}
 
-		private static int Previous(List<string> t, int i)
-		{
-			for (i--; i > 0 && !IsSignificant(t[i]); i--)
-			{
-			}
-			return Math.Max(i, 0);
-		}
-
-		private static string MapType(string type)
-		{
-			switch (Regex.Match(type, "^[A-Za-z0-9_]*").Value.ToLowerInvariant())
-			{
-				case "int":
-				case "bigint":
-				case "smallint":
-				case "tinyint":
-				case "bit":
-					return "INTEGER";
-				case "float":
-				case "real":
-					return "REAL";
-				case "decimal":
-				case "numeric":
-				case "money":
-					return "NUMERIC";
-				case "binary":
-				case "varbinary":
-					return "BLOB";
-			}
-			return "TEXT";
-		}
-
-		/// <summary>Select-list items "alias = expr" become "expr AS alias"; TOP n becomes LIMIT n.</summary>
+		/// <summary>Select-list items "alias = expr" become "expr AS alias".</summary>
 		private static void RewriteSelect(List<string> t, int select)
 		{
 			int i = Next(t, select);
-			if (Is(t, i, "DISTINCT", "ALL"))
-				i = Next(t, i);
-			string top = null;
-			if (Is(t, i, "TOP"))
-			{
-				int j = Next(t, i);
-				int last = j < t.Count && t[j] == "(" ? Close(t, j) : j;
-				top = j < t.Count && t[j] == "(" ? Join(t, j + 1, last) : t[j];
-				t.RemoveRange(i, last - i + 1);
-				if (i < t.Count && !IsSignificant(t[i]))
-					i = Next(t, i);
-			}
 			List<int> itemStarts = new List<int> { i }, commas = new List<int>();
 			int depth = 0;
 			for (; i < t.Count; i = Next(t, i))
 			{
 				if (t[i] == "(")
 					depth++;
-				else if (t[i] == ")" && depth-- == 0)
-					break;
-				else if (depth == 0 && Is(t, i, SelectListEnds))
+				else if ((t[i] == ")" && depth-- == 0) || (depth == 0 && Is(t, i, "FROM")))
 					break;
 				else if (depth == 0 && t[i] == ",")
 				{
@@ -280,25 +201,13 @@ namespace Devart.Data.SqlServer
 					itemStarts.Add(Next(t, i));
 				}
 			}
-			int listEnd = i;
-			if (top != null)
-			{
-				for (depth = 0; i < t.Count; i = Next(t, i))
-				{
-					if (t[i] == "(")
-						depth++;
-					else if ((t[i] == ")" && depth-- == 0) || (depth == 0 && Is(t, i, SelectEnds)))
-						break;
-				}
-				t.Insert(i, " LIMIT " + top + " ");
-			}
 			for (int n = itemStarts.Count - 1; n >= 0; n--)
 			{
 				int first = itemStarts[n], equals = Next(t, first);
-				int end = n < commas.Count ? commas[n] : listEnd;
+				int end = n < commas.Count ? commas[n] : i;
 				while (end > first && !IsSignificant(t[end - 1]))
 					end--;
-				if (first >= end || equals >= end || t[equals] != "=" || !Regex.IsMatch(t[first], "^([A-Za-z_][A-Za-z0-9_$#]*|\".*\")$"))
+				if (first >= end || equals >= end || t[equals] != "=" || !Regex.IsMatch(t[first], "^[A-Za-z_][A-Za-z0-9_]*$"))
 					continue;
 				string expression = Join(t, Next(t, equals), end);
 				string alias = t[first];

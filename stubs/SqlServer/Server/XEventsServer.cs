@@ -33,13 +33,6 @@ namespace Devart.Data.SqlServer
 		{
 			public readonly List<ResultSet> Sets = new List<ResultSet>();
 			public int RecordsAffected = -1;
-
-			public void Add(BatchResult other)
-			{
-				Sets.AddRange(other.Sets);
-				if (other.RecordsAffected >= 0)
-					RecordsAffected = Math.Max(RecordsAffected, 0) + other.RecordsAffected;
-			}
 		}
 
 		/// <summary>The folder the server's files live under: the SYTATOR_SQLSERVER_DATA setting, else a temp folder.</summary>
@@ -59,12 +52,12 @@ namespace Devart.Data.SqlServer
 			{
 				XEventsServer server;
 				if (!servers.TryGetValue(dataSource, out server))
-					servers.Add(dataSource, server = new XEventsServer(dataSource));
+					servers.Add(dataSource, server = new XEventsServer());
 				return server;
 			}
 		}
 
-		private XEventsServer(string name)
+		private XEventsServer()
 		{
 			db = new SqliteConnection("Data Source=:memory:");
 			db.Open();
@@ -73,12 +66,7 @@ namespace Devart.Data.SqlServer
 			using (StreamReader reader = new StreamReader(stream))
 				Query(reader.ReadToEnd());
 			Directory.CreateDirectory(LogFolder);
-			string errorLog = Path.Combine(LogFolder, "ERRORLOG");
-			File.AppendAllText(errorLog, string.Format("{0:yyyy-MM-dd HH:mm:ss.ff} Server      SQL Server stand-in {1} started as '{2}'.{3}", DateTime.Now, Version, name, Environment.NewLine));
-			string[] names = { "ProductVersion", "Edition", "EngineEdition", "ErrorLogFileName", "ServerName" };
-			object[] values = { "13.0.4001.0", "Developer Edition (64-bit)", 3, errorLog, name };
-			for (int i = 0; i < names.Length; i++)
-				Query("INSERT INTO sys.serverproperty_values (name, value) VALUES (@name, @value)", "@name", names[i], "@value", values[i]);
+			Query("INSERT INTO sys.serverproperty_values (name, value) VALUES ('EngineEdition', 3), ('ErrorLogFileName', @log)", "@log", Path.Combine(LogFolder, "ERRORLOG"));
 		}
 
 		public int NextSessionId()
@@ -94,11 +82,7 @@ namespace Devart.Data.SqlServer
 			{
 				Dictionary<string, object> values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 				foreach (SqlParameter parameter in parameters)
-				{
-					object value = parameter.Value is Guid ? parameter.Value.ToString() : parameter.Value ?? DBNull.Value;
-					string name = parameter.ParameterName ?? string.Empty;
-					values[name.StartsWith("@", StringComparison.Ordinal) ? name : "@" + name] = value;
-				}
+					values[parameter.ParameterName] = parameter.Value is Guid ? parameter.Value.ToString() : parameter.Value ?? DBNull.Value;
 				bool traced = running.Count > 0 && !Regex.IsMatch(text, @"\bsys\s*\.|\bEVENT\s+SESSION\b", RegexOptions.IgnoreCase);
 				if (traced)
 					Record(connection, "sql_batch_starting", text, new Dictionary<string, object> { { "batch_text", text } });
@@ -107,7 +91,7 @@ namespace Devart.Data.SqlServer
 				BatchResult result = null;
 				try
 				{
-					result = Run(connection, TSql.Tokenize(text), values);
+					result = Run(TSql.Tokenize(text), values);
 					return result;
 				}
 				catch (SqliteException e)
@@ -132,62 +116,17 @@ namespace Devart.Data.SqlServer
 			}
 		}
 
-		/// <summary>IF [NOT] EXISTS (query) statement, event session DDL, or plain SQL for SQLite.</summary>
-		private BatchResult Run(SqlConnection connection, List<string> t, Dictionary<string, object> values)
+		/// <summary>Event session DDL, or plain SQL for SQLite.</summary>
+		private BatchResult Run(List<string> t, Dictionary<string, object> values)
 		{
-			int first = TSql.Next(t, -1);
-			BatchResult result = new BatchResult();
-			if (first >= t.Count)
-				return result;
-			int i = TSql.Next(t, first), end;
-			if (TSql.Is(t, first, "IF"))
+			int first = TSql.Next(t, -1), i = TSql.Next(t, first);
+			if (TSql.Is(t, first, "CREATE", "ALTER", "DROP") && TSql.Is(t, i, "EVENT") && TSql.Is(t, TSql.Next(t, i), "SESSION"))
 			{
-				bool negate = TSql.Is(t, i, "NOT");
-				i = negate ? TSql.Next(t, i) : i;
-				int open = TSql.Next(t, i);
-				if (!TSql.Is(t, i, "EXISTS") || open >= t.Count || t[open] != "(")
-					throw new SqlException("The SQL Server stand-in takes IF [NOT] EXISTS (query) only.");
-				int close = TSql.Close(t, open);
-				bool exists = Sqlite(t.GetRange(open + 1, close - open - 1), values).Sets.Any(s => s.Rows.Count > 0);
-				int statement = TSql.Next(t, close);
-				end = StatementEnd(t, statement);
-				if (exists != negate)
-					result.Add(Run(connection, t.GetRange(statement, end - statement), values));
+				ExecuteSessionStatement(t);
+				return new BatchResult();
 			}
-			else if (TSql.Is(t, first, "CREATE", "ALTER", "DROP") && TSql.Is(t, i, "EVENT") && TSql.Is(t, TSql.Next(t, i), "SESSION"))
-			{
-				end = StatementEnd(t, first);
-				ExecuteSessionStatement(t.GetRange(first, end - first));
-			}
-			else
-				return Sqlite(t, values);
-			int rest = end < t.Count && t[end] == ";" ? end + 1 : end;
-			if (rest < t.Count)
-				result.Add(Run(connection, t.GetRange(rest, t.Count - rest), values));
-			return result;
-		}
-
-		/// <summary>Where a statement ends: the ';' or the next statement's first word at the top level.</summary>
-		private static int StatementEnd(List<string> t, int first)
-		{
-			int depth = 0, i = TSql.Next(t, first);
-			for (; i < t.Count; i = TSql.Next(t, i))
-			{
-				if (t[i] == "(")
-					depth++;
-				else if (t[i] == ")")
-					depth--;
-				else if (depth == 0 && TSql.Is(t, i, ";", "CREATE", "ALTER", "DROP", "IF", "SELECT", "INSERT", "UPDATE", "DELETE"))
-					return i;
-			}
-			return i;
-		}
-
-		private BatchResult Sqlite(List<string> tokens, Dictionary<string, object> values)
-		{
-			Dictionary<string, object> all = new Dictionary<string, object>(values);
-			string sql = TSql.ToSqlite(tokens, argument => LoadEventFiles(argument, all));
-			return Query(sql, all.SelectMany(p => new[] { p.Key, p.Value }).ToArray());
+			string sql = TSql.ToSqlite(t, argument => LoadEventFiles(argument, values));
+			return Query(sql, values.SelectMany(p => new[] { p.Key, p.Value }).ToArray());
 		}
 
 		/// <summary>Runs SQLite text with (name, value) parameter pairs and keeps every result set.</summary>
@@ -246,42 +185,26 @@ namespace Devart.Data.SqlServer
 			return Path.IsPathRooted(path) ? path : Path.Combine(LogFolder, path);
 		}
 
-		/// <summary>
-		/// Fills sys.xe_file_rows from the event files on disk that the path argument of
-		/// sys.fn_xe_file_target_read_file names (wildcards allowed) and gives the parameter holding its LIKE pattern.
-		/// </summary>
-		private string LoadEventFiles(string argument, Dictionary<string, object> values)
+		/// <summary>Fills sys.xe_file_rows from the event file that the path parameter of sys.fn_xe_file_target_read_file names.</summary>
+		private void LoadEventFiles(string argument, Dictionary<string, object> values)
 		{
 			object value;
-			if (argument.StartsWith("'", StringComparison.Ordinal))
-				value = TSql.Unquote(argument);
-			else if (!values.TryGetValue(argument, out value))
-				throw new SqlException("sys.fn_xe_file_target_read_file: the path must be a string or a parameter.");
-			string path = ResolvePath(Convert.ToString(value, CultureInfo.InvariantCulture));
-			string name = "@xe_file_pattern" + values.Count;
-			if (!values.Keys.Any(k => k.StartsWith("@xe_file_pattern", StringComparison.Ordinal)))
-				Query("DELETE FROM sys.xe_file_rows");
-			values[name] = path.Replace('*', '%');
-			string folder = Path.GetDirectoryName(path);
-			if (!Directory.Exists(folder))
-				return name;
-			foreach (string file in Directory.GetFiles(folder, Path.GetFileName(path)).OrderBy(f => f, StringComparer.Ordinal))
+			if (!values.TryGetValue(argument, out value))
+				throw new SqlException("sys.fn_xe_file_target_read_file: the stand-in takes the path as a parameter.");
+			Query("DELETE FROM sys.xe_file_rows");
+			string path = Convert.ToString(value, CultureInfo.InvariantCulture);
+			if (!File.Exists(path))
+				return;
+			long offset = 0;
+			foreach (string line in File.ReadAllLines(path))
 			{
-				long offset = 0;
-				foreach (string line in File.ReadAllLines(file))
-				{
-					if (line.Length > 0)
-					{
-						XElement e = XElement.Parse(line);
-						Query(@"INSERT INTO sys.xe_file_rows SELECT p.module_guid, p.guid, o.name, @data, @file, @offset
+				XElement e = XElement.Parse(line);
+				Query(@"INSERT INTO sys.xe_file_rows SELECT p.module_guid, p.guid, o.name, @data, @file, @offset
 FROM sys.dm_xe_objects o INNER JOIN sys.dm_xe_packages p ON p.guid = o.package_guid
 WHERE o.object_type = 'event' AND o.name = @name AND p.name = @package LIMIT 1",
-							"@data", line, "@file", file, "@offset", offset, "@name", (string)e.Attribute("name"), "@package", (string)e.Attribute("package"));
-					}
-					offset += line.Length + 1;
-				}
+					"@data", line, "@file", path, "@offset", offset, "@name", (string)e.Attribute("name"), "@package", (string)e.Attribute("package"));
+				offset += line.Length + 1;
 			}
-			return name;
 		}
 
 		/// <summary>Writes one event per line to the file targets of every started session that has the event.</summary>

@@ -280,9 +280,9 @@ namespace Devart.SytaTor.Data
 	}
 }
 
-namespace Devart.SytaTor.Data.SqlServer
+namespace Devart.SytaTor.Utils
 {
-	public static class QueryExecutor
+	public static class SqlQueryHelper
 	{
 		/// <summary>
 		/// Runs the query and hands its reader to read; the reader is closed afterwards.
@@ -297,17 +297,6 @@ namespace Devart.SytaTor.Data.SqlServer
 					read(reader);
 				}
 			}
-		}
-	}
-}
-
-namespace Devart.SytaTor.Utils
-{
-	public static class SqlQueryHelper
-	{
-		public static void ExecuteReader(Devart.Data.SqlServer.SqlConnection connection, string commandText, Action<IDataReader> read)
-		{
-			Devart.SytaTor.Data.SqlServer.QueryExecutor.ExecuteReader(connection, commandText, read);
 		}
 	}
 }

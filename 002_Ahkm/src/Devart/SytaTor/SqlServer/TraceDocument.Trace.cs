@@ -6,6 +6,7 @@ using Ahkm;
 using Devart.Data.SqlServer;
 using Devart.SytaTor.SqlServer.Trace;
 using Devart.SytaTor.SqlServer.Trace.ExtendedEvents;
+using SqlServerXEvents;
 
 namespace Devart.SytaTor.SqlServer
 {
@@ -46,13 +47,6 @@ namespace Devart.SytaTor.SqlServer
 			{
 				Grid = new TraceGridView();
 				Grid.GridControl.Dock = DockStyle.Fill;
-				Grid.GridControl.KeyDown += (sender, e) =>
-				{
-					if (e.Control && e.KeyCode == Keys.C)
-					{
-						Grid.CopyFocusedText();
-					}
-				};
 			}
 			Grid.GridControl.Columns.Clear();
 			foreach (string name in settings.aRS9().Keys)
@@ -65,15 +59,7 @@ namespace Devart.SytaTor.SqlServer
 			}
 			connection = new SqlConnection(session.GetConnection().ConnectionString);
 			connection.Open();
-			using (SqlCommand command = new SqlCommand("SELECT p.module_guid, p.name AS package, o.name FROM sys.dm_xe_objects o JOIN sys.dm_xe_packages p ON p.guid = o.package_guid WHERE o.object_type = 'target' AND o.name = @name", connection))
-			{
-				command.Parameters.Add("@name", "event_file");
-				using (SqlDataReader reader = command.ExecuteReader())
-				{
-					reader.Read();
-					target = new XTarget(reader);
-				}
-			}
+			target = XEventsMetadataReader.GetTargets(connection).First();
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Windows.Forms;
 using Ahkm;
 using Devart.Shell;
 using ProfilerPresentation;
@@ -20,6 +21,8 @@ namespace Devart.SytaTor.SqlServer
 			: base(moniker, "Design", new Guid("BC8D980D-7B02-493A-B551-F9D4EBD5FFC0"))
 		{
 			IsNew = true;
+			// The Profiler toolbar shows while the active document has the view of its UI context.
+			Views.Add("Profiler");
 		}
 
 		/// <summary>
@@ -56,6 +59,28 @@ namespace Devart.SytaTor.SqlServer
 		public void ListenEvents()
 		{
 			StartTrace();
+		}
+
+		public override Control ViewControl
+		{
+			get { return Grid == null ? null : Grid.GridControl; }
+		}
+
+		/// <summary>
+		/// Saves the document as a profiler project (*.ssp).
+		/// </summary>
+		public override bool Save(string fileName)
+		{
+			SaveProject(fileName);
+			return true;
+		}
+
+		public override void Copy()
+		{
+			if (Grid != null)
+			{
+				Grid.CopyFocusedText();
+			}
 		}
 	}
 }
