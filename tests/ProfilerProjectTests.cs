@@ -107,6 +107,29 @@ namespace SytaTor.Tests
 		}
 
 		[Fact]
+		public void ShellOpenFileReopensTheProjectAsItsTraceDocument()
+		{
+			ServiceManager.Reset();
+			SytaTorProduct.Load();
+			string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ssp");
+			File.WriteAllBytes(fileName, Save(CreateDocument(DateTime.Now.AddDays(1))).ToArray());
+			try
+			{
+				ServiceManager.UIShell.OpenEditor(fileName, null, Guid.Empty, null, null, null, true);
+
+				TraceDocument document = Assert.IsType<TraceDocument>(ServiceManager.Documents.ActiveDocument);
+				Assert.Equal(fileName, document.Moniker);
+				Assert.False(document.IsNew);
+				Assert.Equal("sql_batch_completed", document.GetSettings().GetSession().Events.Single().Name);
+				Assert.Null(document.ViewControl);
+			}
+			finally
+			{
+				File.Delete(fileName);
+			}
+		}
+
+		[Fact]
 		public void WizardReopensFromTheProject()
 		{
 			TraceLaunchArgs model = Open(CreateDocument(DateTime.Now.AddDays(1)));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Windows.Forms;
 using Ahkm;
 using Devart.Shell;
@@ -33,9 +32,12 @@ namespace Devart.SytaTor
 			ServiceManager.GetContainer(Constants.SqlProviderId).Register<IConnectionModelBuilder>(new ConnectionModelBuilder());
 			// The start page reads the server of a recent project through the provider's connection string builder.
 			ServiceManager.GetService<IDatabaseProviderService>().Register(new DatabaseProvider(Constants.SqlProviderId, kind => new System.Data.Common.DbConnectionStringBuilder()));
-			// NewSql, NewQuery and NewQueryProfilerTool create their documents with an empty editor factory id.
+			// NewSql, NewQuery and NewQueryProfilerTool create their documents with an empty editor factory id; so does
+			// the shell's open-file path (Open, recent files), where a profiler project reopens as its trace document.
 			((DocumentService)ServiceManager.Documents).RegisterFactory(Guid.Empty, (source, view) =>
-				view == "Code" ? new SqlDocument(Convert.ToString(source)) : new DocumentBase(Convert.ToString(source), view, Guid.Empty));
+				view == "Code" ? new SqlDocument(Convert.ToString(source))
+				: Convert.ToString(source).EndsWith(".ssp", StringComparison.OrdinalIgnoreCase) ? TraceDocument.Open(Convert.ToString(source))
+				: new DocumentBase(Convert.ToString(source), view, Guid.Empty));
 			ServiceManager.Windows.RegisterToolWindow(ToolWindows.SqlSearch, StudioSR.FindDataCmdText, () => new SqlSearchToolWindowControl());
 			// Registered by type only: the WPF control is created when the host first shows the start page.
 			ServiceManager.Windows.RegisterToolWindow(typeof(StartPageToolWindowControl));
@@ -111,11 +113,7 @@ namespace Devart.SytaTor
 				{
 					return;
 				}
-				TraceLaunchArgs model;
-				using (Stream stream = File.OpenRead(dialog.FileName))
-				{
-					model = TraceDocument.OpenProject(stream);
-				}
+				TraceLaunchArgs model = TraceDocument.OpenProject(dialog.FileName);
 				new TraceProfilerWizard(ServiceManager.GetContainer(Constants.SqlProviderId), null, model).ShowWizard(ServiceManager.MainWindow);
 			}
 		}

@@ -17,8 +17,8 @@ namespace Devart.SytaTor.SqlServer
 			target.RegisterCommandHandlers("ChangeTraceProperties", Category, ChangeTraceProperties_Invoke, Document_Update);
 			target.RegisterCommandHandlers("StartTrace", Category, StartTrace_Invoke, StartTrace_Update);
 			target.RegisterCommandHandlers("StopTrace", Category, StopTrace_Invoke, StopTrace_Update);
-			target.RegisterCommandHandlers("ClearTraceWindow", Category, ClearTraceWindow_Invoke, Document_Update);
-			target.RegisterCommandHandlers("AutoScrollWindow", Category, AutoScrollWindow_Invoke, Document_Update);
+			target.RegisterCommandHandlers("ClearTraceWindow", Category, ClearTraceWindow_Invoke, Trace_Update);
+			target.RegisterCommandHandlers("AutoScrollWindow", Category, AutoScrollWindow_Invoke, Trace_Update);
 		}
 
 		private static TraceDocument ActiveTrace(object instance)
@@ -73,10 +73,19 @@ namespace Devart.SytaTor.SqlServer
 			command.Enabled = ActiveTrace(instance) != null;
 		}
 
+		/// <summary>
+		/// A document opened from a project has no trace (no grid) until the wizard executes in it.
+		/// </summary>
+		private static void Trace_Update(ICommand command, ref CommandStatus status, object instance)
+		{
+			TraceDocument document = ActiveTrace(instance);
+			command.Enabled = document != null && document.Grid != null;
+		}
+
 		private static void StartTrace_Update(ICommand command, ref CommandStatus status, object instance)
 		{
 			TraceDocument document = ActiveTrace(instance);
-			command.Enabled = document != null && !document.IsRunning;
+			command.Enabled = document != null && document.Grid != null && !document.IsRunning;
 		}
 
 		private static void StopTrace_Update(ICommand command, ref CommandStatus status, object instance)

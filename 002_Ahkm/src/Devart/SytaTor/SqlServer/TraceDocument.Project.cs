@@ -29,6 +29,24 @@ namespace Devart.SytaTor.SqlServer
 		}
 
 		/// <summary>
+		/// The document of a saved profiler project: it holds the project's session and settings; nothing runs on
+		/// the server until the wizard (ChangeTraceProperties) executes again.
+		/// </summary>
+		public static TraceDocument Open(string fileName)
+		{
+			TraceLaunchArgs settings = OpenProject(fileName);
+			return new TraceDocument(fileName) { IsNew = false, settings = settings, session = settings.GetSession() };
+		}
+
+		public static TraceLaunchArgs OpenProject(string fileName)
+		{
+			using (Stream stream = File.OpenRead(fileName))
+			{
+				return OpenProject(stream);
+			}
+		}
+
+		/// <summary>
 		/// Reads a profiler project into the launch data of the trace wizard.
 		/// </summary>
 		public static TraceLaunchArgs OpenProject(Stream stream)

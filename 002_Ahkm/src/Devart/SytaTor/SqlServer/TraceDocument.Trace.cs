@@ -67,7 +67,7 @@ namespace Devart.SytaTor.SqlServer
 		/// </summary>
 		public void StartTrace()
 		{
-			if (IsRunning || session == null)
+			if (IsRunning || connection == null)
 			{
 				return;
 			}
