@@ -97,5 +97,12 @@ namespace SytaTor.Tests
 				Assert.Equal("Tue, 05 Mar 2024 10:30:00 GMT", reader.ReadString());
 			}
 		}
+
+		[Fact]
+		public void CommandNameDropsAccessKeys()
+		{
+			CommandViewModel command = new CommandViewModel { Name = "&Open Project" };
+			Assert.Equal("Open Project", command.Name);
+		}
 	}
 }

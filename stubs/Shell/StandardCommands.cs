@@ -1,4 +1,4 @@
-// Stand-in for the vendor IDE shell (Devart.Shell): the shell's own Open, Save, SaveAll and Copy commands.
+// Stand-in for the vendor IDE shell (Devart.Shell): the shell's own Open, Save, SaveAll, Copy and Help Contents commands.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,6 +15,7 @@ namespace Devart.Shell
 			Add(commands, "Save", "&Save", Save_Invoke);
 			Add(commands, "SaveAll", "Save A&ll", SaveAll_Invoke);
 			Add(commands, "Copy", "&Copy", Copy_Invoke);
+			Add(commands, "ShowContents", "&Contents", ShowContents_Invoke);
 		}
 
 		private static void Add(CommandService commands, string name, string text, CommandHandler invokeHandler)
@@ -59,6 +60,12 @@ namespace Devart.Shell
 			{
 				document.Copy();
 			}
+		}
+
+		/// <summary>Opens the product's documentation.</summary>
+		private static void ShowContents_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			System.Diagnostics.Process.Start(ServiceManager.Shell.ProductInfo.GetString(ProductInfoString.DocumentationLink));
 		}
 
 		/// <summary>Saves to the document's file; a new document (whose moniker is no existing file) asks for a file name first.</summary>
