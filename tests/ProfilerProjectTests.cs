@@ -110,6 +110,7 @@ namespace SytaTor.Tests
 		public void ShellOpenFileReopensTheProjectAsItsTraceDocument()
 		{
 			ServiceManager.Reset();
+			ServiceManager.Features.Available.Add("EventsProfiler");
 			SytaTorProduct.Load();
 			string fileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ssp");
 			File.WriteAllBytes(fileName, Save(CreateDocument(DateTime.Now.AddDays(1))).ToArray());

@@ -33,10 +33,11 @@ namespace Devart.SytaTor
 			// The start page reads the server of a recent project through the provider's connection string builder.
 			ServiceManager.GetService<IDatabaseProviderService>().Register(new DatabaseProvider(Constants.SqlProviderId, kind => new System.Data.Common.DbConnectionStringBuilder()));
 			// NewSql, NewQuery and NewQueryProfilerTool create their documents with an empty editor factory id; so does
-			// the shell's open-file path (Open, recent files), where a profiler project reopens as its trace document.
+			// the shell's open-file path (Open, recent files), where a profiler project reopens as its trace document
+			// when the profiler is available.
 			((DocumentService)ServiceManager.Documents).RegisterFactory(Guid.Empty, (source, view) =>
 				view == "Code" ? new SqlDocument(Convert.ToString(source))
-				: Convert.ToString(source).EndsWith(".ssp", StringComparison.OrdinalIgnoreCase) ? TraceDocument.Open(Convert.ToString(source))
+				: ServiceManager.Features.IsAvailable("EventsProfiler") && Convert.ToString(source).EndsWith(".ssp", StringComparison.OrdinalIgnoreCase) ? TraceDocument.Open(Convert.ToString(source))
 				: new DocumentBase(Convert.ToString(source), view, Guid.Empty));
 			ServiceManager.Windows.RegisterToolWindow(ToolWindows.SqlSearch, StudioSR.FindDataCmdText, () => new SqlSearchToolWindowControl());
 			// Registered by type only: the WPF control is created when the host first shows the start page.
