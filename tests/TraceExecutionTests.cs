@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Data.Common;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Ahkm;
@@ -39,7 +41,7 @@ namespace SytaTor.Tests
 			}
 		}
 
-		private static TraceDocument Execute(TraceLoadResult session, bool stopInPast)
+		private static TraceDocument Execute(TraceLoadResult session, bool stopInPast, string traceFile = null, TraceDocument document = null)
 		{
 			IDataConnection connection = Connect();
 			TraceProfilerWizard wizard = new TraceProfilerWizard(ServiceManager.GetContainer(Constants.SqlProviderId), connection, null);
@@ -49,8 +51,10 @@ namespace SytaTor.Tests
 			}
 			wizard.Data.GetTraceSettings().StopTraceEnabled = stopInPast;
 			wizard.Data.GetTraceSettings().StopTraceAt = DateTime.Now.AddMinutes(-1);
+			wizard.Data.GetTraceSettings().UseTraceFile = traceFile != null;
+			wizard.Data.GetTraceSettings().TraceFileName = traceFile;
 			session.LoadEventFilters(connection.ConnectionSupport.ConnectionString, wizard.Data.CreateFileSettings());
-			TraceDocument document = TraceDocument.New(wizard.Data);
+			document = document ?? TraceDocument.New(wizard.Data);
 			document.OpenSession(session, wizard.Data);
 			document.ListenEvents();
 			return document;
@@ -80,9 +84,11 @@ namespace SytaTor.Tests
 					command.ExecuteScalar();
 				}
 				Assert.Equal("client_app_name", Convert.ToString(Scalar(other, "SELECT a.name FROM sys.server_event_session_actions a JOIN sys.server_event_sessions s ON s.event_session_id = a.event_session_id WHERE s.name = @name", session.SessionName)));
-				Assert.Contains("(sqlserver.database_name = N'master') AND sqlserver.client_app_name <> N'" + TraceLoadResult.ClientAppName + "'",
+				Assert.Contains("(sqlserver.database_name = N'master') AND [CE79811F-1A80-40E1-8F5D-7445A3F375E7].sqlserver.client_app_name <> N'Devart sytaTor SQL Server Profiler'",
 					Convert.ToString(Scalar(other, "SELECT e.predicate FROM sys.server_event_session_events e JOIN sys.server_event_sessions s ON s.event_session_id = e.event_session_id WHERE s.name = @name AND e.name = 'sql_batch_completed'", session.SessionName)));
 			}
+			// The profiler's own connections (the session's, the trace document's) carry the name the session leaves out.
+			Assert.Equal("Devart sytaTor SQL Server Profiler", new DbConnectionStringBuilder { ConnectionString = session.GetConnection().ConnectionString }["Application Name"]);
 			// Auto scroll (the toolbar's AutoScrollWindow) keeps the newest row in view as events arrive.
 			CommandService commands = (CommandService)ServiceManager.Commands;
 			TraceCommands.Register(commands);
@@ -117,6 +123,36 @@ namespace SytaTor.Tests
 			Assert.False(document.IsRunning);
 			Assert.False(commands.FindCommand("StopTrace", "ServerEventProfiler").Enabled);
 			Assert.True(commands.FindCommand("StartTrace", "ServerEventProfiler").Enabled);
+		}
+
+		[Fact]
+		public void NewPropertiesOfARunningTraceStopItsSessionAndRunTheNewOne()
+		{
+			TraceLoadResult first = BuildSession(), second = BuildSession();
+			TraceDocument document = Execute(second, false, null, Execute(first, false));
+			using (SqlConnection other = new SqlConnection(ConnectionString))
+			{
+				other.Open();
+				Assert.Null(Scalar(other, "SELECT name FROM sys.dm_xe_sessions WHERE name = @name", first.SessionName));
+				Assert.Equal(second.SessionName, Scalar(other, "SELECT name FROM sys.dm_xe_sessions WHERE name = @name", second.SessionName));
+			}
+			Assert.True(document.IsRunning);
+		}
+
+		[Fact]
+		public void WithTheTraceFileOnTheEventsAreReadFromFilesInTheChosenFolder()
+		{
+			string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			TraceDocument document = Execute(BuildSession(), false, Path.Combine(folder, "Trace.pdtf"));
+			using (SqlConnection other = new SqlConnection(ConnectionString))
+			{
+				other.Open();
+				new SqlCommand("SELECT 43", other).ExecuteScalar();
+			}
+			document.ReadNewEvents();
+
+			Assert.Contains(document.Grid.GridControl.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells["batch_text"].Value == "SELECT 43");
+			Assert.Contains("SELECT 43", File.ReadAllText(Directory.GetFiles(folder, "Trace*.xel").Single()));
 		}
 	}
 }

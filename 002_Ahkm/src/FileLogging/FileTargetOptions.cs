@@ -48,6 +48,17 @@ namespace FileLogging
             [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
+
+        /// <summary>
+        /// The trace file the event_file target writes to; null while the trace file is off.
+        /// </summary>
+        public string FileName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set;
+        }
         #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
 using System.Text;
 using Devart;
@@ -17,7 +18,7 @@ internal class TraceLoadResult
 	/// <summary>
 	/// The Application Name of the profiler's own connections; the session leaves their batches out.
 	/// </summary>
-	internal const string ClientAppName = "sytaTor Events Profiler";
+	internal const string ClientAppName = "Devart sytaTor SQL Server Profiler";
 
 	private ConnectionModel connection;
 	private FileTargetOptions fileOptions;
@@ -35,7 +36,7 @@ internal class TraceLoadResult
 	public IEnumerable<ActionDescriptor> Actions { get; private set; }
 
 	/// <summary>
-	/// The name of the event session on the server; its event_file target has the same name.
+	/// The name of the event session on the server; its event_file target has the same name unless the trace file is on.
 	/// </summary>
 	public string SessionName { get; private set; }
 
@@ -58,10 +59,13 @@ internal class TraceLoadResult
 	public void LoadEventFilters(string connectionString, FileTargetOptions options)
 	{
 		Guard.ArgumentNotNullOrEmpty(connectionString, "connectionString");
-		connection = new ConnectionModel { ConnectionString = connectionString };
+		// The profiler's own connections (this one and the trace document's) carry its Application Name.
+		DbConnectionStringBuilder builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
+		builder["Application Name"] = ClientAppName;
+		connection = new ConnectionModel { ConnectionString = builder.ConnectionString };
 		fileOptions = options;
 		SessionName = "sytaTor_" + Guid.NewGuid().ToString("N");
-		using (SqlConnection sqlConnection = new SqlConnection(connectionString))
+		using (SqlConnection sqlConnection = new SqlConnection(connection.ConnectionString))
 		{
 			sqlConnection.Open();
 			using (SqlCommand command = new SqlCommand(BuildSessionText(), sqlConnection))
@@ -72,7 +76,7 @@ internal class TraceLoadResult
 	}
 
 	/// <summary>
-	/// CREATE EVENT SESSION: the events with their actions and filters, and the event_file target.
+	/// CREATE EVENT SESSION: the events with their actions and filters, and the event_file target (the trace file when it is on).
 	/// </summary>
 	private string BuildSessionText()
 	{
@@ -98,10 +102,10 @@ internal class TraceLoadResult
 			{
 				text.Append(filter).Append(" AND ");
 			}
-			text.AppendFormat("sqlserver.client_app_name <> N'{0}')", ClientAppName);
+			text.AppendFormat("[CE79811F-1A80-40E1-8F5D-7445A3F375E7].sqlserver.client_app_name <> N'{0}')", ClientAppName);
 			separator = ",";
 		}
-		text.AppendFormat("\r\nADD TARGET package0.event_file (SET filename = N'{0}', max_file_size = {1}", SessionName, fileOptions.MaxFileSize);
+		text.AppendFormat("\r\nADD TARGET package0.event_file (SET filename = N'{0}', max_file_size = {1}", (fileOptions.FileName ?? SessionName).Replace("'", "''"), fileOptions.MaxFileSize);
 		if (fileOptions.RolloverFileEnabled)
 		{
 			text.AppendFormat(", max_rollover_files = {0}", fileOptions.MaxRolloverFiles);

@@ -342,6 +342,7 @@ namespace ProfilerPresentation
 		{
 			return new FileTargetOptions
 			{
+				FileName = this.IsTraceFileEnabled() ? this.GetTraceSettings().TraceFileName : null,
 				MaxFileSize = this.GetTraceSettings().MaxFileSize,
 				RolloverFileEnabled = this.GetTraceSettings().RolloverFileEnabled,
 				MaxRolloverFiles = this.GetTraceSettings().MaxRolloverFiles

@@ -42,7 +42,6 @@ namespace Devart.SytaTor.SqlServer
 
 		private void OpenTrace()
 		{
-			StopTrace();
 			if (Grid == null)
 			{
 				Grid = new TraceGridView();

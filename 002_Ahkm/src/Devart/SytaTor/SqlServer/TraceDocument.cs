@@ -51,6 +51,8 @@ namespace Devart.SytaTor.SqlServer
 		public void OpenSession(TraceLoadResult session, TraceWizardController controller)
 		{
 			Guard.ArgumentNotNull(session, "session");
+			// A running trace is stopped while the document still holds its session.
+			StopTrace();
 			this.session = session;
 			WriteHistory(controller);
 			OpenTrace();
