@@ -156,11 +156,13 @@ namespace SytaTor.Tests
 		}
 
 		[Fact]
-		public void DocumenterToolIsDisabledOnAzureMasterAndOnServersBeforeVersion9()
+		public void DocumenterToolRunsTheDocumenterAndIsDisabledOnAzureMasterAndOnServersBeforeVersion9()
 		{
 			Load("Documenter");
 			ICommand command = ServiceManager.Commands.FindCommand("DocumenterTool", "Standard");
 			CommandService commands = (CommandService)ServiceManager.Commands;
+			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("DocumenterTool"));
+			Assert.Equal("Documenter", ServiceManager.Documents.ActiveDocument.Moniker);
 			SqlDocument document = NewSql();
 
 			commands.UpdateCommand(command, null);
@@ -196,10 +198,8 @@ namespace SytaTor.Tests
 		public void DataGeneratorToolRunsTheDataGeneratorCommand()
 		{
 			Load("DataGenerator");
-			int runs = 0;
-			((ICommandTarget)ServiceManager.Commands).RegisterCommandHandlers("DataGenerator", "DataGenerator", (ICommand c, ref CommandStatus s, object i) => runs++);
 			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("DataGeneratorTool"));
-			Assert.Equal(1, runs);
+			Assert.Equal("DataGenerator", ServiceManager.Documents.ActiveDocument.Moniker);
 		}
 
 		[Fact]
@@ -218,6 +218,10 @@ namespace SytaTor.Tests
 			IProductInfo info = ServiceManager.Shell.ProductInfo;
 			Assert.Equal("sytaTor Studio for SQL Server", info.GetString(ProductInfoString.ProductName));
 			Assert.Equal("sytaTor Studio", info.GetString(ProductInfoString.ProductShortName));
+			// The splash and the start page read these names.
+			Assert.Equal("sytaTor Studio", info.GetString(ProductInfoString.ProductTitle));
+			Assert.Equal("Standard", info.GetString(ProductInfoString.Edition));
+			Assert.Equal("mailto:support@fenravia.com", info.GetString(ProductInfoString.SupportEmail));
 			Assert.Equal("Fenravia sytaTor Studio for SQL Server", info.GetString(ProductInfoString.ProductFullName));
 			Assert.Equal("Fenravia sytaTor Studio", info.GetString(ProductInfoString.ProductMutex));
 			Assert.Equal("mailto:support@fenravia.com", info.GetString(ProductInfoString.Email));

@@ -92,6 +92,7 @@ namespace Devart.Shell
 		public bool Visible { get; set; }
 		internal CommandHandler InvokeHandler;
 		internal CommandHandler UpdateHandler;
+		internal bool Added;
 	}
 
 	/// <summary>Keeps the commands and the handlers the product registers, and runs them.</summary>
@@ -120,6 +121,7 @@ namespace Devart.Shell
 			}
 			command.Text = text;
 			command.ToolTip = toolTip;
+			command.Added = true;
 		}
 
 		public ICommand FindCommand(string name, string category)

@@ -11,7 +11,7 @@ namespace Devart.Shell
 	/// The host's main window. Its menu and toolbars come from the registered command bars; an item runs the
 	/// handler of its command, and the command's update handler decides whether the item is enabled and visible.
 	/// Documents show as tabs (the document's view control, else a text box), the last activated tool window
-	/// below them. The Commands menu lists the commands that have a handler but no place on a bar.
+	/// below them. The Commands menu lists the added commands that have a handler but no place on a bar.
 	/// </summary>
 	public class MainWindow : Form
 	{
@@ -44,7 +44,7 @@ namespace Devart.Shell
 			AddChildren(menu.Items, "CRMainMenu", true);
 			HashSet<ICommand> placed = new HashSet<ICommand>(bars.Bars.SelectMany(b => bars.GetItems(b.Name)).Select(i => ServiceManager.Commands.FindCommand(i.CommandName, i.Category)).Where(c => c != null));
 			ToolStripMenuItem commandsMenu = new ToolStripMenuItem("&Commands");
-			foreach (ShellCommand command in ((CommandService)ServiceManager.Commands).Commands.Cast<ShellCommand>().Where(c => c.InvokeHandler != null && !placed.Contains(c)))
+			foreach (ShellCommand command in ((CommandService)ServiceManager.Commands).Commands.Cast<ShellCommand>().Where(c => c.Added && c.InvokeHandler != null && !placed.Contains(c)))
 			{
 				commandsMenu.DropDownItems.Add(CreateItem(new ToolStripMenuItem(), command.Name, command.Category));
 			}

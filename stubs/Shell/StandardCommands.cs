@@ -1,4 +1,5 @@
-// Stand-in for the vendor IDE shell (Devart.Shell): the shell's own Open, Save, SaveAll, Copy and Help Contents commands.
+// Stand-in for the vendor IDE shell (Devart.Shell): the shell's own Open, Save, SaveAll, Copy, Help Contents and
+// CloseAllUnmodified commands, and plain stand-ins for the commands of the maker's Documenter and DataGenerator modules.
 using System;
 using System.IO;
 using System.Linq;
@@ -6,7 +7,7 @@ using System.Windows.Forms;
 
 namespace Devart.Shell
 {
-	/// <summary>The shell's own commands of the "Standard" group that the product places on its toolbar.</summary>
+	/// <summary>The shell's own commands of the "Standard" group that the product places on its toolbar; the modules' stand-in commands.</summary>
 	internal static class StandardCommands
 	{
 		public static void Register(CommandService commands)
@@ -16,6 +17,13 @@ namespace Devart.Shell
 			Add(commands, "SaveAll", "Save A&ll", SaveAll_Invoke);
 			Add(commands, "Copy", "&Copy", Copy_Invoke);
 			Add(commands, "ShowContents", "&Contents", ShowContents_Invoke);
+			// The product registers a handler for this shell command, which it never adds.
+			commands.AddCommand("CloseAllUnmodified", "Standard", null, null, null, 0, CommandBehaviour.Default);
+			foreach (string module in new[] { "Documenter", "DataGenerator" }.Where(ServiceManager.Features.IsAvailable))
+			{
+				commands.AddCommand(module, module, null, null, null, 0, CommandBehaviour.Default);
+				commands.RegisterCommandHandlers(module, module, Module_Invoke);
+			}
 		}
 
 		private static void Add(CommandService commands, string name, string text, CommandHandler invokeHandler)
@@ -62,10 +70,22 @@ namespace Devart.Shell
 			}
 		}
 
-		/// <summary>Opens the product's documentation.</summary>
+		/// <summary>Opens the product's documentation, or says that the product gives no documentation address.</summary>
 		private static void ShowContents_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
-			System.Diagnostics.Process.Start(ServiceManager.Shell.ProductInfo.GetString(ProductInfoString.DocumentationLink));
+			string link = ServiceManager.Shell.ProductInfo.GetString(ProductInfoString.DocumentationLink);
+			if (string.IsNullOrEmpty(link))
+			{
+				ServiceManager.Messages.ShowWarning(ServiceManager.MainWindow, "The product gives no documentation address.");
+				return;
+			}
+			System.Diagnostics.Process.Start(link);
+		}
+
+		/// <summary>Stand-in for a module's command (the module is not loaded here): opens an empty document named for the module.</summary>
+		private static void Module_Invoke(ICommand command, ref CommandStatus status, object instance)
+		{
+			ServiceManager.Windows.CreateDocumentWindow(ServiceManager.Documents.CreateDocument(command.Name, null, Guid.Empty));
 		}
 
 		/// <summary>Saves to the document's file; a new document (whose moniker is no existing file) asks for a file name first.</summary>

@@ -28,13 +28,14 @@ namespace Devart.Shell
 
 	public enum ProductInfoString
 	{
-		BlogLink, BlogUrl, BuyOnlineUrl, CommandLineLauncher, CompanyName, CompanySite, ConfigFolderName, Copyright,
-		DocumentationLink, Edition, EditionComparisonLink, Email, EmailName, EulaLink, FeedbackLink, ForumLink, ForumUrl,
-		HelpNamespace, HomePage, LicenseEdition, LockedFeaturesRestrictionMessage, MoreToolsLink, OrderLink,
-		ProductBuildName, ProductEdition, ProductEditionSite, ProductFullName, ProductMutex, ProductName,
-		ProductShortName, ProductTitle, ProductTourLink, ProductUsageRestriction, RevisionHistoryLink, ShortProductName,
-		SiteCode, SiteTargetIde, SuggestFeatureLink, SupportEmail, SupportLink, SupportUrl, TopProductLink,
-		VisualStudioGalleryLink
+		BlogLink, CommandLineLauncher, CompanyName, CompanySite, ConfigFolderName, Copyright, DocumentationLink,
+		EditionComparisonLink, Email, EmailName, EulaLink, FeedbackLink, ForumLink, HelpNamespace, HomePage, LicenseEdition,
+		LockedFeaturesRestrictionMessage, MoreToolsLink, OrderLink, ProductBuildName, ProductEdition, ProductEditionSite,
+		ProductFullName, ProductMutex, ProductName, ProductShortName, ProductTourLink, ProductUsageRestriction,
+		RevisionHistoryLink, SiteCode, SiteTargetIde, SuggestFeatureLink, SupportLink, TopProductLink, VisualStudioGalleryLink,
+		// Names the splash, the start page and the trace templates' folder read: one value under two names.
+		ProductTitle = ProductShortName, ShortProductName = ProductShortName, Edition = ProductEdition, BlogUrl = BlogLink,
+		BuyOnlineUrl = OrderLink, SupportUrl = SupportLink, ForumUrl = ForumLink, SupportEmail = Email
 	}
 
 	public enum SkinColors
