@@ -112,6 +112,18 @@ namespace SytaTor.Tests
 			return (ProfilerTemplate)wizard.Data.GetTraceSettings().GetTraceTemplates().First(t => t.Name == name && t.GetServerVersionNumber() >= 13000000);
 		}
 
+		/// <summary>
+		/// The grid of a page's view, the view's and the grid's handles created as when the wizard shows them.
+		/// </summary>
+		private static DataGridView Grid(TraceProfilerWizard wizard, string pageId)
+		{
+			Control view = (Control)wizard.GetPageView(pageId);
+			IntPtr handle = view.Handle;
+			DataGridView grid = view.Controls.OfType<DataGridView>().Single();
+			handle = grid.Handle;
+			return grid;
+		}
+
 		[Fact]
 		public void LicenceRefusalKeepsTheWizardFromShowingAndExecuting()
 		{
@@ -154,6 +166,7 @@ namespace SytaTor.Tests
 					Assert.Equal(expected, settings.TraceFileErrorText);
 				};
 				check(" ", SqlTraceSR.ChooseTraceFile);
+				check("trace\0.txt", SqlTraceSR.WarningTextInvalidChars);
 				check(Path.Combine(folder, "trace.txt"), string.Format(SqlTraceSR.WarningTextSpecifyName, ".pdtf"));
 				check(Path.Combine(folder, "missing", "trace.pdtf"), SqlTraceSR.WarningTextDirectoryNotExists);
 				// A folder already holds the name, so no file can be made there.
@@ -256,6 +269,77 @@ namespace SytaTor.Tests
 			EventFilter all = new EventFilter { Event = EventItem.AnyEvent, Operator = FilterOperator.Empty, Source = row.Source, Comparator = row.Comparator, Pattern = "x" };
 			filters.GetFilterRows().Add(all);
 			Assert.False(filters.TryValidateFilter(all, out caption, out text));
+		}
+
+		[Fact]
+		public void FiltersPageLoadsATemplatesRowsWithItsViewCreated()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Grid(wizard, "Filters");
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			Enter(wizard, "Filters");
+			Enter(wizard, "General");
+			var settings = wizard.Data.GetTraceSettings();
+			settings.UseTemplate = true;
+			settings.SetSelectedTemplate(settings.GetTraceTemplates().Single(t => t.Name == "Long Queries"));
+			// Leaving the General page applies the template while the Filters grid is bound.
+			Enter(wizard, "Filters");
+
+			Assert.Equal(new[] { "sql_batch_completed", "rpc_completed" }, wizard.Data.GetFilterSelection().GetFilterRows().Select(r => r.Event.SystemName));
+			Assert.Equal(3, wizard.Data.GetActionSelection().Actions.Count(a => a.Checked));
+			Assert.Equal(6, wizard.Data.GetColumnSelection().GetColumns().Count);
+			Assert.False(wizard.Data.IsMonitorActive());
+		}
+
+		[Fact]
+		public void FiltersPageRowFieldListOffersTheEventsColumns()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			wizard.Data.LoadFromTemplate(Template(wizard, "Long Queries"));
+			DataGridView grid = Grid(wizard, "Filters");
+			Enter(wizard, "Filters");
+			var filters = wizard.Data.GetFilterSelection();
+			EventFilter row = filters.GetFilterRows()[0];
+			// The first row's Field cell opens its list.
+			grid.CurrentCell = grid[2, 0];
+			grid.BeginEdit(false);
+			FilterSourceItem[] fields = ((System.Collections.IEnumerable)((ComboBox)grid.EditingControl).DataSource).Cast<FilterSourceItem>().ToArray();
+
+			// The template's event field and the predicate sources are listed.
+			Assert.Contains(fields, f => f.Name == row.Source.Name);
+			Assert.Contains(fields, f => (PredicateSource)f != null && f.Name == "Database Name");
+			row.Source = fields.Single(f => f.Name == "Duration");
+			row.Comparator = filters.GetComparatorItems().Single(c => c.Name == ">=");
+			row.Pattern = "1000";
+			wizard.Data.BuildModel();
+			Assert.Equal("(duration >= (1000))", Predicate(row.Event));
+		}
+
+		[Fact]
+		public void FiltersPageChecksTheRowsAgainAfterADelete()
+		{
+			TraceProfilerWizard wizard = CreateWizard();
+			Enter(wizard, "General");
+			Enter(wizard, "Events");
+			wizard.Data.LoadFromTemplate(Template(wizard, "Standard"));
+			var filters = wizard.Data.GetFilterSelection();
+			EventFilter first = filters.GetFilterRows().Single();
+			EventFilter later = new EventFilter { Event = first.Event, Operator = new FilterOperator(PredicateOperatorName.And), Source = first.Source, Comparator = first.Comparator, Pattern = "master" };
+			filters.GetFilterRows().Add(later);
+			DataGridView grid = Grid(wizard, "Filters");
+			Enter(wizard, "Filters");
+			string caption;
+			string text;
+			Assert.True(filters.TryValidateFilter(later, out caption, out text));
+
+			// The grid's Delete key removes the row through its binding.
+			grid.BindingContext[grid.DataSource].RemoveAt(0);
+			Assert.Equal(new[] { later }, filters.GetFilterRows());
+			Assert.False(filters.AreFiltersValid());
+			Assert.False(wizard.MoveNext());
 		}
 
 		[Fact]
@@ -365,6 +449,8 @@ namespace SytaTor.Tests
 			Assert.True(columns.HasSelectedColumns());
 			CheckedListBox list = ((ColumnsView)columns.GetView()).Controls.OfType<CheckedListBox>().Single();
 			Assert.Contains(list.CheckedItems.Cast<EventColumns.EventColumnItem>(), c => c.GetName() == "batch_text");
+			Assert.Contains("Sql Batch Completed: Batch Text", list.Items.Cast<object>().Select(list.GetItemText));
+			Assert.Contains("Session Id (global field)", list.Items.Cast<object>().Select(list.GetItemText));
 		}
 	}
 }

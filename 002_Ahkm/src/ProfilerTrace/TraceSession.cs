@@ -602,14 +602,14 @@ namespace ProfilerTrace
 				TraceFileErrorText = SqlTraceSR.ChooseTraceFile;
 				return;
 			}
-			if (!CheckExtension(fileName))
-			{
-				TraceFileErrorText = string.Format(SqlTraceSR.WarningTextSpecifyName, ".pdtf");
-				return;
-			}
 			if (CheckForInvalidChars(fileName))
 			{
 				TraceFileErrorText = SqlTraceSR.WarningTextInvalidChars;
+				return;
+			}
+			if (!CheckExtension(fileName))
+			{
+				TraceFileErrorText = string.Format(SqlTraceSR.WarningTextSpecifyName, ".pdtf");
 				return;
 			}
 			if (CanAccessDirectory(fileName) == false)
