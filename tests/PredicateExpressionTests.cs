@@ -48,6 +48,10 @@ namespace SytaTor.Tests
 
 			Assert.Equal("(NOT duration > (100) AND NOT [" + Module + "].sqlserver.equal_i_sql_unicode_string([" + Module
 				+ "].sqlserver.database_name,N'O''Brien') OR (is_system = (1)))", expression.ToString());
+			// A comparator with a package and no module id is a package function all the same.
+			var unqualified = new Comparator(new XmlPredicateComparator { Name = "like_i_sql_unicode_string", PackageName = "sqlserver" });
+			Assert.Equal("(sqlserver.like_i_sql_unicode_string(name,N'a%'))",
+				new PredicateExpression().AddPredicate(Column("name", "unicode_string"), unqualified, "a%").ToString());
 		}
 
 		[Fact]

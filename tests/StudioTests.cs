@@ -73,6 +73,12 @@ namespace SytaTor.Tests
 			Assert.DoesNotContain("ProfileServerEventsMenu", Items("CRToolsMenu"));
 			Assert.Null(ServiceManager.CommandBars.FindBar("Profiler"));
 			Assert.Null(ServiceManager.Commands.FindCommand("NewQuery", "Standard"));
+			Assert.Null(ServiceManager.CommandBars.FindBar("TasksMenu"));
+
+			// The scripts folder entry alone still gets the Tasks menu it is placed in.
+			Load("ComparerScriptsFolder");
+			Assert.NotNull(ServiceManager.CommandBars.FindBar("TasksMenu"));
+			Assert.Contains("CreateScriptsFolderOrSnapshotMenu", Items("TasksMenu"));
 		}
 
 		[Fact]
@@ -198,6 +204,8 @@ namespace SytaTor.Tests
 		public void DataGeneratorToolRunsTheDataGeneratorCommand()
 		{
 			Load("DataGenerator");
+			CommandBarItem item = ServiceManager.CommandBars.GetItems("CRToolsMenu").Single(i => i.CommandName == "DataGeneratorTool");
+			Assert.NotNull(ServiceManager.Commands.FindCommand(item.CommandName, item.Category));
 			Assert.Equal(CommandStatus.SupportedAndEnabled, Invoke("DataGeneratorTool"));
 			Assert.Equal("DataGenerator", ServiceManager.Documents.ActiveDocument.Moniker);
 		}
@@ -260,7 +268,7 @@ namespace SytaTor.Tests
 		}
 
 		/// <summary>An open connection to a SQL Server 2000 (version 8), which the stand-in server is not.</summary>
-		private class OldServer : IDataConnection, IDataConnectionSupport
+		internal class OldServer : IDataConnection, IDataConnectionSupport
 		{
 			private readonly ServerInformation information;
 

@@ -148,6 +148,14 @@ namespace SytaTor.Tests
 			// Without a launch model the legacy template's events are put in the (not yet loaded) list, checked.
 			Assert.NotEmpty(wizard.Data.GetEventSelection().Events);
 			Assert.All(wizard.Data.GetEventSelection().Events, e => Assert.True(e.Checked));
+
+			// An open server without Extended Events has no version band: no template is applied.
+			var settings = wizard.Data.GetTraceSettings();
+			settings.SetConnection(new StudioTests.OldServer());
+			settings.UseTemplate = true;
+			settings.SetSelectedTemplate(templates[0]);
+			settings.ApplySelectedTemplate();
+			Assert.Same(templates[0], settings.GetSelectedTemplate());
 		}
 
 		[Fact]
@@ -269,6 +277,12 @@ namespace SytaTor.Tests
 			EventFilter all = new EventFilter { Event = EventItem.AnyEvent, Operator = FilterOperator.Empty, Source = row.Source, Comparator = row.Comparator, Pattern = "x" };
 			filters.GetFilterRows().Add(all);
 			Assert.False(filters.TryValidateFilter(all, out caption, out text));
+
+			// Another connection reloads the page's lists, and the rows, the all-events one too, are bound to them.
+			wizard.Data.GetTraceSettings().SetConnection(Connect());
+			Enter(wizard, "Filters");
+			Assert.Equal(new[] { row, later, all }, filters.GetFilterRows());
+			Assert.Contains(all.Source, filters.GetSourceItems());
 		}
 
 		[Fact]
@@ -391,14 +405,15 @@ namespace SytaTor.Tests
 			Assert.Equal("(" + DatabaseIs("x") + ")", Predicate(events[1]));
 
 			// After an event's row the all-events row carries the operator: the event's rows go first.
-			// The build then clears that operator, so the event without rows gets a valid copy.
+			// The event without rows gets a valid copy, and the row keeps its operator for the next build.
 			wizard.Data.GetFilterSelection().GetFilterRows().Clear();
 			AddRow(wizard, events[0], null, "a");
 			EventFilter common = AddRow(wizard, EventItem.AnyEvent, new FilterOperator(PredicateOperatorName.Or), "x");
 			wizard.Data.BuildModel();
+			wizard.Data.BuildModel();
 			Assert.Equal("(" + DatabaseIs("a") + " OR " + DatabaseIs("x") + ")", Predicate(events[0]));
 			Assert.Equal("(" + DatabaseIs("x") + ")", Predicate(events[1]));
-			Assert.False(FilterOperator.IsSet(common.Operator));
+			Assert.True(FilterOperator.IsSet(common.Operator));
 		}
 
 		[Fact]

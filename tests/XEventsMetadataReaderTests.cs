@@ -21,20 +21,20 @@ namespace SytaTor.Tests
 	{
 		private const string ConnectionString = "Data Source=XEventsTests;Initial Catalog=master;Application Name=XEventsTests";
 
-		private static IDataConnection Connect()
+		private static IDataConnection Connect(string connectionString = ConnectionString)
 		{
-			return SytaTorUtils.CreateConnection(Constants.SqlProviderId, Guid.NewGuid(), "XEventsTests", null, ConnectionString, null,
+			return SytaTorUtils.CreateConnection(Constants.SqlProviderId, Guid.NewGuid(), "XEventsTests", null, connectionString, null,
 				ConnectionCreationOptions.SuppressConnectionEvents, true);
 		}
 
-		private static XEventsMetadataReader CreateReader()
+		private static XEventsMetadataReader CreateReader(string connectionString = ConnectionString)
 		{
-			return new XEventsMetadataReader(Connect().ConnectionSupport);
+			return new XEventsMetadataReader(Connect(connectionString).ConnectionSupport);
 		}
 
-		private static SqlConnection OpenSqlConnection()
+		private static SqlConnection OpenSqlConnection(string connectionString = ConnectionString)
 		{
-			SqlConnection connection = new SqlConnection(ConnectionString);
+			SqlConnection connection = new SqlConnection(connectionString);
 			connection.Open();
 			return connection;
 		}
@@ -56,12 +56,22 @@ namespace SytaTor.Tests
 			Assert.Contains(events, e => e.Name == "sql_batch_completed" && e.GetPackage().Name == "sqlserver");
 			Assert.Contains(events, e => e.Name == "wait_info" && e.GetPackage().Name == "sqlos");
 			Assert.DoesNotContain(events, e => e.Name == "audit_event" || e.GetPackage().Name == "SecAudit");
-			// error_reported is in both sqlserver packages (the given query joins the columns by event name only,
-			// so each package's event comes once per package that has an event of that name).
+			// error_reported is in both sqlserver packages: once each, with its own package's columns.
 			var errors = events.Where(e => e.Name == "error_reported").ToList();
+			Assert.Equal(2, errors.Count);
 			Assert.Equal(2, errors.Select(e => e.GetPackage().ModuleId).Distinct().Count());
 			Assert.All(errors, e => Assert.True(e.ShowPackName));
 			Assert.All(events.Where(e => e.Name != "error_reported"), e => Assert.False(e.ShowPackName));
+
+			// An event that is not private itself is left out with its private package.
+			const string privatePackage = "Data Source=PrivatePackageTests";
+			using (SqlConnection connection = OpenSqlConnection(privatePackage))
+			{
+				Execute(connection, "INSERT INTO sys.dm_xe_objects (name, object_type, package_guid) SELECT 'audit_login', 'event', guid FROM sys.dm_xe_packages WHERE name = 'SecAudit'");
+				Execute(connection, @"INSERT INTO sys.dm_xe_object_columns (name, object_name, object_package_guid, type_name, type_package_guid, column_type, column_value)
+SELECT 'CHANNEL', 'audit_login', p.guid, 'etw_channel', t.guid, 'readonly', '1' FROM sys.dm_xe_packages p, sys.dm_xe_packages t WHERE p.name = 'SecAudit' AND t.name = 'package0'");
+			}
+			Assert.DoesNotContain(CreateReader(privatePackage).GetEvents(), e => e.Name == "audit_login");
 		}
 
 		[Fact]
@@ -113,6 +123,7 @@ namespace SytaTor.Tests
 			Assert.Equal("sqlserver", database.PackageName);
 			Assert.Equal(typeof(string), database.Type.GetClrType());
 			Assert.Equal(typeof(ulong), sources.Single(s => s.Name == "counter").Type.GetClrType());
+			Assert.Equal(typeof(double), new FRyO(new XmlType { Name = "float64", PackageName = "package0" }).GetClrType());
 		}
 
 		[Fact]

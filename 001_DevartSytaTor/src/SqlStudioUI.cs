@@ -58,7 +58,8 @@ namespace Devart.SytaTor
 			// TasksMenu is created only if one of these features or the SchemaExport command
 			// exists. The attach, copy and backup sections and AddSchemaExportBars place their
 			// items into it.
-			if (ServiceManager.Features.IsAvailable("SchemaComparerSnapshot") ||
+			if (ServiceManager.Features.IsAvailable("ComparerScriptsFolder") ||
+				ServiceManager.Features.IsAvailable("SchemaComparerSnapshot") ||
 				ServiceManager.Features.IsAvailable("SqlServerAttachDetach") ||
 				ServiceManager.Features.IsAvailable("SqlServerCopyDatabase") ||
 				ServiceManager.Features.IsAvailable("SqlServerBackupRestoreWizard") ||

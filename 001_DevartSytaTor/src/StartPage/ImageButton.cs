@@ -24,7 +24,7 @@ namespace Devart.SytaTor.StartPage
 
 		public static readonly DependencyProperty ImageStretchProperty =
 			DependencyProperty.Register("ImageStretch", typeof (Stretch), typeof (ImageButton),
-			                            new UIPropertyMetadata(null));
+			                            new UIPropertyMetadata(Stretch.Uniform));
 
 		public ImageSource ImageNormal
 		{

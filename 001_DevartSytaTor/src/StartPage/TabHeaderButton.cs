@@ -44,11 +44,8 @@ namespace Devart.SytaTor.StartPage
       get { return (bool)GetValue(CheckedProperty); }
       set { SetValue(CheckedProperty, value); }
     }
-    /// <summary>
-    /// The default value given here is null, while the property type is bool.
-    /// </summary>
     public static readonly DependencyProperty CheckedProperty =
-        DependencyProperty.Register("Checked", typeof(bool), typeof(TabHeaderButton), new UIPropertyMetadata(null));
+        DependencyProperty.Register("Checked", typeof(bool), typeof(TabHeaderButton), new UIPropertyMetadata(false));
 
     /// <summary>
     /// The command group shown by this header. It is a plain property, so changing it does not

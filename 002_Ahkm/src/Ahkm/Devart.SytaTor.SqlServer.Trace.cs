@@ -329,7 +329,7 @@ namespace Ahkm
 			}
 			Type result = null;
 			// Several source types share one CLR type: int8 widens to short, uint8 to ushort, ptr
-			// and cpu_cycle to ulong, and float64 maps to float. A name not listed here returns
+			// and cpu_cycle to ulong. A name not listed here returns
 			// null rather than throwing.
 			switch (Name)
 			{
@@ -362,8 +362,10 @@ namespace Ahkm
 					result = typeof(DateTime);
 					break;
 				case "float32":
-				case "float64":
 					result = typeof(float);
+					break;
+				case "float64":
+					result = typeof(double);
 					break;
 				case "char":
 				case "wchar":

@@ -380,12 +380,12 @@ namespace Ahkm
             Devart.Guard.ArgumentNotNull(data, "data");
             Devart.Guard.ArgumentNotNullOrEmpty(data.Name, "data.Name");
             Name = data.Name;
+            PackageName = data.PackageName;
             // Module qualification is turned on only when a module id is present. Without one the
             // comparator writes only the package and name, or infix form when there is no package.
             if (!string.IsNullOrEmpty(data.ModuleId))
             {
                 ModuleId = data.ModuleId;
-                PackageName = data.PackageName;
                 IsModuleQualified = true;
             }
             // The type stays null when the data gives none, which lets the comparator pair with a

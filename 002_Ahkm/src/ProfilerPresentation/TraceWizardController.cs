@@ -410,11 +410,12 @@ namespace ProfilerPresentation
 							((EventDefinition)group2.Key).SetFilter(filterGroup3);
 						}
 					}
+					FilterOperator commonOperator = commonGroup.First<EventFilter>().Operator;
 					if (hasOperator)
 					{
-						// Clears the operator on the shared first row after the groups are built.
-						// This changes the filter row in the editor, so a second call sees
-						// hasOperator as false and puts the common rows first.
+						// Clears the operator on the shared first row after the groups are built,
+						// so the events below get the common rows without a leading operator; the
+						// row in the editor gets its operator back after them.
 						commonGroup.First<EventFilter>().Operator = null;
 					}
 					foreach (EventItem eventItem2 in checkedEvents)
@@ -427,6 +428,7 @@ namespace ProfilerPresentation
 							((EventDefinition)eventItem2).SetFilter(filterGroup4);
 						}
 					}
+					commonGroup.First<EventFilter>().Operator = commonOperator;
 				}
 			}
 			EventDefinition[] events = checkedEvents.Select(e => (EventDefinition)e).ToArray<EventDefinition>();

@@ -502,7 +502,12 @@ namespace ProfilerTrace
 		{
 			if (GetConnection().ConnectionSupport.IsOpen)
 			{
-				CreateTraceSession();
+				// As after an open: a server without Extended Events has no version band to
+				// take the template from.
+				if (IsConnectionSupported(GetConnection()))
+				{
+					CreateTraceSession();
+				}
 			}
 			else
 			{

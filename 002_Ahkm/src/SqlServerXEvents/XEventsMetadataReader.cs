@@ -54,8 +54,9 @@ namespace SqlServerXEvents
 
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    // Events flagged with capability bit 1 are excluded; the keyword join is LEFT
-                    // so events with no keyword still appear, possibly once per keyword.
+                    // Events flagged with capability bit 1, or in a package so flagged, are excluded;
+                    // the keyword join is LEFT so events with no keyword still appear, possibly once
+                    // per keyword.
                     command.CommandText = @"SELECT
   p.guid,
   c.event,
@@ -70,6 +71,7 @@ FROM (SELECT
 FROM sys.dm_xe_objects o
 LEFT JOIN sys.dm_xe_object_columns c
   ON o.name = c.object_name
+  AND o.package_guid = c.object_package_guid
 INNER JOIN sys.dm_xe_map_values v
   ON c.type_name = v.name
   AND c.type_package_guid = v.object_package_guid
@@ -85,7 +87,7 @@ LEFT JOIN (SELECT
 FROM sys.dm_xe_object_columns c
 INNER JOIN sys.dm_xe_map_values v
   ON c.type_name = v.name
-  AND c.column_value = v.map_key
+  AND c.column_value = CAST(v.map_key AS NVARCHAR)
   AND c.type_package_guid = v.object_package_guid
 INNER JOIN sys.dm_xe_objects o
   ON o.name = c.object_name
@@ -95,7 +97,9 @@ AND c.name = 'keyword') k
   ON k.event_package = c.event_package
   AND k.event = c.event
 INNER JOIN sys.dm_xe_packages p
-  ON p.guid = c.event_package";
+  ON p.guid = c.event_package
+WHERE (p.capabilities IS NULL
+OR p.capabilities & 1 = 0)";
 
                     using (SqlDataReader reader = (SqlDataReader)command.ExecuteReader())
                     {
@@ -103,8 +107,8 @@ INNER JOIN sys.dm_xe_packages p
                         {
                             Guid packageId = reader.GetGuid("guid");
 
-                            // First throws if the row's package guid is not in the list, for
-                            // example a package filtered out by capability bit 1.
+                            // The query leaves out the packages that the list leaves out, so
+                            // First finds the row's package.
                             result.Add(new EventDefinition(packages.First(p => p.Id == packageId), reader));
                         }
                     }

@@ -184,16 +184,18 @@ namespace TraceActions
                                         .Select(xmlActionItem => (ActionDescriptor)xmlActionItem)
                                         .ToArray<ActionDescriptor>();
 
-			Actions.Clear();
+			// Filled aside and set at the end, so the UI thread never reads a list being filled.
+			List<TraceActionItem> actions = new List<TraceActionItem>();
 			var accessor = new XEventsMetadataReader(connectionSupport);
 			if (!connectionSupport.IsOpen)
 				connectionSupport.Open();
 			// Actions are listed in name order; the checked state is matched by package and name.
 			foreach (ActionDescriptor act in accessor.GetActions().OrderBy(x => x.Name))
-				Actions.Add(new TraceActionItem(act, presenter.GetItemFactory())
+				actions.Add(new TraceActionItem(act, presenter.GetItemFactory())
 				{
 					Checked = selectedItems.Any(ca => string.Equals(ca.GetPackageName(), act.GetPackageName(), StringComparison.Ordinal) && string.Equals(ca.Name, act.Name, StringComparison.Ordinal))
 				});
+			Actions = actions;
 		}
 
 		private void WorkerDoWork(object sender, DoWorkEventArgs e)

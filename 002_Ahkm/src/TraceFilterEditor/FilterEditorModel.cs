@@ -358,13 +358,13 @@ return row.Validate(true, out errorCaption, out errorText);
 return row.Validate(false, out errorCaption, out errorText);
 }
 /// <summary>
-/// Runs on the worker thread. Remembers the connection first so NeedsReload sees it as current.
-/// Sources and comparators are cleared and refilled in name order.
+/// Runs on the worker thread. Remembers the connection last, once everything is loaded, so
+/// NeedsReload sees it as current only then. Sources and comparators are cleared and refilled in
+/// name order.
 /// </summary>
 private void LoadMetadata(IDataConnection dataConnection)
 {
 Devart.Guard.ArgumentNotNull(dataConnection, "connection");
-connection = dataConnection;
 IDataConnectionSupport support = dataConnection.ConnectionSupport;
 XEventsMetadataReader reader = new XEventsMetadataReader(support);
 if (!support.IsOpen)
@@ -385,6 +385,7 @@ foreach (Comparator comparator in reader.GetPredicateComparers().OrderBy(Delegat
 comparators.Add(new ComparatorItem(comparator, controller.GetItemFactory()));
 }
 LoadEventColumns(reader);
+connection = dataConnection;
 }
 /// <summary>
 /// Columns are cached per event and only added, never replaced, so events unchecked later keep
@@ -427,6 +428,8 @@ if (checkedEvents.Count == 0)
 GetFilterRows().Clear();
 return;
 }
+// AnyEvent rows stay: they match the AnyEvent entry by its package and name.
+checkedEvents.Insert(0, EventItem.AnyEvent);
 // Walks backwards so RemoveAt does not shift rows still to be visited.
 for (int i = GetFilterRows().Count - 1; i >= 0; i--)
 {

@@ -70,6 +70,16 @@ namespace Devart.SytaTor.StartPage.Commands
                     this.openingDocuments.Add(vm.Moniker);
                     ServiceManager.UIShell.OpenEditor(vm.Moniker, (string)null, System.Guid.Empty, (System.Text.Encoding)null, (IHierarchy)null, (INode)null, true);
                 }
+                catch
+                {
+                    // A failed open is no longer pending, so later clicks can activate the file's window.
+                    this.openingDocuments.Remove(vm.Moniker);
+                    if (openingDocuments.Count == 0)
+                    {
+                        ServiceManager.Windows.WindowCreated -= Windows_WindowCreated;
+                    }
+                    throw;
+                }
                 finally
                 {
                     ServiceManager.Wait.Stop();

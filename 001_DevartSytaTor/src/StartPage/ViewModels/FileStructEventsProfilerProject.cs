@@ -89,11 +89,14 @@ namespace Devart.SytaTor.StartPage.ViewModels
                                 else if (string.Equals(reader.Name, "category", StringComparison.Ordinal))
                                 {
                                     // A category value that is not a GUID throws FormatException,
-                                    // which is not caught here and leaves this method.
+                                    // which is swallowed like the other attribute failures.
                                     vm.TargetCategoryId = new Guid(reader.Value);
                                 }
                             }
                             catch (InvalidOperationException)
+                            {
+                            }
+                            catch (FormatException)
                             {
                             }
                         }
@@ -156,7 +159,7 @@ namespace Devart.SytaTor.StartPage.ViewModels
                 }
 
                 object port;
-                string hostColonPort = host.ToString();
+                string hostColonPort = Convert.ToString(host);
                 if (builder.TryGetValue(Port, out port))
                 {
                     hostColonPort += string.Format(":{0}", port);

@@ -255,7 +255,8 @@ namespace Devart.SytaTor.StartPage.ViewModels
                 return;
             }
 
-            this.rssList.Clear();
+            // Filled aside and set at the end, so the UI thread never reads a list being filled.
+            List<SyndicationItem> loaded = new List<SyndicationItem>(10);
             string rssUrl = FeedAddress;
             XmlReader reader = null;
             try
@@ -269,9 +270,11 @@ namespace Devart.SytaTor.StartPage.ViewModels
                     // PrevRss can read both without checks.
                     if ((item.Title != null) && (item.Links != null) && (item.Links.Count > 0))
                     {
-                        this.rssList.Add(item);
+                        loaded.Add(item);
                     }
                 }
+
+                this.rssList = loaded;
             }
             catch
             {

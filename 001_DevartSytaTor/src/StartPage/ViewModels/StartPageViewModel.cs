@@ -193,7 +193,7 @@ namespace Devart.SytaTor.StartPage.ViewModels
 
             skinResources["WindowColorBrush"] = new SolidColorBrush(visualStyle.GetColor(SkinColors.Window).ToWpfColor());
             skinResources["ForeColorBrush"] = new SolidColorBrush(visualStyle.GetColor(SkinColors.WindowText).ToWpfColor());
-            skinResources["TextHighLightBrush"] = new SolidColorBrush(visualStyle.GetColor(SkinColors.Window).ToWpfColor());
+            skinResources["TextHighLightBrush"] = new SolidColorBrush(visualStyle.GetColor(SkinColors.ControlText).ToWpfColor());
             skinResources["BorderColorBrush"] = new SolidColorBrush(visualStyle.GetColor(SkinColors.ControlDark).ToWpfColor());
             // Alpha 180, about 71% opacity, gives a dimmed text colour that follows the theme.
             skinResources["GrayedTextBrush"] = new SolidColorBrush(System.Drawing.Color.FromArgb(180, visualStyle.GetColor(SkinColors.WindowText)).ToWpfColor());
