@@ -1,5 +1,5 @@
 using System;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.SytaTor.SqlServer.Trace.Filter;
 using Devart.SytaTor.SqlServer.Trace.Template;
 using Xunit;

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Shell;
 using Devart.SytaTor;
 using Devart.SytaTor.SqlServer;

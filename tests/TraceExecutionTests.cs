@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Data.SqlServer;
 using Devart.Shell;
 using Devart.SytaTor;

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Shell;
 using Devart.SytaTor;
 using Devart.SytaTor.Common.SqlServer;

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Data.SqlServer;
 using Devart.Shell.Common.Utils;
 using Devart.SytaTor;

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Shell;
 using Devart.SytaTor.Controls;
 using Devart.SytaTor.SqlSearch.Interfaces;

@@ -1,4 +1,4 @@
-namespace Ahkm
+namespace Devart.SytaTor.SqlServer.Trace
 {
 	using System;
 	using System.Collections.Generic;

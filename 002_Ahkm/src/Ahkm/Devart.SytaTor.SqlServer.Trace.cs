@@ -18,7 +18,7 @@ using Devart.Shell.Wizards;
 using ProfilerPresentation;
 using TraceProfiler.Wizard;
 
-namespace Ahkm
+namespace Devart.SytaTor.SqlServer.Trace
 {
 	[DebuggerDisplay("{Name}")]
 	internal class PackageInfo : IEquatable<PackageInfo>

@@ -14,7 +14,7 @@ using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.SytaTor.Utils;
 using Devart.Shell;
 
-namespace Ahkm
+namespace Devart.SytaTor.SqlServer.Trace
 {
     internal class PredicateExpression : IPredicateDeclaration, IEnumerable<IPredicateDeclaration>
     {

@@ -4,7 +4,7 @@ using DevExpress.XtraGrid.Views.Base;
 using Devart.Shell.Controls;
 using Devart.Shell.Common.Utils;
 
-namespace Ahkm
+namespace Devart.SytaTor.SqlServer.Trace
 {
 	using System.Windows.Forms;
 	using Devart.Shell.Common.Utils;

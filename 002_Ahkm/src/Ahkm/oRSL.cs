@@ -4,7 +4,7 @@ using Devart.SytaTor.SqlServer.Trace.Template;
 using FileLogging;
 using ProfilerPresentation;
 using ProfilerTemplates;
-namespace Ahkm
+namespace Devart.SytaTor.SqlServer.Trace
 {
     internal class TraceLaunchArgs
     {

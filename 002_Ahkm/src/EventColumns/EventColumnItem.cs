@@ -1,5 +1,5 @@
 using Devart;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 
 namespace EventColumns
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart;
 using Devart.SytaTor;
 using Devart.SytaTor.SqlServer.Trace.Template;

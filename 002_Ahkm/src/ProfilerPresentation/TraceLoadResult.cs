@@ -6,7 +6,6 @@ using System.Text;
 using Devart;
 using Devart.Data.SqlServer;
 using Devart.SytaTor.SqlServer.Trace;
-using Ahkm;
 using Devart.SytaTor.SqlServer.Trace.Template;
 using FileLogging;
 

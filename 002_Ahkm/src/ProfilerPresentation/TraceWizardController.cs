@@ -16,7 +16,7 @@ using TraceActions;
 using TraceFilterEditor;
 using TraceProfiler.Wizard;
 using TraceTemplate;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using EventLog;
 using ProfilerViews;
 

@@ -1,5 +1,5 @@
 using System.Text;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart;
 using Devart.Data.SqlServer;
 using Devart.SytaTor.SqlServer.Trace.Filter;

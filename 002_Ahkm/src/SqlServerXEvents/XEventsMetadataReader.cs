@@ -10,7 +10,7 @@ using Devart.Common;
 using Devart.SytaTor.Data;
 using Devart.SytaTor.Utils;
 using Devart.Data.SqlServer;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 
 namespace SqlServerXEvents
 {

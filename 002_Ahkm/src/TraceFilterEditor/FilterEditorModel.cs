@@ -8,7 +8,7 @@ using Devart.SytaTor.SqlServer.Trace.Template;
 using Devart.Shell.Controls;
 using ProfilerPresentation;
 using SqlServerXEvents;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using EventLog;
 
 namespace TraceFilterEditor

@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using EventLog;
 
 namespace Devart.SytaTor.SqlServer.Trace.Filter
@@ -288,7 +288,7 @@ namespace Devart.SytaTor.SqlServer.Trace.Filter
 				errorCaption = "Pattern";
 				errorText = "Enter the value to compare with.";
 			}
-			else if (Source.GetDataType() != null && ((Ahkm.Comparator)Comparator).Type != null && !FRyO.AreCompatible(Source.GetDataType(), ((Ahkm.Comparator)Comparator).Type))
+			else if (Source.GetDataType() != null && ((Trace.Comparator)Comparator).Type != null && !FRyO.AreCompatible(Source.GetDataType(), ((Trace.Comparator)Comparator).Type))
 			{
 				errorCaption = "Comparator";
 				errorText = "The comparator and the source must have the same data type.";

@@ -16,7 +16,7 @@ using Devart.SytaTor.SqlServer;
 using Devart.SytaTor.Wizards;
 using ProfilerPresentation;
 using TraceProfiler.WizardPages;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 
 namespace TraceProfiler.Wizard
 {

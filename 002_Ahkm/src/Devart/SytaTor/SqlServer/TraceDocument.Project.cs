@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.SytaTor.SqlServer.Trace.Filter;
 using Devart.SytaTor.SqlServer.Trace.Template;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Ahkm;
 using Devart.Data.SqlServer;
 using Devart.SytaTor.SqlServer.Trace;
 using Devart.SytaTor.SqlServer.Trace.ExtendedEvents;

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using Ahkm;
+using Devart.SytaTor.SqlServer.Trace;
 using Devart.Shell;
 using ProfilerPresentation;
 

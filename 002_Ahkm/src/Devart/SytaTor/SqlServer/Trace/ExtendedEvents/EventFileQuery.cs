@@ -7,7 +7,6 @@ using Devart.Data.SqlServer;
 using Devart.SytaTor.Data;
 using Devart.SytaTor.SqlServer.Trace;
 using Devart.SytaTor.Utils;
-using Ahkm;
 
 namespace Devart.SytaTor.SqlServer.Trace.ExtendedEvents
 {
