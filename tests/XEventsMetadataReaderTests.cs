@@ -123,7 +123,7 @@ SELECT 'CHANNEL', 'audit_login', p.guid, 'etw_channel', t.guid, 'readonly', '1' 
 			Assert.Equal("sqlserver", database.PackageName);
 			Assert.Equal(typeof(string), database.Type.GetClrType());
 			Assert.Equal(typeof(ulong), sources.Single(s => s.Name == "counter").Type.GetClrType());
-			Assert.Equal(typeof(double), new FRyO(new XmlType { Name = "float64", PackageName = "package0" }).GetClrType());
+			Assert.Equal(typeof(double), new EventTypeInfo(new XmlType { Name = "float64", PackageName = "package0" }).GetClrType());
 		}
 
 		[Fact]

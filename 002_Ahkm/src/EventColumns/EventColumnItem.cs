@@ -12,7 +12,7 @@ namespace EventColumns
 		private object source;
 		private string description;
 		private string name;
-		private FRyO columnKind;
+		private EventTypeInfo columnKind;
 		private string eventName;
 		private string column;
 
@@ -88,7 +88,7 @@ namespace EventColumns
 			return description;
 		}
 
-		public FRyO GetColumnKind()
+		public EventTypeInfo GetColumnKind()
 		{
 			return columnKind;
 		}

@@ -87,7 +87,7 @@ internal class ActionDescriptor
 {
 	private readonly string moduleId;
 	private readonly string packageName;
-	private readonly FRyO type;
+	private readonly EventTypeInfo type;
 
 	/// <summary>
 	/// Reads a row of the actions query (module_guid, package, name, description and the type columns).
@@ -99,7 +99,7 @@ internal class ActionDescriptor
 		packageName = reader.GetString("package");
 		Name = reader.GetString("name");
 		Description = EventDefinition.ReadText(reader, "description");
-		type = new FRyO(reader);
+		type = new EventTypeInfo(reader);
 	}
 
 	public ActionDescriptor(XmlAction data)
@@ -129,7 +129,7 @@ internal class ActionDescriptor
 	/// <summary>
 	/// Null for an action named by a template.
 	/// </summary>
-	public FRyO GetDataType()
+	public EventTypeInfo GetDataType()
 	{
 		return type;
 	}
@@ -141,7 +141,7 @@ internal class ActionDescriptor
 internal class ColumnDefinition : IPredicateDeclaration
 {
 	private readonly string columnType;
-	private readonly FRyO type;
+	private readonly EventTypeInfo type;
 
 	public ColumnDefinition(SqlDataReader reader)
 	{
@@ -150,7 +150,7 @@ internal class ColumnDefinition : IPredicateDeclaration
 		// Interned: the predicate builder compares the column type with the "data" literal by reference.
 		columnType = string.Intern(reader.GetString("column_type"));
 		Description = EventDefinition.ReadText(reader, "description");
-		type = new FRyO(reader);
+		type = new EventTypeInfo(reader);
 	}
 
 	/// <summary>
@@ -163,7 +163,7 @@ internal class ColumnDefinition : IPredicateDeclaration
 		columnType = "data";
 		if (data.Type != null)
 		{
-			type = new FRyO(data.Type);
+			type = new EventTypeInfo(data.Type);
 		}
 	}
 
@@ -171,7 +171,7 @@ internal class ColumnDefinition : IPredicateDeclaration
 
 	public string Description { get; private set; }
 
-	public FRyO GetDataType()
+	public EventTypeInfo GetDataType()
 	{
 		return type;
 	}

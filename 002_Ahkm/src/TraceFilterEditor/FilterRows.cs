@@ -169,7 +169,7 @@ namespace Devart.SytaTor.SqlServer.Trace.Filter
 		/// <summary>
 		/// Null for a column of a template that names no type.
 		/// </summary>
-		public FRyO GetDataType()
+		public EventTypeInfo GetDataType()
 		{
 			return source != null ? source.Type : column.GetDataType();
 		}
@@ -288,7 +288,7 @@ namespace Devart.SytaTor.SqlServer.Trace.Filter
 				errorCaption = "Pattern";
 				errorText = "Enter the value to compare with.";
 			}
-			else if (Source.GetDataType() != null && ((Trace.Comparator)Comparator).Type != null && !FRyO.AreCompatible(Source.GetDataType(), ((Trace.Comparator)Comparator).Type))
+			else if (Source.GetDataType() != null && ((Trace.Comparator)Comparator).Type != null && !EventTypeInfo.AreCompatible(Source.GetDataType(), ((Trace.Comparator)Comparator).Type))
 			{
 				errorCaption = "Comparator";
 				errorText = "The comparator and the source must have the same data type.";

@@ -155,7 +155,7 @@ namespace Devart.SytaTor.SqlServer
 			return xmlPredicate;
 		}
 
-		private static XmlType WriteType(FRyO type)
+		private static XmlType WriteType(EventTypeInfo type)
 		{
 			return type == null ? null : new XmlType { Name = type.Name, PackageName = type.PackageName };
 		}

@@ -10,7 +10,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 	{
 		private string name;
 
-		private FRyO dataType;
+		private EventTypeInfo dataType;
 
 		private string displayName;
 
@@ -34,7 +34,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			Name = formatter.FormatName(this.name);
 		}
 
-		public ColumnInfo(string name, string displayName, FRyO datatype)
+		public ColumnInfo(string name, string displayName, EventTypeInfo datatype)
 		{
 			Guard.ArgumentNotNullOrEmpty(name, "name");
 			Guard.ArgumentNotNull(displayName, "displayName");
@@ -48,7 +48,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return name;
 		}
 
-		public FRyO GetDataType()
+		public EventTypeInfo GetDataType()
 		{
 			return dataType;
 		}

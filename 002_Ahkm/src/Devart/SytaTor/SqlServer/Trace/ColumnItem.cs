@@ -15,7 +15,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 
 		private string columnName;
 
-		private FRyO dataType;
+		private EventTypeInfo dataType;
 
 		private string eventName;
 
@@ -99,7 +99,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return description;
 		}
 
-		public FRyO GetDataType()
+		public EventTypeInfo GetDataType()
 		{
 			return dataType;
 		}

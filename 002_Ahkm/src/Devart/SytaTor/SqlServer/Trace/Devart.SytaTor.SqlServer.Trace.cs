@@ -192,7 +192,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 	}
 
 	[DebuggerDisplay("{PackageName}.{Name}")]
-	internal class FRyO
+	internal class EventTypeInfo
 	{
 		private string packageName;
 
@@ -212,7 +212,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			}
 		}
 
-		public static bool operator ==(FRyO left, FRyO right)
+		public static bool operator ==(EventTypeInfo left, EventTypeInfo right)
 		{
 			// Reference check first: it makes two nulls equal and skips the field comparison when
 			// both sides are the same instance.
@@ -229,7 +229,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return string.Equals(left.PackageName, right.PackageName, StringComparison.Ordinal) && string.Equals(left.Name, right.Name, StringComparison.Ordinal);
 		}
 
-		public static bool AreCompatible(FRyO a, FRyO b)
+		public static bool AreCompatible(EventTypeInfo a, EventTypeInfo b)
 		{
 			Guard.ArgumentNotNull(a, "a");
 			Guard.ArgumentNotNull(b, "b");
@@ -255,16 +255,16 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return false;
 		}
 
-		public static bool operator !=(FRyO left, FRyO right)
+		public static bool operator !=(EventTypeInfo left, EventTypeInfo right)
 		{
 			return !(left == right);
 		}
 
 		/// <summary>
-		/// Constructs FRyO from SqlDataReader
+		/// Constructs EventTypeInfo from SqlDataReader
 		/// </summary>
 		/// <param name="reader">SqlReader to read from</param>
-		internal FRyO(SqlDataReader reader)
+		internal EventTypeInfo(SqlDataReader reader)
 		{
 			PackageName = reader.GetString("type_package");
 			Name = reader.GetString("type_name");
@@ -272,10 +272,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 		}
 
 		/// <summary>
-		/// Constructs FRyO from XmlType
+		/// Constructs EventTypeInfo from XmlType
 		/// </summary>
 		/// <param name="data">Xml type</param>
-		internal FRyO(XmlType data)
+		internal EventTypeInfo(XmlType data)
 		{
 			Guard.ArgumentNotNull(data, "data");
 			PackageName = data.PackageName;
@@ -308,7 +308,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 
 		public override bool Equals(object obj)
 		{
-			return this == obj as FRyO;
+			return this == obj as EventTypeInfo;
 		}
 
 		public override int GetHashCode()

@@ -168,10 +168,10 @@ namespace Devart.SytaTor.SqlServer.Trace
         {
             if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate must follow the operator.");
-            // A comparator with no type accepts any source. Otherwise FRyO.AreCompatible must accept the
+            // A comparator with no type accepts any source. Otherwise EventTypeInfo.AreCompatible must accept the
             // source type against the comparator type, or the predicate is refused.
             if (comparator.Type != null
-                && !FRyO.AreCompatible(eventColumn.GetDataType(), comparator.Type))
+                && !EventTypeInfo.AreCompatible(eventColumn.GetDataType(), comparator.Type))
                 throw new ArgumentException("The comparator and source column must have the same data type, and the data type of the source cannot be converted.");
             // Only event columns whose GetColumnType() result is "data" may be used in a filter.
             if (!ReferenceEquals(eventColumn.GetColumnType(), "data"))
@@ -185,7 +185,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             if (items.Count > 0 && items.Last().GetType() != typeof(OperatorPredicate))
                 throw new ArgumentException("The predicate must follow the operator.");
             if (comparator.Type != null
-                && !FRyO.AreCompatible(source.Type, comparator.Type))
+                && !EventTypeInfo.AreCompatible(source.Type, comparator.Type))
                 throw new ArgumentException("The comparator and source column must have the same data type, and the data type of the source cannot be converted.");
             items.Add(new ComparePredicate(source, comparator, value));
             return this;
@@ -217,9 +217,9 @@ namespace Devart.SytaTor.SqlServer.Trace
     internal class PredicateValue : IPredicateDeclaration
     {
         private string value;
-        private FRyO type;
+        private EventTypeInfo type;
 
-        internal PredicateValue(string value, FRyO type)
+        internal PredicateValue(string value, EventTypeInfo type)
         {
             Devart.Guard.ArgumentNotNull(type, "type");
             Devart.Guard.ArgumentNotNullOrEmpty(type.Name, "type.Name");
@@ -231,12 +231,12 @@ namespace Devart.SytaTor.SqlServer.Trace
         /// A null object becomes an empty string, so a string-typed value renders as '' rather than
         /// failing.
         /// </summary>
-        internal PredicateValue(object value, FRyO type)
+        internal PredicateValue(object value, EventTypeInfo type)
           : this(value == null ? string.Empty : value.ToString(), type)
         {
         }
 
-        internal PredicateValue(int value, FRyO type)
+        internal PredicateValue(int value, EventTypeInfo type)
           : this(value.ToString(), type)
         {
         }
@@ -270,7 +270,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public FRyO Type
+        public EventTypeInfo Type
         {
             get
             {
@@ -371,7 +371,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         private string moduleId;
         private string packageName;
         private string name;
-        private FRyO type;
+        private EventTypeInfo type;
         private string description;
         private bool isModuleQualified;
 
@@ -392,7 +392,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             // source of any type.
             if (data.Type == null)
                 return;
-            Type = new FRyO(data.Type);
+            Type = new EventTypeInfo(data.Type);
         }
 
         internal Comparator(SqlDataReader reader)
@@ -401,7 +401,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             PackageName = ((DbDataReaderBase)reader).GetString("package");
             Name = ((DbDataReaderBase)reader).GetString("name");
             Description = ((DbDataReaderBase)reader).GetString("description");
-            Type = new FRyO(reader);
+            Type = new EventTypeInfo(reader);
         }
 
         internal Comparator(string name, string description)
@@ -446,7 +446,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public FRyO Type
+        public EventTypeInfo Type
         {
             get
             {
@@ -528,7 +528,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         private string moduleId;
         private string packageName;
         private string name;
-        private FRyO type;
+        private EventTypeInfo type;
         private string description;
         private bool isModuleQualified;
 
@@ -545,7 +545,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             Name = data.Name;
             ModuleId = data.ModuleId;
             PackageName = data.PackageName;
-            Type = new FRyO(data.Type);
+            Type = new EventTypeInfo(data.Type);
             IsModuleQualified = true;
         }
 
@@ -555,7 +555,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             PackageName = ((DbDataReaderBase)reader).GetString("package");
             Name = ((DbDataReaderBase)reader).GetString("name");
             Description = ((DbDataReaderBase)reader).GetString("description");
-            Type = new FRyO(reader);
+            Type = new EventTypeInfo(reader);
         }
 
         public string ModuleId
@@ -594,7 +594,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public FRyO Type
+        public EventTypeInfo Type
         {
             get
             {
@@ -816,7 +816,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         private string moduleId;
         private string value;
         private string text;
-        private FRyO source;
+        private EventTypeInfo source;
 
         public string Name
         {
@@ -878,7 +878,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public FRyO Source
+        public EventTypeInfo Source
         {
             get
             {
