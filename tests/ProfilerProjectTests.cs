@@ -65,7 +65,7 @@ namespace SytaTor.Tests
 			Assert.Equal("sqlserver.sql_batch_completed", eventDefinition.GetPackage().Name + "." + eventDefinition.Name);
 			Assert.Equal("(duration > (1000) AND NOT [m0].package0.equal_unicode_string([m1].sqlserver.database_name,N'tempdb'))", eventDefinition.GetPredicates().ToString());
 			Assert.Equal("sql_text", second.GetSession().Actions.Single().Name);
-			Assert.Equal(typeof(long), second.aRS9()["duration"]);
+			Assert.Equal(typeof(long), second.GetColumns()["duration"]);
 			Assert.Equal(new[] { 7, 4 }, new[] { second.SessionSettings.MaxFileSize, second.SessionSettings.MaxRolloverFiles });
 			Assert.True(second.SessionSettings.RolloverFileEnabled);
 			Assert.True(second.StopTraceEnabled);

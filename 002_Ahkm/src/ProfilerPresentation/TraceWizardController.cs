@@ -312,7 +312,7 @@ namespace ProfilerPresentation
 			Guard.ArgumentNotNull(model, "model");
 			Guard.ArgumentNotNull(model.GetSession(), "model.Session");
 			this.LoadSession(model.GetSession());
-			this.GetTraceSettings().UseTraceFile = model.sRSC();
+			this.GetTraceSettings().UseTraceFile = model.GetUseTraceFile();
 			if (!string.IsNullOrEmpty(model.GetTraceFileName()))
 			{
 				this.GetTraceSettings().TraceFileName = model.GetTraceFileName();
@@ -331,7 +331,7 @@ namespace ProfilerPresentation
 			// Limits the event list to checked events only when the session holds at least one
 			// event.
 			this.GetEventSelection().ShowOnlyCheckedEvents = (model.GetSession().Events.Count<EventDefinition>() > 0);
-			foreach (KeyValuePair<string, Type> keyValuePair in model.aRS9())
+			foreach (KeyValuePair<string, Type> keyValuePair in model.GetColumns())
 			{
 				this.GetColumnSelection().GetColumns().Add(new ColumnInfo(keyValuePair.Key, this.GetItemFactory()));
 			}

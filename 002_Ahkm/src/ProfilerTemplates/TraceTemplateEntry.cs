@@ -47,7 +47,7 @@ namespace ProfilerTemplates
             }
         }
 
-        public string dRiP()
+        public string GetGroupName()
         {
             return this.groupName;
         }
@@ -87,7 +87,7 @@ namespace ProfilerTemplates
             return this.template.Session.Events.Count > 0;
         }
 
-        internal bool ARit()
+        internal bool HasActions()
         {
             return this.template.Session.Actions.Count > 0;
         }
@@ -96,12 +96,12 @@ namespace ProfilerTemplates
         /// Null predicate lists count as no filter. It is true as soon as any event has at least
         /// one predicate.
         /// </summary>
-        internal bool sRih()
+        internal bool HasFilters()
         {
             return this.template.Session.Events.Any(evt => evt.Predicates != null && evt.Predicates.Count > 0);
         }
 
-        internal bool eRiR()
+        internal bool HasColumns()
         {
             return this.template.Columns.Count > 0;
         }

@@ -102,7 +102,7 @@ namespace ProfilerViews
         }
 
         /// <summary>
-        /// Returns without ending the wait when bRDU() is true.
+        /// Returns without ending the wait when IsTracingStarted() is true.
         /// </summary>
         private void OnConnectionOpened(Exception error)
         {

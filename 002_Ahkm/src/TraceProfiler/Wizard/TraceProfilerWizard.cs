@@ -51,7 +51,7 @@ namespace TraceProfiler.Wizard
             HeaderImageId = 10300;
             Data = new TraceWizardController(this, profilerData);
             Data.GetTraceSettings().SetConnection(connection);
-            if (profilerData != null && profilerData.sRSC())
+            if (profilerData != null && profilerData.GetUseTraceFile())
             {
                 // The file name from complete launch data seeds prevFileName, so the General page
                 // check reloads trace events only when the user changes the file.

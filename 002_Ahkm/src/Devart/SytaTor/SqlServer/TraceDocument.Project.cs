@@ -112,7 +112,7 @@ namespace Devart.SytaTor.SqlServer
 			{
 				document.Session.Actions.Add(new XmlAction { Name = action.Name, PackageName = action.GetPackageName(), ModuleId = action.GetModuleId() });
 			}
-			foreach (KeyValuePair<string, System.Type> column in settings.aRS9())
+			foreach (KeyValuePair<string, System.Type> column in settings.GetColumns())
 			{
 				document.Columns.Add(new XmlColumn { Name = column.Key, TypeName = column.Value == null ? null : column.Value.FullName });
 			}
@@ -121,7 +121,7 @@ namespace Devart.SytaTor.SqlServer
 				document.SessionSettings = new XmlSessionSettings { MaxFileSize = settings.SessionSettings.MaxFileSize, RolloverFileEnabled = settings.SessionSettings.RolloverFileEnabled, MaxRolloverFiles = settings.SessionSettings.MaxRolloverFiles };
 			}
 			document.StopSessionSettings = new XmlStopSessionSettings { StopTraceEnabled = settings.StopTraceEnabled, StopTraceAt = settings.StopTraceAt };
-			if (settings.sRSC())
+			if (settings.GetUseTraceFile())
 			{
 				document.TraceFile = new XmlTraceFile { FileName = settings.GetTraceFileName() };
 			}

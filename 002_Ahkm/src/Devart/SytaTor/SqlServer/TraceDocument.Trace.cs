@@ -47,7 +47,7 @@ namespace Devart.SytaTor.SqlServer
 				Grid.GridControl.Dock = DockStyle.Fill;
 			}
 			Grid.GridControl.Columns.Clear();
-			foreach (string name in settings.aRS9().Keys)
+			foreach (string name in settings.GetColumns().Keys)
 			{
 				Grid.GridControl.Columns.Add(name, name);
 			}

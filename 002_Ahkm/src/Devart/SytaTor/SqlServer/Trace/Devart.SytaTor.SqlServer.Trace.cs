@@ -455,7 +455,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			base.HeaderImageId = new int?(10300);
 			Presenter = new TraceWizardController(this, options);
 			Presenter.GetTraceSettings().SetConnection(connectionSupport);
-			if (options != null && options.sRSC())
+			if (options != null && options.GetUseTraceFile())
 			{
 				traceFileName = options.GetTraceFileName();
 			}
@@ -750,9 +750,9 @@ namespace Devart.SytaTor.SqlServer.Trace
 		{
 			// Runs on the worker thread and takes the presenter from the argument passed by
 			// StartSessionPreparation. An exception here reaches WorkCompleted as e.Error.
-			TraceLoadResult sRgb = ((TraceWizardController)e.Argument).BuildModel();
-			sRgb.LoadEventFilters(Presenter.GetDataConnection().ConnectionSupport.ConnectionString, Presenter.CreateFileSettings());
-			e.Result = sRgb;
+			TraceLoadResult loadResult = ((TraceWizardController)e.Argument).BuildModel();
+			loadResult.LoadEventFilters(Presenter.GetDataConnection().ConnectionSupport.ConnectionString, Presenter.CreateFileSettings());
+			e.Result = loadResult;
 			// Cancellation is read only after the work is done, so the work itself is never
 			// stopped part way. The flag only makes WorkCompleted discard the result.
 			e.Cancel = ((BackgroundWorker)sender).CancellationPending;

@@ -159,7 +159,7 @@ namespace Devart.SytaTor.SqlServer.Trace
                 AddSourcePredicate(source, predicateDeclaration.Comparator, predicateDeclaration.Value);
                 return;
             }
-            // The operator is converted to its name by an explicit conversion on KRDa, and that
+            // The operator is converted to its name by an explicit conversion on OperatorPredicate, and that
             // name then goes through the ordering checks in AddOperator.
             AddOperator((PredicateOperatorName)operatorDeclaration);
         }

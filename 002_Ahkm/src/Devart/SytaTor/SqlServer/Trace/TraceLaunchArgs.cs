@@ -19,7 +19,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 
         /// <summary>
         /// Builds the setup from the wizard's current pages. The template is kept only when IsTemplateInUse()
-        /// is true; otherwise RRSB() returns null.
+        /// is true; otherwise GetTemplate() returns null.
         /// </summary>
         public TraceLaunchArgs(TraceLoadResult profile, TraceWizardController wizardPresenter)
         {
@@ -29,18 +29,18 @@ namespace Devart.SytaTor.SqlServer.Trace
             // type.
             foreach (ColumnInfo column in wizardPresenter.GetColumnSelection().GetColumns())
             {
-                this.aRS9()[column.GetName()] = column.GetValueType();
+                this.GetColumns()[column.GetName()] = column.GetValueType();
             }
 
             this.SetProfile(profile);
             this.SessionSettings = wizardPresenter.CreateFileSettings();
             this.StopTraceEnabled = wizardPresenter.GetTraceSettings().StopTraceEnabled;
             this.StopTraceAt = wizardPresenter.GetTraceSettings().StopTraceAt;
-            this.eRSA(wizardPresenter.IsTraceFileEnabled());
+            this.SetUseTraceFile(wizardPresenter.IsTraceFileEnabled());
             // The file name is read only when saving to file is on; otherwise GetTraceFileName() stays null.
-            if (this.sRSC())
+            if (this.GetUseTraceFile())
             {
-                this.CRS4(wizardPresenter.GetTraceSettings().TraceFileName);
+                this.SetTraceFileName(wizardPresenter.GetTraceSettings().TraceFileName);
             }
             if (wizardPresenter.IsTemplateInUse())
             {
@@ -49,7 +49,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         }
 
         /// <summary>
-        /// Builds the setup from a saved document. This path never sets a template, so RRSB()
+        /// Builds the setup from a saved document. This path never sets a template, so GetTemplate()
         /// returns null.
         /// </summary>
         public TraceLaunchArgs(XmlProfilerDocument document, TraceLoadResult profile)
@@ -61,7 +61,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             {
                 // Type.GetType returns null for a type name it cannot resolve, so a map entry can
                 // hold null.
-                this.aRS9()[column.Name] = Type.GetType(column.TypeName);
+                this.GetColumns()[column.Name] = Type.GetType(column.TypeName);
             }
 
             this.SessionSettings = new FileTargetOptions()
@@ -83,10 +83,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 
             this.StopTraceAt = document.StopSessionSettings.StopTraceAt;
             // A missing trace file element or an empty file name both count as not saving to file.
-            this.eRSA(document.TraceFile != null && !string.IsNullOrEmpty(document.TraceFile.FileName));
-            if (this.sRSC())
+            this.SetUseTraceFile(document.TraceFile != null && !string.IsNullOrEmpty(document.TraceFile.FileName));
+            if (this.GetUseTraceFile())
             {
-                this.CRS4(document.TraceFile.FileName);
+                this.SetTraceFileName(document.TraceFile.FileName);
             }
         }
 
@@ -112,7 +112,7 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public IDictionary<string, Type> aRS9()
+        public IDictionary<string, Type> GetColumns()
         {
             return this.columnTypes;
         }
@@ -146,12 +146,12 @@ namespace Devart.SytaTor.SqlServer.Trace
             }
         }
 
-        public bool sRSC()
+        public bool GetUseTraceFile()
         {
             return this.saveToFile;
         }
 
-        public void eRSA(bool value)
+        public void SetUseTraceFile(bool value)
         {
             this.saveToFile = value;
         }
@@ -161,12 +161,12 @@ namespace Devart.SytaTor.SqlServer.Trace
             return this.traceFileName;
         }
 
-        public void CRS4(string value)
+        public void SetTraceFileName(string value)
         {
             this.traceFileName = value;
         }
 
-        public TraceTemplateEntry RRSB()
+        public TraceTemplateEntry GetTemplate()
         {
             return this.template;
         }
