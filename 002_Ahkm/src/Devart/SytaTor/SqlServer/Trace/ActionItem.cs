@@ -10,7 +10,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 	/// </summary>
 	internal class ActionItem
 	{
-		private TRgO action;
+		private ActionDescriptor action;
 
 		private bool isChecked;
 
@@ -57,17 +57,17 @@ namespace Devart.SytaTor.SqlServer.Trace
 		/// <summary>
 		/// Gives the underlying action, which IsAction and the load's tick restore compare against.
 		/// </summary>
-		public static explicit operator TRgO(ActionItem au)
+		public static explicit operator ActionDescriptor(ActionItem au)
 		{
 			return au.action;
 		}
 
-		public ActionItem(TRgO action, uhNn formatter)
+		public ActionItem(ActionDescriptor action, ITextLocalizer formatter)
 		{
 			Guard.ArgumentNotNull(action, "action");
 			this.action = action;
 			// Name is the formatted form shown in the grid, not the raw action name.
-			Name = formatter.ohN2(this.action.Name);
+			Name = formatter.FormatName(this.action.Name);
 			Description = this.action.Description;
 		}
 
@@ -81,7 +81,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return action.iRgK(a);
 		}
 
-		public bool IsAction(TRgO a)
+		public bool IsAction(ActionDescriptor a)
 		{
 			return action.Equals(a);
 		}

@@ -16,17 +16,17 @@ namespace Devart.SytaTor.SqlServer.Trace
 	/// </summary>
 	internal class ActionsController
 	{
-		private kRil presenter;
+		private TraceWizardController presenter;
 
 		private IDataConnectionSupport loadedConnection;
 
 		private BackgroundWorker worker;
 
-		private YhNa progress;
+		private FilterView progress;
 
 		private IList<ActionItem> actions;
 
-		public YhNa Progress
+		public FilterView Progress
 		{
 			get
 			{
@@ -50,7 +50,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			}
 		}
 
-		public ActionsController(kRil presenter)
+		public ActionsController(TraceWizardController presenter)
 		{
 			Guard.ArgumentNotNull(presenter, "presenter");
 			this.presenter = presenter;
@@ -68,7 +68,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 		public bool IsLoaded()
 		{
 			return Actions.Count > 0
-					&& presenter.kRD3() == loadedConnection;
+					&& presenter.GetDataConnection() == loadedConnection;
 		}
 
 		public void LoadActions()
@@ -82,12 +82,12 @@ namespace Devart.SytaTor.SqlServer.Trace
 					return;
 				}
 				Progress.BeginWait();
-				presenter.IRiO(false);
+				presenter.SetButtonsEnabledAndUpdate(false);
 				worker.RunWorkerAsync();
 			}
 			else
 			{
-				presenter.IRiO(true);
+				presenter.SetButtonsEnabledAndUpdate(true);
 				Progress.OnReady();
 			}
 		}
@@ -98,7 +98,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 		/// </summary>
 		public bool NeedsReload()
 		{
-			if (presenter.kRD3() == loadedConnection)
+			if (presenter.GetDataConnection() == loadedConnection)
 			{
 				return Actions.Count == 0;
 			}
@@ -107,7 +107,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 
 		public bool HasCheckedActions()
 		{
-			if (!presenter.SRDd().DREC("Actions"))
+			if (!presenter.GetWizard().IsPageVisited("Actions"))
 			{
 				return false;
 			}
@@ -156,10 +156,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 		/// </summary>
 		internal void ApplyTemplate()
 		{
-			if (presenter.PRD5())
+			if (presenter.IsTemplateInUse())
 			{
 				UncheckAll();
-				ProfilerTemplate profilerTemplate = (ProfilerTemplate)presenter.SRDF().MRUA();
+				ProfilerTemplate profilerTemplate = (ProfilerTemplate)presenter.GetTraceSettings().GetSelectedTemplate();
 				foreach (XmlAction current in profilerTemplate.Session.Actions)
 				{
 					ActionItem item = FindAction(current);
@@ -170,7 +170,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 				}
 				return;
 			}
-			ProfilerTemplate profilerTemplate2 = presenter.SRDF().kRUZ();
+			ProfilerTemplate profilerTemplate2 = presenter.GetTraceSettings().GetLegacyTemplate();
 			if (profilerTemplate2 != null)
 			{
 				UncheckAll();
@@ -187,19 +187,19 @@ namespace Devart.SytaTor.SqlServer.Trace
 
 		private void OnLoadCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
-			// A cancelled load, or one finishing when bRDU is true, leaves the progress and
+			// A cancelled load, or one finishing when IsTracingStarted() is true, leaves the progress and
 			// presenter untouched.
-			if (!e.Cancelled && !presenter.bRDU())
+			if (!e.Cancelled && !presenter.IsTracingStarted())
 			{
 				Progress.EndWait();
 				if (e.Error == null)
 				{
-					presenter.IRiO(true);
+					presenter.SetButtonsEnabledAndUpdate(true);
 					Progress.OnReady();
 				}
 				else
 				{
-					presenter.BRi4(Progress, e.Error);
+					presenter.ShowPageError(Progress, e.Error);
 				}
 			}
 		}
@@ -216,23 +216,23 @@ namespace Devart.SytaTor.SqlServer.Trace
 							where t.Checked
 							select t).ToArray();
 			Actions.Clear();
-			yhzW actionSource = new yhzW(connectionSupport);
+			XEventsMetadataReader actionSource = new XEventsMetadataReader(connectionSupport);
 			if (!connectionSupport.IsOpen)
 			{
 				connectionSupport.Open();
 			}
-			IEnumerable<TRgO> source = from a in actionSource.vhzt()
+			IEnumerable<ActionDescriptor> source = from a in actionSource.GetActions()
 									   orderby a.Name
 									   select a;
-			foreach (TRgO current in source)
+			foreach (ActionDescriptor current in source)
 			{
-				Actions.Add(new ActionItem(current, presenter.zRDD()));
+				Actions.Add(new ActionItem(current, presenter.GetItemFactory()));
 			}
-			// No builder means missing actions are not reported; that is when MRUA is null or its
-			// TRiW is 1.
-			StringBuilder stringBuilder = presenter.SRDF().MRUA() == null || presenter.SRDF().MRUA().TRiW() == 1 ? null : new StringBuilder();
+			// No builder means missing actions are not reported; that is when GetSelectedTemplate() is null or its
+			// GetServerVersionNumber() is 1.
+			StringBuilder stringBuilder = presenter.GetTraceSettings().GetSelectedTemplate() == null || presenter.GetTraceSettings().GetSelectedTemplate().GetServerVersionNumber() == 1 ? null : new StringBuilder();
 			ActionItem[] array2 = array;
-			foreach (TRgO act in array2)
+			foreach (ActionDescriptor act in array2)
 			{
 				ActionItem item = Actions.FirstOrDefault((ActionItem f) => f.IsAction(act));
 				if (item == null)
@@ -246,13 +246,13 @@ namespace Devart.SytaTor.SqlServer.Trace
 			}
 			if (stringBuilder?.Length > 0)
 			{
-				ServiceManager.Messages.ShowWarning(presenter.SRDd().Window, stringBuilder.ToString());
+				ServiceManager.Messages.ShowWarning(presenter.GetWizard().Window, stringBuilder.ToString());
 			}
 		}
 
 		private void OnDoWork(object sender, DoWorkEventArgs e)
 		{
-			LoadActionsCore(presenter.kRD3());
+			LoadActionsCore(presenter.GetDataConnection());
 			// The load always runs to the end; cancellation only marks the result so
 			// OnLoadCompleted ignores it.
 			e.Cancel = ((BackgroundWorker)sender).CancellationPending;
