@@ -33,11 +33,10 @@ namespace Devart.SytaTor.Splash
             ProductName1 = productInfo.GetString(Devart.Shell.ProductInfoString.ProductTitle);
             ProductName2 = productInfoAttribute.ProductPrefix;
             // The Logo XAML root must be a FrameworkElement, or ProductLogo ends up null.
-            var productLogo = System.Windows.Markup.XamlReader.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(global::Resource.Logo))) as FrameworkElement;
-            ProductLogo = productLogo;
+            ProductLogo = System.Windows.Markup.XamlReader.Load(System.Xml.XmlReader.Create(new System.IO.StringReader(global::Resource.Logo))) as FrameworkElement;
             // Edition is upper-cased before the colour lookup, so the lookup always receives the
             // upper-case name.
-            Edition = productInfo.GetString(Devart.Shell.ProductInfoString.Edition).ToString().ToUpperInvariant();
+            Edition = productInfo.GetString(Devart.Shell.ProductInfoString.Edition).ToUpperInvariant();
             System.Drawing.Color color = Devart.SytaTor.Studio.ProductPresentation.GetEditionColor(Edition);
             // Alpha is dropped, so the edition brush is always opaque.
             System.Windows.Media.Brush wpfBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(color.R, color.G, color.B));
