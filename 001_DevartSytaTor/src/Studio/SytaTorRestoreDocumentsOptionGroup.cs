@@ -1,4 +1,3 @@
-using System.Text;
 namespace Devart.SytaTor.Studio
 {
     [global::Devart.Shell.OptionGroupAttribute(Name="RestoreDocuments")]
@@ -8,14 +7,10 @@ namespace Devart.SytaTor.Studio
         public SytaTorRestoreDocumentsOptionGroup()
         {
             // Open documents reopen by default; the last active window is not re-activated.
-            this.ChangeDefaultValue("RestoreOpenDocuments", ((object)(true)));
-            this.ChangeDefaultValue("ActivateLastActiveWindow", ((object)(false)));
-            StringBuilder restorableFileTypesBuilder = new StringBuilder();
+            this.ChangeDefaultValue("RestoreOpenDocuments", true);
+            this.ChangeDefaultValue("ActivateLastActiveWindow", false);
             // Default list of extensions, pipe-separated, without leading dots.
-            restorableFileTypesBuilder.Append("sql|xml|txt|ssp");
-
-            string restorableFileTypes = restorableFileTypesBuilder.ToString();
-            this.ChangeDefaultValue("RestorableFileTypes", ((object)(restorableFileTypes)));
+            this.ChangeDefaultValue("RestorableFileTypes", "sql|xml|txt|ssp");
         }
     }
 }
