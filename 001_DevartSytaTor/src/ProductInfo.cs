@@ -57,11 +57,9 @@ namespace Devart.SytaTor
 			// the next line throws.
 			ProductInfoAttribute attribute = Attribute.GetCustomAttribute(assembly, typeof(ProductInfoAttribute)) as ProductInfoAttribute;
 
-			// The outer string.Format has no arguments. It would throw if ProductName or
-			// ProductYear contained braces.
 			ProductShortName = string.IsNullOrEmpty(attribute.ProductYear)
 				? attribute.ProductName
-				: string.Format(string.Format("{0} {1}", attribute.ProductName, attribute.ProductYear), new object[0]);
+				: string.Format("{0} {1}", attribute.ProductName, attribute.ProductYear);
 
 			// ProductName is the short name plus the edition and prefix; the build name below uses
 			// BuildType in place of the edition.
