@@ -253,11 +253,10 @@ namespace Devart.SytaTor
 			var bs = ServiceManager.CommandBars;
 			var cs = ServiceManager.GetService<IUIContextsService>();
 
-			// Item count 14 and false apply to the connection toolbar only. toolBarItemCount is
+			// Position 14 and visible false apply to the connection toolbar only. toolBarIndex is
 			// reused below for the SQL toolbar.
-			var cbo2 = false;
-			int toolBarItemCount = 14;
-			bs.AddCommandBar(CommandBarType.ToolBar, "DocumentConnection", CommonServicesSR.Connection, null, toolBarItemCount, cbo2);
+			int toolBarIndex = 14;
+			bs.AddCommandBar(CommandBarType.ToolBar, "DocumentConnection", CommonServicesSR.Connection, null, toolBarIndex, false);
 			bs.AddBarComboBox(CommandBarControlType.Combo, "ConnectionList", "SytaTor", "DocumentConnection", 510, 150, true);
 			bs.AddBarControl(CommandBarControlType.Button, "OpenConnectionCombo", "SytaTor", "DocumentConnection", 520);
 			bs.AddBarControl(CommandBarControlType.Button, "CloseConnectionCombo", "SytaTor", "DocumentConnection", 530);
@@ -290,22 +289,22 @@ namespace Devart.SytaTor
 				cs.SetCommandBarAutoVisibility("Text", "TextEditor");
 			}
 
-            // Item count for the SQL toolbar. It is the full 148, and drops to 18 below when
+            // Position of the SQL toolbar. It is 148, and moves forward to 18 below when
             // either comparer runs with tool behaviour.
-            toolBarItemCount = 148;
+            toolBarIndex = 148;
 
             if (ServiceManager.Features.IsAvailable("DataComparerToolBehavior") 
                 || ServiceManager.Features.IsAvailable("SchemaComparerToolBehavior"))
             {
-                // The same tool-behaviour check in AddComparingBars shrinks the Compare toolbar to
+                // The same tool-behaviour check in AddComparingBars moves the Compare toolbar to
                 // 22, so the two toolbars stay consistent in that mode.
-                toolBarItemCount = 18;
+                toolBarIndex = 18;
             }
 
             // This method adds controls to "SQL" and "CRSqlMenu" after declaring them. Other
             // methods add items to bars declared later, so bars and items are matched by name, not
             // by call order.
-            bs.AddCommandBar(CommandBarType.ToolBar, "SQL", GlossaryRes.Sql, null, toolBarItemCount, false);
+            bs.AddCommandBar(CommandBarType.ToolBar, "SQL", GlossaryRes.Sql, null, toolBarIndex, false);
             bs.AddCommandBar(CommandBarType.MenuBar, "CRSqlMenu", CommonServicesSR.SqlMenu, "CRMainMenu", 560, false);
 
 			// Toolbar orders group by hundreds: 5xx for execution, 7xx for parameters and result
@@ -438,24 +437,24 @@ namespace Devart.SytaTor
 			var cui = ServiceManager.GetService<IUIContextsService>();
 			cui.SetCommandBarAutoVisibility("Compare", "Compare");
 
-			bool commitTransactionOption = true;
+			bool menuVisible = true;
 			string menuBar = "CRMainMenu";
-			int toolBarItemCount = 150;
+			int toolBarIndex = 150;
 
 			// In tool behaviour the comparison menu is shown only in the Compare context. It is
-			// created with the flag off and a short toolbar of 22 items instead of 150.
+			// created not visible, and the toolbar takes position 22 instead of 150.
 			if (ServiceManager.Features.IsAvailable("DataComparerToolBehavior") || ServiceManager.Features.IsAvailable("SchemaComparerToolBehavior"))
 			{
 				ServiceManager.GetService<IUIContextsService>().SetCommandBarAutoVisibility("MenuCompare", "Compare");
-				commitTransactionOption = false;
-				toolBarItemCount = 22;
+				menuVisible = false;
+				toolBarIndex = 22;
 			}
 
-			cb.AddCommandBar(CommandBarType.ToolBar, "Compare", GlossaryRes.Comparison, null, toolBarItemCount, false);
+			cb.AddCommandBar(CommandBarType.ToolBar, "Compare", GlossaryRes.Comparison, null, toolBarIndex, false);
 			cb.AddCommandBar(CommandBarType.Popup, "PopupToolbarFilter", CompareSR.FilterCmdText, null, -1, true);
 			// The menu hangs under the main menu at 550, the same position MenuProject uses in
 			// AddProjectsBars.
-			cb.AddCommandBar(CommandBarType.MenuBar, "MenuCompare", CompareSR.ComparisonDocumentMenu, menuBar, 550, commitTransactionOption);
+			cb.AddCommandBar(CommandBarType.MenuBar, "MenuCompare", CompareSR.ComparisonDocumentMenu, menuBar, 550, menuVisible);
 			// The filter submenu and the toolbar filter popup get the same filter items with the
 			// same orders below, so both lists match.
 			cb.AddCommandBar(CommandBarType.MenuBar, "MenuCompareFilter", CompareSR.FilterCmdText, "MenuCompare", 520, true, "ComparisonFilter", "DocumentCompare");
