@@ -15,7 +15,6 @@ namespace Devart.SytaTor
 		public static void SetupUI()
 		{
 			var cs = ServiceManager.Commands;
-			var cb = ServiceManager.CommandBars;
 
 			// The SQL editor command is registered unconditionally. The other tool commands depend
 			// on features.
@@ -573,10 +572,8 @@ namespace Devart.SytaTor
 		public static void AddDataImportBars()
 		{
 			var cb = ServiceManager.CommandBars;
-			// A command group name, used as the group of the menu item.
-			var ictGuid = "DataImport";
 
-			cb.AddBarControl(CommandBarControlType.Button, "DataImportMenu", ictGuid, "CRDatabaseMenu", 2525);
+			cb.AddBarControl(CommandBarControlType.Button, "DataImportMenu", "DataImport", "CRDatabaseMenu", 2525);
 		}
 
 		public static void AddDataReportBars()
