@@ -960,31 +960,31 @@ namespace Devart.SytaTor
 		protected static void ToolCommand_Invoke(ICommand command, ref CommandStatus status, object instance)
 		{
 			string toolCmd = null;
-			string menuBar = null;
+			string toolGroup = null;
 			switch (command.Name)
 			{
 				case "NewSqlTool":
 					toolCmd = "NewSql";
-					menuBar = "Standard";
+					toolGroup = "Standard";
 					break;
 				case "NewQueryTool":
 					toolCmd = "NewQuery";
-					menuBar = "Standard";
+					toolGroup = "Standard";
 					break;
 				case "DataComparisonTool":
 					toolCmd = "DataComparisonMenu";
-					menuBar = "DatabaseCompare";
+					toolGroup = "DatabaseCompare";
 					break;
 			}
 
 			if (toolCmd != null)
 			{
-				ICommand iCommand = ServiceManager.Commands.FindCommand(toolCmd, menuBar);
-				if (iCommand != null)
+				ICommand targetCommand = ServiceManager.Commands.FindCommand(toolCmd, toolGroup);
+				if (targetCommand != null)
 				{
 					// The status comes from the target command, so the caller sees that command's
 					// result rather than a status set here.
-					status = ServiceManager.Commands.InvokeCommand(iCommand, instance);
+					status = ServiceManager.Commands.InvokeCommand(targetCommand, instance);
 					// Without this return, the Unsupported assignment below would overwrite the
 					// status the target command just returned.
 					return;
