@@ -103,19 +103,17 @@ namespace Devart.SytaTor
 
 			// Indexes order the buttons: NewSql at 510, NewQuery at 520, NewFile at 540, then Open
 			// from 1010.
-			int toolbarStandardIndex = 510;
-			int toolbarStandardIndex1 = 520;
 
 			// Standard Toolbar
 			commandBars.AddBarControl(CommandBarControlType.Command, "NewSql",
 				"Standard",
-				"ToolbarStandard", toolbarStandardIndex, CommandBarItemFlags.BeginAGroup);
+				"ToolbarStandard", 510, CommandBarItemFlags.BeginAGroup);
 
 			if (ServiceManager.Features.IsAvailable("QueryBuilder"))
 			{
 				commandBars.AddBarControl(CommandBarControlType.Command, "NewQuery",
 					"Standard",
-					"ToolbarStandard", toolbarStandardIndex1, CommandBarItemFlags.BeginAGroup);
+					"ToolbarStandard", 520, CommandBarItemFlags.BeginAGroup);
 
 				// NewFile is added only when QueryBuilder and at least one comparer feature are
 				// available.
