@@ -344,7 +344,7 @@ namespace Devart.SytaTor
 			// 9000000.
 			if (db == null || !db.IsOpen)
 				command.Enabled = true;
-			else if ((bool)db.ServerInformation.GetProperty("IsSqlAzure", new object[0]) &&
+			else if ((bool)db.ServerInformation.GetProperty("IsSqlAzure") &&
 					 db.Database.ToLowerInvariant() == "master")
 				command.Enabled = false;
 			else

@@ -40,7 +40,7 @@ namespace Devart.SytaTor.StartPage.Commands
             {
                 if (!File.Exists(vm.Moniker))
                 {
-                    ServiceManager.Messages.ShowError((System.Windows.Forms.IWin32Window)null, SR.InvalidRecentFile, vm.Moniker);
+                    ServiceManager.Messages.ShowError(null, SR.InvalidRecentFile, vm.Moniker);
                     // A missing file is dropped from the list, and the placeholder row is added
                     // back if the list becomes empty.
                     this.viewModel.FilesItems.Remove(vm);
@@ -68,7 +68,7 @@ namespace Devart.SytaTor.StartPage.Commands
                     }
 
                     this.openingDocuments.Add(vm.Moniker);
-                    ServiceManager.UIShell.OpenEditor(vm.Moniker, (string)null, System.Guid.Empty, (System.Text.Encoding)null, (IHierarchy)null, (INode)null, true);
+                    ServiceManager.UIShell.OpenEditor(vm.Moniker, null, System.Guid.Empty, null, null, null, true);
                 }
                 catch
                 {

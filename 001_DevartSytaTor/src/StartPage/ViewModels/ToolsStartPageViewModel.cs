@@ -245,7 +245,7 @@ namespace Devart.SytaTor.StartPage.ViewModels
             ICategory category = null;
             try
             {
-                category = categoryId == Guid.Empty ? (ICategory)null : categoryService.GetCategory(categoryId);
+                category = categoryId == Guid.Empty ? null : categoryService.GetCategory(categoryId);
             }
             catch (ArgumentException)
             {
