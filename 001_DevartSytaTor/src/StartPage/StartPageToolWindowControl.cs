@@ -49,13 +49,12 @@ namespace Devart.SytaTor.StartPage
 
       startPageViewModel = new StartPageViewModel();
       contentViewModel = new ToolsStartPageViewModel();
-      var fileMetadataProvider = new FileStructEventsProfilerProject();
-      contentViewModel.FileMetadataProvider = fileMetadataProvider;
+      contentViewModel.FileMetadataProvider = new FileStructEventsProfilerProject();
       startPageViewModel.ContentViewModel = contentViewModel;
       contentViewModel.RecentFileExtension = ".ssp";
 
       var productInfo = ServiceManager.Shell.ProductInfo;
-      startPageViewModel.ProductNameLine1 = ServiceManager.Shell.ProductInfo.GetString(ProductInfoString.ProductName);
+      startPageViewModel.ProductNameLine1 = productInfo.GetString(ProductInfoString.ProductName);
       startPageViewModel.ProductNameLine2 = "for SQL Server";
       startPageViewModel.BlogCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.BlogUrl), "startpage");
       startPageViewModel.BuyCommand = new OpenUrlCommand(productInfo.GetString(ProductInfoString.BuyOnlineUrl), "startpage");
