@@ -257,14 +257,12 @@ namespace Devart.SytaTor.StartPage.ViewModels
 
             // Filled aside and set at the end, so the UI thread never reads a list being filled.
             List<SyndicationItem> loaded = new List<SyndicationItem>(10);
-            string rssUrl = FeedAddress;
             XmlReader reader = null;
             try
             {
-                reader = new DateTimeFixReader(rssUrl);
-                var syndicationReader = SyndicationFeed.Load(reader);
-                var items = syndicationReader.Items;
-                foreach (var item in items)
+                reader = new DateTimeFixReader(FeedAddress);
+                var feed = SyndicationFeed.Load(reader);
+                foreach (var item in feed.Items)
                 {
                     // Only items with a title and at least one link are kept, so NextRss and
                     // PrevRss can read both without checks.
