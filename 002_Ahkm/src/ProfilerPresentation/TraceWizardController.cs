@@ -236,12 +236,12 @@ namespace ProfilerPresentation
 		{
 			Guard.ArgumentNotNull(template, "tempalte");
 			this.ResetSelections();
-			IList<EventItem> list = this.GetEventSelection().Events;
-			bool inCompleteMode = this.GetEventSelection().IsLoaded();
+			IList<EventItem> events = this.GetEventSelection().Events;
+			bool eventsLoaded = this.GetEventSelection().IsLoaded();
 			foreach (XmlEvent xmlEvent in template.Session.Events)
 			{
 				EventItem eventItem = null;
-				if (inCompleteMode)
+				if (eventsLoaded)
 				{
 					eventItem = this.GetEventSelection().FindEventItem(xmlEvent);
 					if (eventItem == null)
@@ -260,7 +260,7 @@ namespace ProfilerPresentation
 				{
 					eventItem = new EventItem(new EventDefinition(xmlEvent), this.GetItemFactory());
 					eventItem.Checked = true;
-					list.Add(eventItem);
+					events.Add(eventItem);
 				}
 				// Predicate rows are added even when an Azure event was not found, in which case
 				// eventItem is null.
@@ -273,15 +273,15 @@ namespace ProfilerPresentation
 			// the messages are ignored.
 			foreach (EventFilter eventFilter in this.GetFilterSelection().GetFilterRows())
 			{
-				string text;
-				string text2;
-				this.GetFilterSelection().TryValidateFilter(eventFilter, out text, out text2);
+				string errorCaption;
+				string errorText;
+				this.GetFilterSelection().TryValidateFilter(eventFilter, out errorCaption, out errorText);
 			}
-			IList<TraceActionItem> list2 = this.GetActionSelection().Actions;
-			bool inCompleteMode2 = this.GetActionSelection().CanRefreshActions();
+			IList<TraceActionItem> actions = this.GetActionSelection().Actions;
+			bool actionsLoaded = this.GetActionSelection().CanRefreshActions();
 			foreach (XmlAction xmlAction in template.Session.Actions)
 			{
-				if (inCompleteMode2)
+				if (actionsLoaded)
 				{
 					TraceActionItem actionItem = this.GetActionSelection().FindActionItem(xmlAction);
 					if (actionItem == null)
@@ -298,9 +298,9 @@ namespace ProfilerPresentation
 				}
 				else
 				{
-					TraceActionItem actionItem2 = new TraceActionItem(new ActionDescriptor(xmlAction), this.GetItemFactory());
-					actionItem2.Checked = true;
-					list2.Add(actionItem2);
+					TraceActionItem actionItem = new TraceActionItem(new ActionDescriptor(xmlAction), this.GetItemFactory());
+					actionItem.Checked = true;
+					actions.Add(actionItem);
 				}
 			}
 			this.GetColumnSelection().LoadColumns(template.Columns);
@@ -330,7 +330,7 @@ namespace ProfilerPresentation
 			}
 			// Limits the event list to checked events only when the session holds at least one
 			// event.
-			this.GetEventSelection().ShowOnlyCheckedEvents = (model.GetSession().Events.Count<EventDefinition>() > 0);
+			this.GetEventSelection().ShowOnlyCheckedEvents = (model.GetSession().Events.Count() > 0);
 			foreach (KeyValuePair<string, Type> keyValuePair in model.aRS9())
 			{
 				this.GetColumnSelection().GetColumns().Add(new ColumnInfo(keyValuePair.Key, this.GetItemFactory()));
@@ -381,9 +381,9 @@ namespace ProfilerPresentation
 					// of 2 rows each.
 					foreach (EventDefinition eventDefinition in checkedEvents.Select(e => (EventDefinition)e))
 					{
-						PredicateExpression filterGroup2 = new PredicateExpression();
-						AddFilters(filterGroup2, commonGroup);
-						eventDefinition.SetFilter(filterGroup2);
+						PredicateExpression filterGroup = new PredicateExpression();
+						AddFilters(filterGroup, commonGroup);
+						eventDefinition.SetFilter(filterGroup);
 					}
 				}
 				else
@@ -391,47 +391,47 @@ namespace ProfilerPresentation
 					// True when the first common row carries a joining operator. The event's own
 					// rows then go first, so that operator joins them to the common rows;
 					// otherwise the common rows go first.
-					bool hasOperator = commonGroup != null && commonGroup.Count<EventFilter>() > 0 && FilterOperator.IsSet(commonGroup.First<EventFilter>().Operator);
-					foreach (IGrouping<EventItem, EventFilter> group2 in groups)
+					bool hasOperator = commonGroup != null && commonGroup.Count() > 0 && FilterOperator.IsSet(commonGroup.First().Operator);
+					foreach (IGrouping<EventItem, EventFilter> group in groups)
 					{
-						if (EventItem.AnyEvent != group2.Key)
+						if (EventItem.AnyEvent != group.Key)
 						{
-							PredicateExpression filterGroup3 = new PredicateExpression();
+							PredicateExpression filterGroup = new PredicateExpression();
 							if (hasOperator)
 							{
-								AddFilters(filterGroup3, group2);
-								AddFilters(filterGroup3, commonGroup);
+								AddFilters(filterGroup, group);
+								AddFilters(filterGroup, commonGroup);
 							}
 							else
 							{
-								AddFilters(filterGroup3, commonGroup);
-								AddFilters(filterGroup3, group2);
+								AddFilters(filterGroup, commonGroup);
+								AddFilters(filterGroup, group);
 							}
-							((EventDefinition)group2.Key).SetFilter(filterGroup3);
+							((EventDefinition)group.Key).SetFilter(filterGroup);
 						}
 					}
-					FilterOperator commonOperator = commonGroup.First<EventFilter>().Operator;
+					FilterOperator commonOperator = commonGroup.First().Operator;
 					if (hasOperator)
 					{
 						// Clears the operator on the shared first row after the groups are built,
 						// so the events below get the common rows without a leading operator; the
 						// row in the editor gets its operator back after them.
-						commonGroup.First<EventFilter>().Operator = null;
+						commonGroup.First().Operator = null;
 					}
-					foreach (EventItem eventItem2 in checkedEvents)
+					foreach (EventItem eventItem in checkedEvents)
 					{
 						// Checked events with no rows of their own still receive the common rows.
-						if (groups.FirstOrDefault(g => g.Key == eventItem2) == null)
+						if (groups.FirstOrDefault(g => g.Key == eventItem) == null)
 						{
-							PredicateExpression filterGroup4 = new PredicateExpression();
-							AddFilters(filterGroup4, commonGroup);
-							((EventDefinition)eventItem2).SetFilter(filterGroup4);
+							PredicateExpression filterGroup = new PredicateExpression();
+							AddFilters(filterGroup, commonGroup);
+							((EventDefinition)eventItem).SetFilter(filterGroup);
 						}
 					}
-					commonGroup.First<EventFilter>().Operator = commonOperator;
+					commonGroup.First().Operator = commonOperator;
 				}
 			}
-			EventDefinition[] events = checkedEvents.Select(e => (EventDefinition)e).ToArray<EventDefinition>();
+			EventDefinition[] events = checkedEvents.Select(e => (EventDefinition)e).ToArray();
 			IEnumerable<ActionDescriptor> actions = this.GetActionSelection().Actions.Where(a => a.Checked).Select(a => (ActionDescriptor)a);
 			return new TraceLoadResult(events, actions);
 		}
@@ -474,8 +474,8 @@ namespace ProfilerPresentation
 			// Opens a connection of its own from the session's connection string, with connection
 			// events suppressed.
 			this.GetTraceSettings().SetConnection(SytaTorUtils.CreateConnection(this.GetWizard().Provider, Guid.Empty, "ServerTraceWizard", null, session.GetConnection().ConnectionString, null, ConnectionCreationOptions.SuppressConnectionEvents, false));
-			IList<EventItem> list = this.GetEventSelection().Events;
-			if (list.Count != 0)
+			IList<EventItem> events = this.GetEventSelection().Events;
+			if (events.Count != 0)
 			{
 				throw new InvalidOperationException();
 			}
@@ -483,7 +483,7 @@ namespace ProfilerPresentation
 			{
 				EventItem eventItem = new EventItem(eventDefinition, this.GetItemFactory());
 				eventItem.Checked = true;
-				list.Add(eventItem);
+				events.Add(eventItem);
 				if (eventDefinition.GetPredicates() != null)
 				{
 					EventFilter eventFilter = new EventFilter();
@@ -524,14 +524,14 @@ namespace ProfilerPresentation
 			}
 			// Runs validation on every row for its side effects; the error texts it returns are
 			// discarded.
-			foreach (EventFilter eventFilter2 in this.GetFilterSelection().GetFilterRows())
+			foreach (EventFilter eventFilter in this.GetFilterSelection().GetFilterRows())
 			{
-				string text;
-				string text2;
-				this.GetFilterSelection().TryValidateFilter(eventFilter2, out text, out text2);
+				string errorCaption;
+				string errorText;
+				this.GetFilterSelection().TryValidateFilter(eventFilter, out errorCaption, out errorText);
 			}
-			IList<TraceActionItem> list2 = this.GetActionSelection().Actions;
-			if (list2.Count != 0)
+			IList<TraceActionItem> actions = this.GetActionSelection().Actions;
+			if (actions.Count != 0)
 			{
 				throw new InvalidOperationException();
 			}
@@ -539,7 +539,7 @@ namespace ProfilerPresentation
 			{
 				TraceActionItem item = new TraceActionItem(actionDescriptor, this.GetItemFactory());
 				item.Checked = true;
-				list2.Add(item);
+				actions.Add(item);
 			}
 		}
 
@@ -547,14 +547,14 @@ namespace ProfilerPresentation
 		internal void ShowPageError(FilterView view, Exception error)
 		{
 			ContainerControl containerControl = view as ContainerControl;
-			ServiceManager.Messages.ShowError((IWin32Window)((containerControl != null) ? containerControl.ParentForm : null), error);
+			ServiceManager.Messages.ShowError(containerControl != null ? containerControl.ParentForm : null, error);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ShowPageMessage(FilterView view, string message)
 		{
 			ContainerControl containerControl = view as ContainerControl;
-			ServiceManager.Messages.ShowError((IWin32Window)((containerControl != null) ? containerControl.ParentForm : null), message);
+			ServiceManager.Messages.ShowError(containerControl != null ? containerControl.ParentForm : null, message);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
