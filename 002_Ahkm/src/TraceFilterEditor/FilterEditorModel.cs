@@ -122,7 +122,7 @@ if (GetFilterRows().Count == 0)
 {
 return true;
 }
-return GetFilterRows().All(DelegateCache.validFilterPredicate ?? (DelegateCache.validFilterPredicate = new Func<EventFilter, bool>(DelegateCache.Instance.IsFilterValid)));
+return GetFilterRows().All(f => f.IsValid());
 }
 public void AddPredicateRows(List<XmlBase> predicates, EventItem eventViewModel)
 {
@@ -228,7 +228,7 @@ public bool NeedsColumnLoading()
 {
 if (GetColumnsByEvent().Count != 0)
 {
-return Events.Where(DelegateCache.checkedEventPredicate ?? (DelegateCache.checkedEventPredicate = new Func<EventItem, bool>(DelegateCache.Instance.IsEventChecked))).Any(new Func<EventItem, bool>(HasNoColumns));
+return Events.Where(e => e.Checked).Any(HasNoColumns);
 }
 return true;
 }
@@ -254,7 +254,7 @@ if (GetFilterRows().Count == 0)
 {
 return;
 }
-List<EventItem> selectedEvents = Events.Where(DelegateCache.selectedEventPredicate ?? (DelegateCache.selectedEventPredicate = new Func<EventItem, bool>(DelegateCache.Instance.IsEventSelected))).ToList();
+List<EventItem> selectedEvents = Events.Where(e => e.Checked).ToList();
 for (int i = GetFilterRows().Count - 1; i >= 0; i--)
 {
 EventFilter row = GetFilterRows()[i];
@@ -273,7 +273,7 @@ GetFilterRows().RemoveAt(i);
 /// </summary>
 public List<EventItem> GetCheckedEvents()
 {
-List<EventItem> events = Events.Where(DelegateCache.enabledEventPredicate ?? (DelegateCache.enabledEventPredicate = new Func<EventItem, bool>(DelegateCache.Instance.IsEventEnabled))).ToList();
+List<EventItem> events = Events.Where(e => e.Checked).ToList();
 if (events.Count > 0)
 {
 events.Insert(0, EventItem.AnyEvent);
@@ -374,13 +374,13 @@ support.Open();
 IList<FilterSourceItem> sources = GetSourceItems();
 sources.Clear();
 IList<ComparatorItem> comparators;
-foreach (PredicateSource source in reader.GetPredicateSources().OrderBy(DelegateCache.sourceNameSelector ?? (DelegateCache.sourceNameSelector = new Func<PredicateSource, string>(DelegateCache.Instance.GetSourceName))))
+foreach (PredicateSource source in reader.GetPredicateSources().OrderBy(s => s.Name))
 {
 sources.Add(new FilterSourceItem(source, controller.GetItemFactory()));
 }
 comparators = GetComparatorItems();
 comparators.Clear();
-foreach (Comparator comparator in reader.GetPredicateComparers().OrderBy(DelegateCache.comparatorNameSelector ?? (DelegateCache.comparatorNameSelector = new Func<Comparator, string>(DelegateCache.Instance.GetComparatorName))))
+foreach (Comparator comparator in reader.GetPredicateComparers().OrderBy(c => c.Name))
 {
 comparators.Add(new ComparatorItem(comparator, controller.GetItemFactory()));
 }
@@ -395,7 +395,7 @@ connection = dataConnection;
 private void LoadEventColumns(XEventsMetadataReader reader)
 {
 IDictionary<EventDefinition, IEnumerable<FilterSourceItem>> columns = GetColumnsByEvent();
-foreach (EventDefinition definition in Events.Where(DelegateCache.tickedEventPredicate ?? (DelegateCache.tickedEventPredicate = new Func<EventItem, bool>(DelegateCache.Instance.IsEventTicked))).Select(DelegateCache.eventKeySelector ?? (DelegateCache.eventKeySelector = new Func<EventItem, EventDefinition>(DelegateCache.Instance.ToEventKey))))
+foreach (EventDefinition definition in Events.Where(e => e.Checked).Select(e => (EventDefinition)e))
 {
 if (!columns.ContainsKey(definition))
 {
@@ -403,7 +403,7 @@ if (definition.Columns == null)
 {
 reader.LoadColumns(definition);
 }
-IEnumerable<FilterSourceItem> items = definition.Columns.Where(DelegateCache.writableColumnPredicate ?? (DelegateCache.writableColumnPredicate = new Func<ColumnDefinition, bool>(DelegateCache.Instance.IsWritableColumn))).OrderBy(DelegateCache.columnNameSelector ?? (DelegateCache.columnNameSelector = new Func<ColumnDefinition, string>(DelegateCache.Instance.GetColumnName))).Select(CreateSourceItem);
+IEnumerable<FilterSourceItem> items = definition.Columns.Where(c => c.GetColumnType() != "readonly").OrderBy(c => c.Name).Select(CreateSourceItem);
 // ToArray fixes the list now, while the reader is available, instead of enumerating it lazily
 // later.
 columns.Add(definition, items.ToArray());
@@ -422,7 +422,7 @@ if (GetFilterRows().Count == 0)
 {
 return;
 }
-List<EventItem> checkedEvents = Events.Where(DelegateCache.onEventPredicate ?? (DelegateCache.onEventPredicate = new Func<EventItem, bool>(DelegateCache.Instance.IsEventOn))).ToList();
+List<EventItem> checkedEvents = Events.Where(e => e.Checked).ToList();
 if (checkedEvents.Count == 0)
 {
 GetFilterRows().Clear();
@@ -553,72 +553,5 @@ private FilterSourceItem CreateSourceItem(ColumnDefinition column)
 {
 return new FilterSourceItem(column, controller.GetItemFactory());
 }
-
-		
-			/// <summary>
-			/// Holds the delegates used in LINQ calls, each created on first use and reused after.
-			/// </summary>
-			[Serializable]
-		sealed class DelegateCache
-		{
-			public static Func<EventFilter, bool> validFilterPredicate;
-			public static Func<EventItem, bool> checkedEventPredicate;
-			public static Func<EventItem, bool> selectedEventPredicate;
-			public static Func<EventItem, bool> enabledEventPredicate;
-			public static Func<PredicateSource, string> sourceNameSelector;
-			public static Func<Comparator, string> comparatorNameSelector;
-			public static Func<EventItem, bool> tickedEventPredicate;
-			public static Func<EventItem, EventDefinition> eventKeySelector;
-			public static Func<ColumnDefinition, bool> writableColumnPredicate;
-			public static Func<ColumnDefinition, string> columnNameSelector;
-			public static Func<EventItem, bool> onEventPredicate;
-			public static readonly DelegateCache Instance = new DelegateCache();
-			public DelegateCache() { }
-			internal bool IsFilterValid(EventFilter f)
-			{
-				return f.IsValid();
-			}
-			internal bool IsEventChecked(EventItem evnt)
-			{
-				return evnt.Checked;
-			}
-			internal bool IsEventSelected(EventItem evnt)
-			{
-				return evnt.Checked;
-			}
-			internal bool IsEventEnabled(EventItem evnt)
-			{
-				return evnt.Checked;
-			}
-			internal string GetSourceName(PredicateSource p)
-			{
-				return p.Name;
-			}
-			internal string GetComparatorName(Comparator c)
-			{
-				return c.Name;
-			}
-			internal bool IsEventTicked(EventItem e)
-			{
-				return e.Checked;
-			}
-			internal EventDefinition ToEventKey(EventItem e)
-			{
-				return (EventDefinition)e;
-			}
-			internal bool IsWritableColumn(ColumnDefinition f)
-			{
-				return f.GetColumnType() != "readonly";
-			}
-			internal string GetColumnName(ColumnDefinition f)
-			{
-				return f.Name;
-			}
-			internal bool IsEventOn(EventItem evnt)
-			{
-				return evnt.Checked;
-			}
-		}
-		
 	}
 }
