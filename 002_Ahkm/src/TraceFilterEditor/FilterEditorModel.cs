@@ -46,12 +46,12 @@ namespace TraceFilterEditor
 			GetFilterRows().AllowEdit = true;
 			metadataWorker = new BackgroundWorker();
 			metadataWorker.WorkerSupportsCancellation = true;
-			metadataWorker.DoWork += new DoWorkEventHandler(OnMetadataWorkerDoWork);
-			metadataWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnMetadataWorkerCompleted);
+			metadataWorker.DoWork += OnMetadataWorkerDoWork;
+			metadataWorker.RunWorkerCompleted += OnMetadataWorkerCompleted;
 			columnsWorker = new BackgroundWorker();
 			columnsWorker.WorkerSupportsCancellation = true;
-			columnsWorker.DoWork += new DoWorkEventHandler(OnColumnsWorkerDoWork);
-			columnsWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnColumnsWorkerCompleted);
+			columnsWorker.DoWork += OnColumnsWorkerDoWork;
+			columnsWorker.RunWorkerCompleted += OnColumnsWorkerCompleted;
 		}
 public FilterView GetView()
 {
@@ -319,13 +319,12 @@ controller.SetButtonsEnabledAndUpdate(false);
 }
 GetView().OnReady();
 }
-private bool ValidateFilter(EventFilter filter, out string errorCaption, out string errorText)
+private bool ValidateFilter(EventFilter row, out string errorCaption, out string errorText)
 {
 // The first row of each event validates with true, later rows of the same event with false. An
 // AnyEvent row also gets true only when it is the very first row of the grid; a row of a specific
 // event gets true only if no AnyEvent row comes before it.
 FilterEditorModel model = controller.GetFilterSelection();
-EventFilter row = filter;
 // Rows are matched to their event by reference, so this picks the first row of the same event
 // object; the list always holds at least the row itself, so First cannot throw when the row
 // belongs to the list.
@@ -373,12 +372,11 @@ support.Open();
 }
 IList<FilterSourceItem> sources = GetSourceItems();
 sources.Clear();
-IList<ComparatorItem> comparators;
 foreach (PredicateSource source in reader.GetPredicateSources().OrderBy(s => s.Name))
 {
 sources.Add(new FilterSourceItem(source, controller.GetItemFactory()));
 }
-comparators = GetComparatorItems();
+IList<ComparatorItem> comparators = GetComparatorItems();
 comparators.Clear();
 foreach (Comparator comparator in reader.GetPredicateComparers().OrderBy(c => c.Name))
 {
@@ -433,8 +431,7 @@ checkedEvents.Insert(0, EventItem.AnyEvent);
 // Walks backwards so RemoveAt does not shift rows still to be visited.
 for (int i = GetFilterRows().Count - 1; i >= 0; i--)
 {
-EventFilter current = GetFilterRows()[i];
-EventItem eventViewModel = current.Event;
+EventItem eventViewModel = GetFilterRows()[i].Event;
 if (eventViewModel == null)
 {
 GetFilterRows().RemoveAt(i);
