@@ -380,7 +380,7 @@ namespace ProfilerTrace
 			{
 				return true;
 			}
-			return ((IPropertyProvider)connection.ConnectionSupport.ServerInformation).IsPropertySupported("SupportExtendedEvents");
+			return connection.ConnectionSupport.ServerInformation.IsPropertySupported("SupportExtendedEvents");
 		}
 
 		public void LoadTemplates()
@@ -397,7 +397,7 @@ namespace ProfilerTrace
 				{
 					return;
 				}
-				WaitControlExtension.BeginWaiting((IWaitContainer)GetView());
+				WaitControlExtension.BeginWaiting(GetView());
 				presenter.SetButtonsEnabledAndUpdate(false);
 				worker.RunWorkerAsync();
 			}
@@ -511,11 +511,11 @@ namespace ProfilerTrace
 			}
 			else
 			{
-				WaitControlExtension.BeginWaiting((IWaitContainer)GetView());
+				WaitControlExtension.BeginWaiting(GetView());
 				presenter.SetNavigationEnabled(false);
 				// The handler unsubscribes itself in ConnectionOpenCompleted, so each open
 				// attaches exactly one handler.
-				GetConnection().ConnectionSupport.OpenAsyncCompleted += new EventHandler<AsyncCompletedEventArgs>(ConnectionOpenCompleted);
+				GetConnection().ConnectionSupport.OpenAsyncCompleted += ConnectionOpenCompleted;
 				GetConnection().ConnectionSupport.OpenAsync();
 			}
 		}
@@ -528,7 +528,7 @@ namespace ProfilerTrace
 			{
 				return;
 			}
-			WaitControlExtension.BeginWaiting((IWaitContainer)GetView());
+			WaitControlExtension.BeginWaiting(GetView());
 			presenter.SetNavigationEnabled(false);
 			isConnecting = true;
 			ConnectionOpenOperation.OpenConnections(new IDataConnectionSupport[] {
@@ -538,8 +538,7 @@ namespace ProfilerTrace
 
 		public bool CheckConnectionSupport()
 		{
-			IDataConnection connection = GetConnection();
-			if (IsConnectionSupported(connection))
+			if (IsConnectionSupported(GetConnection()))
 			{
 				presenter.SetNavigationEnabled(true);
 				return true;
@@ -550,12 +549,12 @@ namespace ProfilerTrace
 
 		public TraceTemplateEntry FindMatchingTemplate(IEnumerable<TraceTemplateEntry> source)
 		{
-			TraceTemplateEntry ext = source
+			TraceTemplateEntry named = source
 				.Where(t => string.Equals(t.Name, GetLegacyTemplate().Name, StringComparison.Ordinal))
 				.FirstOrDefault();
 			// Prefers the entry named like the legacy template and falls back to the first one; it
 			// returns null for an empty source and throws if no legacy template was loaded.
-			return ext ?? source.FirstOrDefault();
+			return named ?? source.FirstOrDefault();
 		}
 
 		/// <summary>
@@ -585,12 +584,12 @@ namespace ProfilerTrace
 				return new List<TraceTemplateEntry>(1);
 			}
 			List<TraceTemplateEntry> templates = new List<TraceTemplateEntry>();
-			foreach (TraceTemplateEntry value in GetTraceTemplates())
+			foreach (TraceTemplateEntry template in GetTraceTemplates())
 			{
-				int serverVersionNumber = value.GetServerVersionNumber();
+				int serverVersionNumber = template.GetServerVersionNumber();
 				if (range.Item1 <= serverVersionNumber && serverVersionNumber < range.Item2)
 				{
-					templates.Add(value);
+					templates.Add(template);
 				}
 			}
 			return templates;
@@ -683,7 +682,7 @@ namespace ProfilerTrace
 		{
 			try
 			{
-				FileInfo fi = new FileInfo(path);
+				new FileInfo(path);
 			}
 			catch (ArgumentException)
 			{
@@ -787,8 +786,8 @@ namespace ProfilerTrace
 			{
 				return;
 			}
-			WaitControlExtension.EndWaiting((IWaitContainer)GetView());
-			Control uiControl = (Control)(object)GetView();
+			WaitControlExtension.EndWaiting(GetView());
+			Control uiControl = (Control)GetView();
 			if (uiControl.IsDisposed)
 			{
 				return;
@@ -812,8 +811,8 @@ namespace ProfilerTrace
 			{
 				return;
 			}
-			WaitControlExtension.EndWaiting((IWaitContainer)GetView());
-			Control uiControl = (Control)(object)GetView();
+			WaitControlExtension.EndWaiting(GetView());
+			Control uiControl = (Control)GetView();
 			if (uiControl.IsDisposed)
 			{
 				return;
@@ -826,7 +825,7 @@ namespace ProfilerTrace
 				{
 					if (IsConnectionSupported(GetConnection()))
 					{
-						((GeneralView)(object)GetView()).ClearConnectionError();
+						((GeneralView)GetView()).ClearConnectionError();
 						CreateTraceSession();
 						FilterView pageView = presenter.GetCurrentPageView();
 						if (pageView == GetView())
@@ -835,7 +834,7 @@ namespace ProfilerTrace
 						}
 						else
 						{
-							WaitControlExtension.EndWaiting((IWaitContainer)pageView);
+							WaitControlExtension.EndWaiting(pageView);
 							pageView.OnEnter();
 						}
 						presenter.SetNavigationEnabled(true);
@@ -846,7 +845,7 @@ namespace ProfilerTrace
 					}
 					else
 					{
-						((GeneralView)(object)GetView()).ShowConnectionError(SqlTraceSR.ServerNotSupportXEvents);
+						((GeneralView)GetView()).ShowConnectionError(SqlTraceSR.ServerNotSupportXEvents);
 						FilterView pageView = presenter.GetCurrentPageView();
 						if (pageView == GetView())
 						{
@@ -854,7 +853,7 @@ namespace ProfilerTrace
 						}
 						else
 						{
-							WaitControlExtension.EndWaiting((IWaitContainer)pageView);
+							WaitControlExtension.EndWaiting(pageView);
 						}
 					}
 				}));
@@ -865,7 +864,7 @@ namespace ProfilerTrace
 				{
 					presenter.SetApplyPending(false);
 					FilterView pageView = presenter.GetCurrentPageView();
-					WaitControlExtension.EndWaiting((IWaitContainer)pageView);
+					WaitControlExtension.EndWaiting(pageView);
 					presenter.SetNavigationEnabled(false);
 					presenter.ShowPageError(pageView, args.Error);
 				}));
@@ -896,7 +895,7 @@ namespace ProfilerTrace
 				if ((GetSelectedTemplate() != lastLoadedProfilerTemplate) || (presenter.GetEventSelection().Events.Count == 0))
 				{
 					lastLoadedProfilerTemplate = GetSelectedTemplate();
-					presenter.LoadFromTemplate((ProfilerTemplate)GetSelectedTemplate());
+					presenter.LoadFromTemplate(GetSelectedTemplate());
 					presenter.GetEventSelection().ShowOnlyCheckedEvents = GetSelectedTemplate().ShowOnlyCheckedFilters();
 				}
 			}
@@ -906,12 +905,12 @@ namespace ProfilerTrace
 		{
 			// Throws through GetValueRange unless the connection is open and its version is
 			// mapped, so this must run only after the open has completed.
-			Tuple<int, int> serverVersion = GetValueRange();
+			Tuple<int, int> range = GetValueRange();
 			return GetTraceTemplates().FirstOrDefault(t => {
 				if (string.Equals(t.Name, templateName, StringComparison.Ordinal))
 				{
 					int serverVersionNumber = t.GetServerVersionNumber();
-					return serverVersion.Item1 <= serverVersionNumber && serverVersionNumber < serverVersion.Item2;
+					return range.Item1 <= serverVersionNumber && serverVersionNumber < range.Item2;
 				}
 				return false;
 			});
@@ -955,7 +954,7 @@ namespace ProfilerTrace
 			}
 			// Entries are appended to the existing list, so this relies on LoadTemplates starting
 			// the load only while the list is empty.
-			List<TraceTemplateEntry> examples = GetTraceTemplates();
+			List<TraceTemplateEntry> templates = GetTraceTemplates();
 			for (int i = 0; i < files.Length; i++)
 			{
 				try
@@ -972,7 +971,7 @@ namespace ProfilerTrace
 						}
 						else
 						{
-							examples.Add(new TraceTemplateEntry(template));
+							templates.Add(new TraceTemplateEntry(template));
 						}
 					}
 				}
@@ -1009,7 +1008,7 @@ namespace ProfilerTrace
 			{
 				return;
 			}
-			WaitControlExtension.EndWaiting((IWaitContainer)GetView());
+			WaitControlExtension.EndWaiting(GetView());
 			if (e.Error == null)
 			{
 				LoadProfileTemplate();
@@ -1033,11 +1032,11 @@ namespace ProfilerTrace
 					{
 						presenter.SetNavigationEnabled(false);
 					}
-					((GeneralView)(object)GetView()).ClearConnectionError();
+					((GeneralView)GetView()).ClearConnectionError();
 					return;
 				}
 				presenter.SetButtonsEnabledAndUpdate(false);
-				((GeneralView)(object)GetView()).ShowConnectionError(SqlTraceSR.ServerNotSupportXEvents);
+				((GeneralView)GetView()).ShowConnectionError(SqlTraceSR.ServerNotSupportXEvents);
 			}
 		}
 
@@ -1045,7 +1044,7 @@ namespace ProfilerTrace
 		{
 			GetView().OnReady();
 			presenter.SetApplyPending(false);
-			WaitControlExtension.EndWaiting((IWaitContainer)GetView());
+			WaitControlExtension.EndWaiting(GetView());
 			presenter.SetNavigationEnabled(false);
 		}
 	}
