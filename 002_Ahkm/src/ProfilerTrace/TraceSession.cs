@@ -65,39 +65,7 @@ namespace ProfilerTrace
 
 		private TraceTemplateEntry lastLoadedProfilerTemplate;
 
-		private PropertyChangedEventHandler propertyChanged;
-
-		/// <summary>
-		/// Subscriptions use a compare-and-swap loop so concurrent add and remove calls cannot lose
-		/// a handler.
-		/// </summary>
-		public event PropertyChangedEventHandler PropertyChanged
-		{
-			add
-			{
-				PropertyChangedEventHandler comparand;
-				PropertyChangedEventHandler propertyChangedEventHandler = propertyChanged;
-				do
-				{
-					comparand = propertyChangedEventHandler;
-					PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Combine(comparand, value);
-					propertyChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, value2, comparand);
-				}
-				while (propertyChangedEventHandler != comparand);
-			}
-			remove
-			{
-				PropertyChangedEventHandler comparand;
-				PropertyChangedEventHandler propertyChangedEventHandler = propertyChanged;
-				do
-				{
-					comparand = propertyChangedEventHandler;
-					PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(comparand, value);
-					propertyChangedEventHandler = System.Threading.Interlocked.CompareExchange(ref propertyChanged, value2, comparand);
-				}
-				while (propertyChangedEventHandler != comparand);
-			}
-		}
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		public TraceSession(TraceWizardController presenter)
 		{
@@ -631,9 +599,9 @@ namespace ProfilerTrace
 
 		private void OnPropertyChanged(string name)
 		{
-			if (propertyChanged != null)
+			if (PropertyChanged != null)
 			{
-				propertyChanged(this, new PropertyChangedEventArgs(name));
+				PropertyChanged(this, new PropertyChangedEventArgs(name));
 			}
 		}
 
