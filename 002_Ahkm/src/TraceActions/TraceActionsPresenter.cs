@@ -30,8 +30,8 @@ namespace TraceActions
 			this.Actions = new List<TraceActionItem>();
 			this.worker = new BackgroundWorker();
 			this.worker.WorkerSupportsCancellation = true;
-			this.worker.DoWork += new DoWorkEventHandler(this.WorkerDoWork);
-			this.worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.AfterActionsLoaded);
+			this.worker.DoWork += this.WorkerDoWork;
+			this.worker.RunWorkerCompleted += this.AfterActionsLoaded;
 		}
 
 		public FilterView GetReadyTarget()
@@ -88,7 +88,7 @@ namespace TraceActions
 
 			// Returns false while loading, because the list is cleared and refilled during that
 			// time.
-			return Actions.Any(x => x.Checked == true);
+			return Actions.Any(x => x.Checked);
 		}
 
 
@@ -180,20 +180,20 @@ namespace TraceActions
 			// Checked actions are captured before clearing so the same package and name stay
 			// checked after reloading, even from another connection.
 			ActionDescriptor[] selectedItems = Actions
-                                        .Where(x => x.Checked == true)
-                                        .Select(xmlActionItem => (ActionDescriptor)xmlActionItem)
-                                        .ToArray<ActionDescriptor>();
+                                        .Where(x => x.Checked)
+                                        .Select(x => (ActionDescriptor)x)
+                                        .ToArray();
 
 			// Filled aside and set at the end, so the UI thread never reads a list being filled.
 			List<TraceActionItem> actions = new List<TraceActionItem>();
-			var accessor = new XEventsMetadataReader(connectionSupport);
+			var reader = new XEventsMetadataReader(connectionSupport);
 			if (!connectionSupport.IsOpen)
 				connectionSupport.Open();
 			// Actions are listed in name order; the checked state is matched by package and name.
-			foreach (ActionDescriptor act in accessor.GetActions().OrderBy(x => x.Name))
-				actions.Add(new TraceActionItem(act, presenter.GetItemFactory())
+			foreach (ActionDescriptor action in reader.GetActions().OrderBy(x => x.Name))
+				actions.Add(new TraceActionItem(action, presenter.GetItemFactory())
 				{
-					Checked = selectedItems.Any(ca => string.Equals(ca.GetPackageName(), act.GetPackageName(), StringComparison.Ordinal) && string.Equals(ca.Name, act.Name, StringComparison.Ordinal))
+					Checked = selectedItems.Any(ca => string.Equals(ca.GetPackageName(), action.GetPackageName(), StringComparison.Ordinal) && string.Equals(ca.Name, action.Name, StringComparison.Ordinal))
 				});
 			Actions = actions;
 		}
