@@ -65,8 +65,8 @@ namespace TraceProfiler.Wizard
             // Cancellation is supported so Abort can stop a load in progress; the completion
             // handler then returns early on a cancelled run.
             bgWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
-            bgWorker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
-            bgWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
+            bgWorker.DoWork += bgWorker_DoWork;
+            bgWorker.RunWorkerCompleted += bgWorker_RunWorkerCompleted;
         }
 
         #endregion
@@ -164,13 +164,12 @@ namespace TraceProfiler.Wizard
 
         /// <summary>
         /// Navigation is disabled and the current page shows a wait state until
-        /// bgWorker_RunWorkerCompleted restores both. The current page view must implement
-        /// IWaitContainer or the cast throws.
+        /// bgWorker_RunWorkerCompleted restores both.
         /// </summary>
         internal void StartLoading()
         {
             Data.SetNavigationEnabled(false);
-            ((IWaitContainer)Data.GetCurrentPageView()).BeginWaiting();
+            Data.GetCurrentPageView().BeginWaiting();
             bgWorker.RunWorkerAsync(Data);
         }
 
@@ -478,13 +477,13 @@ namespace TraceProfiler.Wizard
         #region BackgroundWorker_Methods
         void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            var d = (TraceWizardController)e.Argument;
-            var s = d.BuildModel();
+            var controller = (TraceWizardController)e.Argument;
+            var result = controller.BuildModel();
             // This runs on a worker thread but reads the connection string through the Data
-            // property instead of the passed controller d. Both refer to the same object, because
+            // property instead of the passed controller. Both refer to the same object, because
             // StartLoading passes Data.
-            s.LoadEventFilters(Data.GetDataConnection().ConnectionSupport.ConnectionString, Data.CreateFileSettings());
-            e.Result = s;
+            result.LoadEventFilters(Data.GetDataConnection().ConnectionSupport.ConnectionString, Data.CreateFileSettings());
+            e.Result = result;
             // Cancellation is detected only after the work finishes; the result is still assigned.
             e.Cancel = ((BackgroundWorker)sender).CancellationPending;
         }
@@ -496,7 +495,7 @@ namespace TraceProfiler.Wizard
             if (e.Cancelled || Data.IsTracingStarted())
                 return;
 
-            ((IWaitContainer)Data.GetCurrentPageView()).EndWaiting();
+            Data.GetCurrentPageView().EndWaiting();
             Data.SetNavigationEnabled(true);
             if (e.Error == null)
             {
