@@ -15,7 +15,7 @@ namespace ProfilerTemplates
 
         public TraceTemplateEntry(ProfilerTemplate template)
         {
-            Devart.Guard.ArgumentNotNull<ProfilerTemplate>(template, "template");
+            Devart.Guard.ArgumentNotNull(template, "template");
             this.template = template;
             this.Name = template.Name;
             this.SetGroupName(template.GroupName);

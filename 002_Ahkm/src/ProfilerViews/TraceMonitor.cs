@@ -28,7 +28,7 @@ namespace ProfilerViews
 
         public TraceMonitor(FilterView view, TraceWizardController wizardPresenter)
         {
-            Devart.Guard.ArgumentNotNull<FilterView>(view, "view");
+            Devart.Guard.ArgumentNotNull(view, "view");
             this.view = view;
             this.wizardPresenter = wizardPresenter;
         }
@@ -37,7 +37,7 @@ namespace ProfilerViews
         {
             set
             {
-                Devart.Guard.ArgumentNotNull<TraceWizardController>(value, "value");
+                Devart.Guard.ArgumentNotNull(value, "value");
                 this.wizardPresenter = value;
             }
         }
