@@ -10,7 +10,7 @@ namespace XEventMetadata
     class XEventItem
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        long _value;
+        long _itemId;
 
         string _name;
         public string Name
@@ -21,24 +21,24 @@ namespace XEventMetadata
             set { _name = value; }
         }
 
-        System.Nullable<long> _divideBy;
+        long? _parentId;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public System.Nullable<long> GetParentId()
+        public long? GetParentId()
         {
-            return _divideBy;
+            return _parentId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetParentId(System.Nullable<long> value)
+        public void SetParentId(long? value)
         {
-            _divideBy = value;
+            _parentId = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public long GetItemId()
         {
-            return _value;
+            return _itemId;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -46,12 +46,12 @@ namespace XEventMetadata
         {
             // Setting the same id clears the dirty flag rather than leaving it unchanged, so
             // IsDirty reflects only the latest SetItemId call.
-            if (_value == value)
+            if (_itemId == value)
                 SetHasChanges(false);
             else
             {
                 SetHasChanges(true);
-                _value = value;
+                _itemId = value;
             }
         }
 
