@@ -44,10 +44,10 @@ namespace EventColumns
 		/// <summary>
 		/// Converts using the raw name, not the localized Column text.
 		/// </summary>
-		public static explicit operator ColumnInfo(EventColumnItem a)
+		public static explicit operator ColumnInfo(EventColumnItem item)
 		{
-			Guard.ArgumentNotNull(a, "model");
-			return new ColumnInfo(a.name, a.Column, a.columnKind);
+			Guard.ArgumentNotNull(item, "model");
+			return new ColumnInfo(item.name, item.Column, item.columnKind);
 		}
 
 		public string Event
@@ -98,43 +98,43 @@ namespace EventColumns
 		/// </summary>
 		public string GetEventDescription()
 		{
-			var es = this.source as EventDefinition;
-			if (es == null)
+			var definition = this.source as EventDefinition;
+			if (definition == null)
 				return string.Empty;
-			return es.Description;
+			return definition.Description;
 		}
 
-		public bool IsSameSource(EventColumnItem a)
+		public bool IsSameSource(EventColumnItem other)
 		{
-			if (a == null)
+			if (other == null)
 				return false;
 			// Action-sourced items never match, because their source is not an event.
-			return this.IsSameEvent(a.source as EventDefinition);
+			return this.IsSameEvent(other.source as EventDefinition);
 		}
 
-		public bool IsSameEvent(EventDefinition a)
+		public bool IsSameEvent(EventDefinition other)
 		{
-			if (a == null)
+			if (other == null)
 				return false;
 			// Reference equality is checked first, then Equals on the event definition.
-			if (this.source == a)
+			if (this.source == other)
 				return true;
-			var es = this.source as EventDefinition;
-			if (es == null)
+			var definition = this.source as EventDefinition;
+			if (definition == null)
 				return false;
-			return es.Equals(a);
+			return definition.Equals(other);
 		}
 
-		public bool IsSameAction(ActionDescriptor a)
+		public bool IsSameAction(ActionDescriptor other)
 		{
-			if (a == null)
+			if (other == null)
 				return false;
-			if (this.source == a)
+			if (this.source == other)
 				return true;
-			var act = this.source as ActionDescriptor;
-			if (act == null)
+			var action = this.source as ActionDescriptor;
+			if (action == null)
 				return false;
-			return act.Equals(a);
+			return action.Equals(other);
 		}
 	}
 }

@@ -17,9 +17,9 @@ namespace TraceTemplate
 		/// Gives back the wrapped descriptor, so checked items can be compared by their original
 		/// package and name.
 		/// </summary>
-		public static explicit operator ActionDescriptor(TraceActionItem a)
+		public static explicit operator ActionDescriptor(TraceActionItem item)
 		{
-			return a.action;
+			return item.action;
 		}
 
 		public TraceActionItem(ActionDescriptor action, ITextLocalizer localizer)
