@@ -82,7 +82,7 @@ namespace ProfilerTemplates
             return this.Name;
         }
 
-        internal bool ShowOnlyCheckedFilters()
+        internal bool HasEvents()
         {
             return this.template.Session.Events.Count > 0;
         }

@@ -864,7 +864,7 @@ namespace ProfilerTrace
 				{
 					lastLoadedProfilerTemplate = GetSelectedTemplate();
 					presenter.LoadFromTemplate(GetSelectedTemplate());
-					presenter.GetEventSelection().ShowOnlyCheckedEvents = GetSelectedTemplate().ShowOnlyCheckedFilters();
+					presenter.GetEventSelection().ShowOnlyCheckedEvents = GetSelectedTemplate().HasEvents();
 				}
 			}
 		}
