@@ -15,7 +15,7 @@ namespace ProfilerTemplates
 
         public TraceTemplateEntry(ProfilerTemplate template)
         {
-            Devart.Guard.ArgumentNotNull<ProfilerTemplate>(template, "template");
+            Devart.Guard.ArgumentNotNull(template, "template");
             this.template = template;
             this.Name = template.Name;
             this.SetGroupName(template.GroupName);
@@ -82,7 +82,7 @@ namespace ProfilerTemplates
             return this.Name;
         }
 
-        internal bool ShowOnlyCheckedFilters()
+        internal bool HasEvents()
         {
             return this.template.Session.Events.Count > 0;
         }
