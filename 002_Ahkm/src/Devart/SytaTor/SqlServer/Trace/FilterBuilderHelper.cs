@@ -397,10 +397,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 
         internal Comparator(SqlDataReader reader)
         {
-            ModuleId = ((DbDataReaderBase)reader).GetString("module_guid");
-            PackageName = ((DbDataReaderBase)reader).GetString("package");
-            Name = ((DbDataReaderBase)reader).GetString("name");
-            Description = ((DbDataReaderBase)reader).GetString("description");
+            ModuleId = reader.GetString("module_guid");
+            PackageName = reader.GetString("package");
+            Name = reader.GetString("name");
+            Description = reader.GetString("description");
             Type = new FRyO(reader);
         }
 
@@ -551,10 +551,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 
         internal PredicateSource(SqlDataReader reader)
         {
-            ModuleId = ((DbDataReaderBase)reader).GetString("module_guid");
-            PackageName = ((DbDataReaderBase)reader).GetString("package");
-            Name = ((DbDataReaderBase)reader).GetString("name");
-            Description = ((DbDataReaderBase)reader).GetString("description");
+            ModuleId = reader.GetString("module_guid");
+            PackageName = reader.GetString("package");
+            Name = reader.GetString("name");
+            Description = reader.GetString("description");
             Type = new FRyO(reader);
         }
 
