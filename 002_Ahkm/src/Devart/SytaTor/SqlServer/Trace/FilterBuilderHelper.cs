@@ -109,9 +109,9 @@ namespace Devart.SytaTor.SqlServer.Trace
             var builder = new StringBuilder();
             ((IPredicateDeclaration)this).ToString(builder);
             // Text longer than the returned limit is rejected. Room is held back for the combined
-            // length of the two literal strings plus 10: 64 + 34 + 10 = 108, so the expression
+            // length of the source and the application name plus 10: 64 + 34 + 10 = 108, so the expression
             // text may be at most 2646 - 108 = 2538 characters, parentheses included.
-            return builder.Length > 2646 - ("[CE79811F-1A80-40E1-8F5D-7445A3F375E7].sqlserver.client_app_name".Length + "Devart sytaTor SQL Server Profiler".Length + 10);
+            return builder.Length > 2646 - ("[CE79811F-1A80-40E1-8F5D-7445A3F375E7].sqlserver.client_app_name".Length + TraceLoadResult.ClientAppName.Length + 10);
         }
 
         public override string ToString()
