@@ -676,7 +676,6 @@ namespace Devart.SytaTor.SqlServer.Trace
         {
             ConnectionSerializer connection = null;
             reader.MoveToContent();
-            reader.MoveToContent();
             if (reader.ReadToDescendant("connection"))
             {
                 var connectionString = reader.GetAttribute("string");
