@@ -237,18 +237,18 @@ namespace Devart.SytaTor.SqlServer.Trace
 			{
 				return true;
 			}
-			Type type = a.GetClrType();
-			Type type2 = b.GetClrType();
-			if (type == type2)
+			Type typeA = a.GetClrType();
+			Type typeB = b.GetClrType();
+			if (typeA == typeB)
 			{
 				return true;
 			}
-			TypeCode typeCode = Type.GetTypeCode(type);
-			TypeCode typeCode2 = Type.GetTypeCode(type2);
+			TypeCode typeCodeA = Type.GetTypeCode(typeA);
+			TypeCode typeCodeB = Type.GetTypeCode(typeB);
 			// Any two integer CLR types count as compatible: TypeCode runs SByte(5) through
 			// UInt64(12) without a gap, so the range check covers every signed and unsigned
 			// integer width. Float, DateTime, Guid and string only match their own type.
-			if (TypeCode.SByte <= typeCode && typeCode <= TypeCode.UInt64 && TypeCode.SByte <= typeCode2 && typeCode2 <= TypeCode.UInt64)
+			if (TypeCode.SByte <= typeCodeA && typeCodeA <= TypeCode.UInt64 && TypeCode.SByte <= typeCodeB && typeCodeB <= TypeCode.UInt64)
 			{
 				return true;
 			}
