@@ -450,9 +450,9 @@ namespace Devart.SytaTor.SqlServer.Trace
 		public TraceWizard(IIocContainer container, IDataConnection connectionSupport, TraceLaunchArgs options)
 			: base(container, connectionSupport, options)
 		{
-			base.Caption = SqlTraceSR.ProfilerWizardCaption;
+			Caption = SqlTraceSR.ProfilerWizardCaption;
 			actionText = WizardSR.WizardExecuteBtnText;
-			base.HeaderImageId = new int?(10300);
+			HeaderImageId = 10300;
 			Presenter = new TraceWizardController(this, options);
 			Presenter.GetTraceSettings().SetConnection(connectionSupport);
 			if (options != null && options.sRSC())
@@ -461,7 +461,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			}
 			if (WinUtils.SystemHasLargeFonts)
 			{
-				base.MinimalSizeCorrection = new Point(180, 60);
+				MinimalSizeCorrection = new Point(180, 60);
 			}
 			worker = new BackgroundWorker();
 			worker.WorkerSupportsCancellation = true;
@@ -535,7 +535,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 			// prompt.
 			if (IsWorking() || Document == null && generalPageValidated)
 			{
-				if (!ServiceManager.Messages.AskQuestion(base.Window, DbStringsRes.AbortWizard))
+				if (!ServiceManager.Messages.AskQuestion(Window, DbStringsRes.AbortWizard))
 				{
 					return;
 				}
@@ -552,7 +552,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 
 		protected override bool CanExecuteNow()
 		{
-			if (string.Equals("General", base.CurrentPageId, StringComparison.Ordinal) && Presenter.GetModel() == null && !Presenter.IsTemplateInUse())
+			if (string.Equals("General", CurrentPageId, StringComparison.Ordinal) && Presenter.GetModel() == null && !Presenter.IsTemplateInUse())
 			{
 				return false;
 			}
@@ -600,10 +600,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 				{
 					return true;
 				}
-				ServiceManager.Messages.ShowError(base.Window, SqlTraceSR.CorrectXEventFilter);
+				ServiceManager.Messages.ShowError(Window, SqlTraceSR.CorrectXEventFilter);
 				return false;
 			}
-			ServiceManager.Messages.ShowError(base.Window, SqlTraceSR.SelectXEvent);
+			ServiceManager.Messages.ShowError(Window, SqlTraceSR.SelectXEvent);
 			return false;
 		}
 
@@ -654,7 +654,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 		protected override bool CanShowPage(bool isNext, string pageId, string nextPageId)
 		{
 			// In immediate execution no page is shown, including the five trace pages.
-			if (base.ImmediateExecution)
+			if (ImmediateExecution)
 			{
 				return false;
 			}
@@ -673,7 +673,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 				// wizard is in.
 				return UISequenceSteps.NavigationDisabled | UISequenceSteps.ExecuteStepEnabled;
 			}
-			if (!base.ImmediateExecution)
+			if (!ImmediateExecution)
 			{
 				return base.GetUISequenceStep(pageId);
 			}
@@ -816,10 +816,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 			// first runs.
 			view = new TView
 			{
-				WizardPresenter = ((TraceWizard)base.Wizard).Presenter,
+				WizardPresenter = ((TraceWizard)Wizard).Presenter,
 				Dock = DockStyle.Fill
 			};
-			base.Controls.Add(view);
+			Controls.Add(view);
 			ResumeLayout();
 		}
 
@@ -843,7 +843,7 @@ namespace Devart.SytaTor.SqlServer.Trace
 		protected override void LoadStateInternal(bool isNext)
 		{
 			// In this presenter state the view does not refresh on entry.
-			if (!((TraceWizard)base.Wizard).Presenter.IsMonitorActive())
+			if (!((TraceWizard)Wizard).Presenter.IsMonitorActive())
 			{
 				view.OnEnter();
 			}
