@@ -447,14 +447,14 @@ namespace Devart.SytaTor.SqlServer.Trace
 			}
 		}
 
-		public TraceWizard(IIocContainer container, IDataConnection connectionSupport, TraceLaunchArgs options)
-			: base(container, connectionSupport, options)
+		public TraceWizard(IIocContainer container, IDataConnection connection, TraceLaunchArgs options)
+			: base(container, connection, options)
 		{
 			Caption = SqlTraceSR.ProfilerWizardCaption;
 			actionText = WizardSR.WizardExecuteBtnText;
 			HeaderImageId = 10300;
 			Presenter = new TraceWizardController(this, options);
-			Presenter.GetTraceSettings().SetConnection(connectionSupport);
+			Presenter.GetTraceSettings().SetConnection(connection);
 			if (options != null && options.sRSC())
 			{
 				traceFileName = options.GetTraceFileName();
