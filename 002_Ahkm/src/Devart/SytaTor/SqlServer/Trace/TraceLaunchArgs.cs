@@ -23,7 +23,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         /// </summary>
         public TraceLaunchArgs(TraceLoadResult profile, TraceWizardController wizardPresenter)
         {
-            Devart.Guard.ArgumentNotNull<TraceWizardController>(wizardPresenter, "wizardPresenter");
+            Guard.ArgumentNotNull(wizardPresenter, "wizardPresenter");
             this.SetColumnTypes(new Dictionary<string, Type>());
             // Keyed by column name, so a later column with the same name overwrites the earlier
             // type.
@@ -54,7 +54,7 @@ namespace Devart.SytaTor.SqlServer.Trace
         /// </summary>
         public TraceLaunchArgs(XmlProfilerDocument document, TraceLoadResult profile)
         {
-            Devart.Guard.ArgumentNotNull<XmlProfilerDocument>(document, "xmlProfilerDocument");
+            Guard.ArgumentNotNull(document, "xmlProfilerDocument");
             this.SetProfile(profile);
             this.SetColumnTypes(new Dictionary<string, Type>());
             foreach (XmlColumn column in document.Columns)
