@@ -74,13 +74,13 @@ namespace Devart.SytaTor.SqlServer.Trace
 		/// Matches a ColumnItem by its raw column name, ordinal; two nulls are equal, one null is
 		/// not.
 		/// </summary>
-		public static bool operator ==(ColumnItem p, ColumnInfo e)
+		public static bool operator ==(ColumnItem left, ColumnInfo right)
 		{
-			if ((object)p == null || (object)e == null)
+			if ((object)left == null || (object)right == null)
 			{
-				return (object)p == (object)e;
+				return (object)left == (object)right;
 			}
-			return string.Equals(p.GetColumnName(), e.name, StringComparison.Ordinal);
+			return string.Equals(left.GetColumnName(), right.name, StringComparison.Ordinal);
 		}
 
 		public static bool operator !=(ColumnItem left, ColumnInfo right)

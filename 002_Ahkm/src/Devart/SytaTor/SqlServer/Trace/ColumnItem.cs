@@ -49,10 +49,10 @@ namespace Devart.SytaTor.SqlServer.Trace
 		/// The ColumnInfo keeps the raw column name for matching and the formatted Column as its
 		/// display name.
 		/// </summary>
-		public static explicit operator ColumnInfo(ColumnItem t)
+		public static explicit operator ColumnInfo(ColumnItem model)
 		{
-			Guard.ArgumentNotNull(t, "model");
-			return new ColumnInfo(t.columnName, t.Column, t.dataType);
+			Guard.ArgumentNotNull(model, "model");
+			return new ColumnInfo(model.columnName, model.Column, model.dataType);
 		}
 
 		public ColumnItem(EventDefinition e, ColumnDefinition column, ITextLocalizer formatter)
@@ -115,13 +115,13 @@ namespace Devart.SytaTor.SqlServer.Trace
 			return traceEvent.Description;
 		}
 
-		public bool HasSameEvent(ColumnItem d)
+		public bool HasSameEvent(ColumnItem other)
 		{
-			if (d == null)
+			if (other == null)
 			{
 				return false;
 			}
-			return BelongsToEvent(d.source as EventDefinition);
+			return BelongsToEvent(other.source as EventDefinition);
 		}
 
 		public bool BelongsToEvent(EventDefinition e)
