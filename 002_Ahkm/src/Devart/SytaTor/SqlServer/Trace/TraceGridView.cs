@@ -6,12 +6,6 @@ using Devart.Shell.Common.Utils;
 
 namespace Devart.SytaTor.SqlServer.Trace
 {
-	using System.Windows.Forms;
-	using Devart.Shell.Common.Utils;
-	using Devart.Shell.Controls;
-
-	using DevExpress.XtraGrid.Views.Base;
-
 	/// <summary>
 	/// Grid used by the trace setup forms; adds scroll-to-end and copy of the focused cell text.
 	/// </summary>
