@@ -223,7 +223,7 @@ namespace Devart.SytaTor
 		{
 			cancelRequested = false;
 			isBusy = true;
-			Task task = Task.Run(new Action(Open));
+			Task task = Task.Run(Open);
 			task.ContinueWith(t =>
 			{
 				isBusy = false;

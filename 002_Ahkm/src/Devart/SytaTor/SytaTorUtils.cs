@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Windows.Forms;
 using Devart.Shell;
 using Devart.SytaTor.Common.SqlServer;
 
@@ -89,7 +88,7 @@ namespace Devart.SytaTor
 
 		public static void ShowNotSupportedMessage(string message)
 		{
-			ServiceManager.Messages.ShowWarning((IWin32Window)null, message);
+			ServiceManager.Messages.ShowWarning(null, message);
 		}
 	}
 }
