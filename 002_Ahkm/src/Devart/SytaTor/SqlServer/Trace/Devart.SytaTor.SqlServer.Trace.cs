@@ -732,8 +732,8 @@ namespace Devart.SytaTor.SqlServer.Trace
 				return false;
 			}
 			case "Events":
-				// The selected-events check runs only when the presenter asks for it. Otherwise
-				// the events page passes as it is.
+				// The selected-events check runs only once the connection's events are loaded.
+				// Until then the events page passes as it is.
 				if (Presenter.GetEventSelection().IsLoaded())
 				{
 					return Presenter.GetEventSelection().HasSelectedEvents();
