@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 using Devart;
 
 namespace FileLogging
@@ -8,7 +6,6 @@ namespace FileLogging
     {
         #region Ctor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public FileTargetOptions()
         {
             // Defaults give four files of size 4 each with rollover on; the unit of MaxFileSize is
@@ -24,17 +21,13 @@ namespace FileLogging
 
         public int MaxFileSize
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
 
         public bool RolloverFileEnabled
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
 
@@ -43,9 +36,7 @@ namespace FileLogging
         /// </summary>
         public int MaxRolloverFiles
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
 
@@ -54,9 +45,7 @@ namespace FileLogging
         /// </summary>
         public string FileName
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set;
         }
         #endregion

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Devart;
 using Devart.SytaTor;
@@ -46,7 +45,6 @@ namespace ProfilerPresentation
 
 		private ColumnSelection columnSelection;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceWizardController(TraceProfilerWizard wizard, TraceLaunchArgs model)
 		{
 			SetWizard(wizard);
@@ -59,157 +57,131 @@ namespace ProfilerPresentation
 			SetColumnSelection(new ColumnSelection(this));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsMonitorActive()
 		{
 			return this.monitor != null && this.monitor.IsActive();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsConnectionBusy()
 		{
 			return this.GetDataConnection() != null && this.GetDataConnection().ConnectionSupport.IsBusy;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal bool IsApplyPending()
 		{
 			return this.applyPending;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetApplyPending(bool value)
 		{
 			this.applyPending = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceProfilerWizard GetWizard()
 		{
 			return this.wizard;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetWizard(TraceProfilerWizard value)
 		{
 			this.wizard = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsTracingStarted()
 		{
 			return this.tracingStarted;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetTracingStarted(bool value)
 		{
 			this.tracingStarted = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ITextLocalizer GetItemFactory()
 		{
 			return this.itemFactory;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetItemFactory(ITextLocalizer value)
 		{
 			this.itemFactory = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public IDataConnection GetDataConnection()
 		{
 			return this.GetTraceSettings().GetConnection();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsTemplateInUse()
 		{
 			return this.GetTraceSettings().UseTemplate && this.GetTraceSettings().GetSelectedTemplate() != null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool IsTraceFileEnabled()
 		{
 			return this.GetTraceSettings().UseTraceFile && !string.IsNullOrEmpty(this.GetTraceSettings().TraceFileName);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceLaunchArgs GetModel()
 		{
 			return this.model;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetModel(TraceLaunchArgs value)
 		{
 			this.model = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceSession GetTraceSettings()
 		{
 			return this.traceSettings;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetTraceSettings(TraceSession value)
 		{
 			this.traceSettings = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public EventSelection GetEventSelection()
 		{
 			return this.eventSelection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetEventSelection(EventSelection value)
 		{
 			this.eventSelection = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceActionsPresenter GetActionSelection()
 		{
 			return this.actionSelection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetActionSelection(TraceActionsPresenter value)
 		{
 			this.actionSelection = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public FilterEditorModel GetFilterSelection()
 		{
 			return this.filterSelection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetFilterSelection(FilterEditorModel value)
 		{
 			this.filterSelection = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public ColumnSelection GetColumnSelection()
 		{
 			return this.columnSelection;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetColumnSelection(ColumnSelection value)
 		{
 			this.columnSelection = value;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public FilterView GetCurrentPageView()
 		{
 			// Returns the first control of the current page if it is a FilterView, and null for an
@@ -222,7 +194,6 @@ namespace ProfilerPresentation
 			return null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ResetSelections()
 		{
 			this.GetEventSelection().UncheckAll();
@@ -231,7 +202,6 @@ namespace ProfilerPresentation
 			this.GetColumnSelection().UncheckAll();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LoadFromTemplate(ProfilerTemplate template)
 		{
 			Guard.ArgumentNotNull(template, "tempalte");
@@ -306,7 +276,6 @@ namespace ProfilerPresentation
 			this.GetColumnSelection().LoadColumns(template.Columns);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LoadFromModel(TraceLaunchArgs model)
 		{
 			Guard.ArgumentNotNull(model, "model");
@@ -337,7 +306,6 @@ namespace ProfilerPresentation
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public FileTargetOptions CreateFileSettings()
 		{
 			return new FileTargetOptions
@@ -349,7 +317,6 @@ namespace ProfilerPresentation
 			};
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TraceLoadResult BuildModel()
 		{
 			EventItem[] checkedEvents = this.GetEventSelection().Events.Where(e => e.Checked).ToArray();
@@ -436,7 +403,6 @@ namespace ProfilerPresentation
 			return new TraceLoadResult(events, actions);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void AddFilters(PredicateExpression filterGroup, IGrouping<EventItem, EventFilter> filters)
 		{
 			foreach (EventFilter filter in filters)
@@ -468,7 +434,6 @@ namespace ProfilerPresentation
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void LoadSession(TraceLoadResult session)
 		{
 			// Opens a connection of its own from the session's connection string, with connection
@@ -543,21 +508,18 @@ namespace ProfilerPresentation
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ShowPageError(FilterView view, Exception error)
 		{
 			ContainerControl containerControl = view as ContainerControl;
 			ServiceManager.Messages.ShowError(containerControl != null ? containerControl.ParentForm : null, error);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ShowPageMessage(FilterView view, string message)
 		{
 			ContainerControl containerControl = view as ContainerControl;
 			ServiceManager.Messages.ShowError(containerControl != null ? containerControl.ParentForm : null, message);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetButtonsEnabled(bool enabled)
 		{
 			// While a monitor is running, these button and navigation methods change nothing, so
@@ -568,7 +530,6 @@ namespace ProfilerPresentation
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetButtonsEnabledAndUpdate(bool enabled)
 		{
 			if (this.IsMonitorActive())
@@ -579,7 +540,6 @@ namespace ProfilerPresentation
 			this.GetWizard().UpdatePages();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void SetNavigationEnabled(bool enabled)
 		{
 			if (this.IsMonitorActive())
@@ -590,7 +550,6 @@ namespace ProfilerPresentation
 			this.GetWizard().SetButtonsState(WizardButtons.Finish, enabled);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal bool ShouldStartTrace()
 		{
 			// Starts only with an idle connection and no running monitor. Events must be checked,
@@ -599,7 +558,6 @@ namespace ProfilerPresentation
 			return this.GetDataConnection() != null && !this.IsConnectionBusy() && !this.IsMonitorActive() && (((this.GetTraceSettings().UseTemplate && !this.GetEventSelection().IsLoaded()) || this.GetEventSelection().HasSelectedEvents()) && this.GetFilterSelection().AreFiltersValid());
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void StartMonitor()
 		{
 			// The monitor is made once with the settings current at that moment, and later starts
@@ -611,7 +569,6 @@ namespace ProfilerPresentation
 			this.monitor.Start();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void CommitTemplateChanges()
 		{
 			if (this.IsTemplateInUse())
@@ -626,7 +583,6 @@ namespace ProfilerPresentation
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ApplyPendingChanges()
 		{
 			// Clears the flag before the check, so a refused start is not retried by itself.
@@ -638,7 +594,6 @@ namespace ProfilerPresentation
 			this.GetWizard().StartLoading();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void StartTrace()
 		{
 			// Marks tracing as started, then cancels every background load so none of them changes
@@ -651,7 +606,6 @@ namespace ProfilerPresentation
 			this.GetColumnSelection().CancelLoading();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void ResetSelectionState()
 		{
 			this.GetEventSelection().Events.Clear();
@@ -665,7 +619,6 @@ namespace ProfilerPresentation
 			this.SetModel(null);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal bool HasUnsavedChanges()
 		{
 			// Reports true while any background operation or page load is still running.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using System.Runtime.CompilerServices;
 using Devart;
 using Devart.SytaTor;
 using Devart.Common;
@@ -28,7 +27,6 @@ namespace SqlServerXEvents
 
         #region Ctor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public XEventsMetadataReader(IDataConnectionSupport connectionSupport)
         {
             Guard.ArgumentNotNull(connectionSupport, "connectionSupport");
@@ -40,7 +38,6 @@ namespace SqlServerXEvents
 
         #region Public methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<EventDefinition> GetEvents()
         {
             // The package list is read on the same locked connection before the event query, so
@@ -133,7 +130,6 @@ OR p.capabilities & 1 = 0)";
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<ActionDescriptor> GetActions()
         {
             IDbConnectionExtension connection = connectionSupport.LockIDbConnection(null);
@@ -213,7 +209,6 @@ OR o.object_type = 'map') xtypes
         /// Replaces target.Columns with the fields of that event; an event with no rows ends up
         /// with an empty array, not null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void LoadColumns(EventDefinition target)
         {
             IDbConnectionExtension connection = connectionSupport.LockIDbConnection(null);
@@ -284,7 +279,6 @@ WHERE o.object_type = 'type' OR o.object_type = 'map') types
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<Comparator> GetPredicateComparers()
         {
             // The built-in SQL operators come first, so the server's pred_compare objects follow
@@ -366,7 +360,6 @@ WHERE o.object_type = 'type') types
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IEnumerable<PredicateSource> GetPredicateSources()
         {
             IDbConnectionExtension connection = connectionSupport.LockIDbConnection(null);
@@ -437,7 +430,6 @@ WHERE o.object_type = 'type') types
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static IEnumerable<XTarget> GetTargets(Devart.Data.SqlServer.SqlConnection connection)
         {
             List<XTarget> result = new List<XTarget>();
@@ -464,7 +456,6 @@ OR objects.name = 'event_file')", delegate(IDataReader reader)
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string GetErrorLogPath(Devart.Data.SqlServer.SqlConnection connection)
         {
             // Stays empty when the query returns no row.
@@ -486,7 +477,6 @@ OR objects.name = 'event_file')", delegate(IDataReader reader)
         #endregion
 
         #region Private methods
-        [MethodImpl(MethodImplOptions.NoInlining)]
         IEnumerable<PackageInfo> GetPackages(IDbConnectionExtension connection)
         {
             List<PackageInfo> result = new List<PackageInfo>();

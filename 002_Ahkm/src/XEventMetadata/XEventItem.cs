@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 namespace XEventMetadata
 {
@@ -15,33 +14,27 @@ namespace XEventMetadata
         string _name;
         public string Name
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return _name; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { _name = value; }
         }
 
         long? _parentId;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public long? GetParentId()
         {
             return _parentId;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetParentId(long? value)
         {
             _parentId = value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public long GetItemId()
         {
             return _itemId;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetItemId(long value)
         {
             // Setting the same id clears the dirty flag rather than leaving it unchanged, so
@@ -57,13 +50,11 @@ namespace XEventMetadata
 
         bool _hasChanges;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsDirty()
         {
             return _hasChanges;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetHasChanges(bool value)
         {
             _hasChanges = value;
@@ -71,13 +62,11 @@ namespace XEventMetadata
 
         bool _isCurrentTableOnly;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsFlagged()
         {
             return _isCurrentTableOnly;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetIsCurrentTableOnly(bool value)
         {
             _isCurrentTableOnly = value;
@@ -87,7 +76,6 @@ namespace XEventMetadata
         /// Clearing through SetItemId(0) marks the item dirty when the previous id was non-zero and
         /// clean when it was already zero.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Reset()
         {
             Name = null;
